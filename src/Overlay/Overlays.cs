@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Emgu.CV;
+using Emgu.CV.CvEnum;
+using Emgu.CV.Structure;
+using System.Drawing.Imaging;
+using Emgu.CV.UI.Overlay;
+
+namespace Emgu.CV.UI.Overlay
+{
+    [Serializable]
+    public class Overlays
+    {
+        /// <summary>
+        /// Handlers receive the overlay recorded in ChangedOverlay when the refresh timer fires.
+        /// </summary>
+        public delegate void OverlaysChangedEventHandler(Overlay sender);
+
+        internal VisionImage Image;
+        internal Overlay DefaultOverlay;
+        internal List<Overlay> OverlayItems;
+        [NonSerialized]
+        internal Timer RefreshTimer;
+        internal Overlay ChangedOverlay;
+
+        private OverlaysChangedEventHandler _OverlaysChanged;
+
+        public Overlays()
+        {
+            DefaultOverlay = new Overlay("transitioneOverlay", this);
+
+            OverlayItems = new List<Overlay>();
+
+            RefreshTimer = new Timer();
+            // A 20 ms one-shot delay lets several rapid changes collapse into a single
+            // OverlaysChanged event.
+            RefreshTimer.Interval = 20;
+            RefreshTimer.Tick += new EventHandler(tmRefresh);
+        }
+
+        private void tmRefresh(object c, EventArgs e)
+        {
+            // Stopped first so each Start produces exactly one notification.
+            RefreshTimer.Stop();
+            RaiseOverlaysChanged(ChangedOverlay);
+        }
+
+        public Overlay Default
+        {
+            get
+            {
+                return DefaultOverlay;
+            }
+        }
+
+        /// <summary>
+        /// A lookup never returns null: an unknown name creates, stores and returns a new empty
+        /// overlay.
+        /// </summary>
+        public Overlay this[string name]
+        {
+            get
+            {
+                Overlay _param = OverlayItems.Find(_anon => _anon.Name == name);
+
+                if (_param == null)
+                {
+                    OverlayItems.Add(new Overlay(name, this));
+                    return OverlayItems[OverlayItems.Count - 1];
+                }
+
+                return _param;
+            }
+        }
+
+        /// <summary>
+        /// The destination's overlays are emptied first, then refilled with the same item
+        /// references, so both images share the overlay objects afterwards.
+        /// </summary>
+        public void CopyTo(VisionImage destination)
+        {
+            destination.Overlays.DefaultOverlay.Clear();
+            destination.Overlays.OverlayItems.Clear();
+
+            //copy the default
+            if (DefaultOverlay.Items.Count > 0)
+                destination.Overlays.DefaultOverlay.Items.AddRange(DefaultOverlay.Items.ToArray());
+
+            if (OverlayItems.Count > 0)
+                destination.Overlays.OverlayItems.AddRange(OverlayItems.ToArray());
+        }
+
+        public event OverlaysChangedEventHandler OverlaysChanged
+        {
+            add
+            {
+                _OverlaysChanged += value;
+            }
+            remove
+            {
+                _OverlaysChanged -= value;
+            }
+        }
+
+        /// <summary>
+        /// Does nothing when no handler is attached.
+        /// </summary>
+        internal void RaiseOverlaysChanged(Overlay c)
+        {
+            _OverlaysChanged?.Invoke(c);
+        }
+    }
+}
