@@ -40,7 +40,14 @@ namespace Emgu.CV.UI
             {
                 return;
             }
+            Initialize();
+        }
 
+        /// <summary>
+        /// The constructor's statements after the licence check.
+        /// </summary>
+        internal void Initialize()
+        {
             InitializeComponent();
             _operations = new List<Operation>();
 
@@ -214,7 +221,7 @@ namespace Emgu.CV.UI
                                 for (int i = 0; i < Roi.Items.Count; i++)
                                 {
                                     Roi.Items[i].EditObj.color = Roi.DefaultColor;
-                                    Roi.Items[i].EditObj.alpha = 0;
+                                    Roi.Items[i].EditObj.Index = 0;
                                 }
                                 // Positioning and point ROIs are tested in a pass of their own
                                 // before all other shapes. This gives them hover priority even
@@ -553,7 +560,7 @@ namespace Emgu.CV.UI
                             this.ZoomScale = this.ZoomScale * 1.2;
                             break;
                         case ViewerTools.Point:
-                            PointContour.SetContourPoint(this);
+                            PointContour.OnSetCrossHair(this);
                             break;
                         case ViewerTools.Line:
                             LineContour.BeginLine(this);

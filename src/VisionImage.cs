@@ -588,7 +588,7 @@ namespace Emgu.CV.UI
 						// Left sweeps with increasing angle and the else branch with decreasing
 						// angle, so the sweep is measured the other way round. A result below zero
 						// is wrapped by adding 360.
-						if (arc1Contour.ArcDir == Arc1Contour.DirectionType.Left)
+						if (arc1Contour.ArcDir == Arc_Dir.顺时针)
 						{
 							if (num25 >= num24)
 							{
@@ -673,7 +673,7 @@ namespace Emgu.CV.UI
 						{
 							float num30 = (float)(Main.Angle(result.Center, arc1Contour.StartPoint) * 180.0 / Math.PI);
 							float centerAngle = result.CenterAngle;
-							if (result.Arc_Dir == Arc1Contour.DirectionType.Left)
+							if (result.Arc_Dir == Arc_Dir.顺时针)
 							{
 								// Same whole-step rule as the spiral, but at a fixed radius
 								// result.R.

@@ -17,7 +17,7 @@ namespace Emgu.CV.UI.Overlay
     {
         /// <summary>
         /// Hit-test result for a point over the shape. The numeric values are stored as an int in
-        /// EditObj.posType and cast back here, so they must not be renumbered.
+        /// EditObj.Index and cast back here, so they must not be renumbered.
         /// </summary>
         public enum PosType
         {
@@ -276,20 +276,20 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void BeginDrawing(ImageBox c)
         {
-            if (c.Image != null && !c.Roi.NewDraw)
+            if (c.Image != null && !c.Roi.isDirty)
             {
                 System.Drawing.PointF p = c.ImagePosition;
-                c.Roi.DownPoint.X = p.X;
-                c.Roi.DownPoint.Y = p.Y;
+                c.Roi.pointBuffer.X = p.X;
+                c.Roi.pointBuffer.Y = p.Y;
 
-                AnnulusContour annulus = new AnnulusContour(c.Roi.DownPoint, 0, 0);
+                AnnulusContour annulus = new AnnulusContour(c.Roi.pointBuffer, 0, 0);
                 // The new item is appended, so Count - 1 addresses it here and in EndDrawing.
                 c.Roi.Add(annulus);
                 c.Roi.Items[c.Roi.Count - 1].EditObj.color = c.Roi.DefaultColor;
                 // isDirty marks this as the shape being drawn. ResetInnerRadius looks for that
                 // flag.
                 c.Roi.Items[c.Roi.Count - 1].isDirty = true;
-                c.Roi.NewDraw = true;
+                c.Roi.isDirty = true;
             }
         }
 
@@ -302,49 +302,49 @@ namespace Emgu.CV.UI.Overlay
         internal static void SyncHandlePosition(ImageBox c, int index)
         {
             AnnulusContour annulus = (AnnulusContour)c.Roi.Items[index].EditObj.obj;
-            AnnulusContour.PosType element = (AnnulusContour.PosType)c.Roi.Items[index].EditObj.posType;
+            AnnulusContour.PosType element = (AnnulusContour.PosType)c.Roi.Items[index].EditObj.Index;
             switch (element)
             {
                 case AnnulusContour.PosType.InnerStart:
                     PointContour p1 = new PointContour();
                     p1.X = annulus.Center.X + annulus.InnerRadius * (float)Math.Cos(annulus.StartAngle / DegreesPerRadian);
                     p1.Y = annulus.Center.Y + annulus.InnerRadius * (float)Math.Sin(annulus.StartAngle / DegreesPerRadian);
-                    c.Roi.DownPoint.X = p1.X;
-                    c.Roi.DownPoint.Y = p1.Y;
+                    c.Roi.pointBuffer.X = p1.X;
+                    c.Roi.pointBuffer.Y = p1.Y;
                     break;
                 case AnnulusContour.PosType.InnerEnd:
                     PointContour p2 = new PointContour();
                     p2.X = annulus.Center.X + annulus.InnerRadius * (float)Math.Cos(annulus.EndAngle / DegreesPerRadian);
                     p2.Y = annulus.Center.Y + annulus.InnerRadius * (float)Math.Sin(annulus.EndAngle / DegreesPerRadian);
-                    c.Roi.DownPoint.X = p2.X;
-                    c.Roi.DownPoint.Y = p2.Y;
+                    c.Roi.pointBuffer.X = p2.X;
+                    c.Roi.pointBuffer.Y = p2.Y;
                     break;
                 case AnnulusContour.PosType.OuterStart:
                     PointContour p3 = new PointContour();
                     p3.X = annulus.Center.X + annulus.OuterRadius * (float)Math.Cos(annulus.StartAngle / DegreesPerRadian);
                     p3.Y = annulus.Center.Y + annulus.OuterRadius * (float)Math.Sin(annulus.StartAngle / DegreesPerRadian);
-                    c.Roi.DownPoint.X = p3.X;
-                    c.Roi.DownPoint.Y = p3.Y;
+                    c.Roi.pointBuffer.X = p3.X;
+                    c.Roi.pointBuffer.Y = p3.Y;
                     break;
                 case AnnulusContour.PosType.OuterEnd:
                     PointContour p4 = new PointContour();
                     p4.X = annulus.Center.X + annulus.OuterRadius * (float)Math.Cos(annulus.EndAngle / DegreesPerRadian);
                     p4.Y = annulus.Center.Y + annulus.OuterRadius * (float)Math.Sin(annulus.EndAngle / DegreesPerRadian);
-                    c.Roi.DownPoint.X = p4.X;
-                    c.Roi.DownPoint.Y = p4.Y;
+                    c.Roi.pointBuffer.X = p4.X;
+                    c.Roi.pointBuffer.Y = p4.Y;
                     break;
                 case AnnulusContour.PosType.Center:
                 case AnnulusContour.PosType.Inner:
                 case AnnulusContour.PosType.Outer:
                 case AnnulusContour.PosType.Mid:
-                    c.Roi.DownPoint.X = annulus.Center.X;
-                    c.Roi.DownPoint.Y = annulus.Center.Y;
+                    c.Roi.pointBuffer.X = annulus.Center.X;
+                    c.Roi.pointBuffer.Y = annulus.Center.Y;
                     break;
                 case AnnulusContour.PosType.StartLine:
-                    c.Roi.LineDraw = (LineContour)annulus.StartLine.Clone();
+                    c.Roi.lineBufferA = (LineContour)annulus.StartLine.Clone();
                     break;
                 case AnnulusContour.PosType.EndLine:
-                    c.Roi.LineDraw = (LineContour)annulus.EndLine.Clone();
+                    c.Roi.lineBufferA = (LineContour)annulus.EndLine.Clone();
                     break;
             }
         }
@@ -356,7 +356,7 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void EndDrawing(ImageBox c)
         {
-            if (c.Image != null && c.Roi.NewDraw)
+            if (c.Image != null && c.Roi.isDirty)
             {
                 // The flag is cleared before the possible removal. RemoveAt always removes the
                 // same last item that was just cleared.
@@ -365,7 +365,7 @@ namespace Emgu.CV.UI.Overlay
                 {
                     c.Roi.Items.RemoveAt(c.Roi.Count - 1);
                 }
-                c.Roi.NewDraw = false;
+                c.Roi.isDirty = false;
             }
         }
 
@@ -386,7 +386,7 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.InnerRadius = annulus.OuterRadius / 3;
                         // A change is reported only when an annulus was found.
-                        c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
                         break;
                     }
                 }
@@ -403,9 +403,9 @@ namespace Emgu.CV.UI.Overlay
         {
             AnnulusContour annulus = (AnnulusContour)c.Roi.Items[index].EditObj.obj;
             System.Drawing.PointF p = c.ImagePosition;
-            System.Drawing.PointF d = c.MousePosition;
+            System.Drawing.PointF d = c.panStartPosition;
             PointContour newPoint = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
-            switch ((AnnulusContour.PosType)c.Roi.Items[index].EditObj.posType)
+            switch ((AnnulusContour.PosType)c.Roi.Items[index].EditObj.Index)
             {
                 case AnnulusContour.PosType.Center:
                 case AnnulusContour.PosType.Mid:
@@ -415,8 +415,8 @@ namespace Emgu.CV.UI.Overlay
                     annulus.Move(p.X - d.X, p.Y - d.Y);
                     d.X = p.X;
                     d.Y = p.Y;
-                    c.MousePosition = d;
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.panStartPosition = d;
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.InnerStart:
                     // Main.Angle is multiplied by DegreesPerRadian, which treats its result as
@@ -429,7 +429,7 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.OuterRadius = annulus.InnerRadius;
                     }
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.InnerEnd:
                     annulus.EndAngle = (float)(Main.Angle(annulus.Center, newPoint) * DegreesPerRadian);
@@ -438,7 +438,7 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.OuterRadius = annulus.InnerRadius;
                     }
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.OuterStart:
                     annulus.StartAngle = (float)(Main.Angle(annulus.Center, newPoint) * DegreesPerRadian);
@@ -447,7 +447,7 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.InnerRadius = annulus.OuterRadius;
                     }
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.OuterEnd:
                     annulus.EndAngle = (float)(Main.Angle(annulus.Center, newPoint) * DegreesPerRadian);
@@ -456,7 +456,7 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.InnerRadius = annulus.OuterRadius;
                     }
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.Inner:
                     annulus.InnerRadius = (float)Main.GetDistance(newPoint, annulus.Center);
@@ -464,7 +464,7 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.OuterRadius = annulus.InnerRadius;
                     }
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.Outer:
                     annulus.OuterRadius = (float)Main.GetDistance(newPoint, annulus.Center);
@@ -472,15 +472,15 @@ namespace Emgu.CV.UI.Overlay
                     {
                         annulus.InnerRadius = annulus.OuterRadius;
                     }
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.StartLine:
                     annulus.StartAngle = (float)(Main.Angle(annulus.Center, newPoint) * DegreesPerRadian);
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.EndLine:
                     annulus.EndAngle = (float)(Main.Angle(annulus.Center, newPoint) * DegreesPerRadian);
-                    c.OnContoursChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
             }
         }
@@ -493,8 +493,8 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool UpdateHoverCursor(ImageBox c, int index, PointF p, ref bool isCursor)
         {
-            c.Roi.Items[index].EditObj.posType = c.Roi.TransRoi(index, p);
-            switch ((AnnulusContour.PosType)c.Roi.Items[index].EditObj.posType)
+            c.Roi.Items[index].EditObj.Index = c.Roi.HitTestContour(index, p);
+            switch ((AnnulusContour.PosType)c.Roi.Items[index].EditObj.Index)
             {
                 case AnnulusContour.PosType.Center:
                 case AnnulusContour.PosType.Mid:

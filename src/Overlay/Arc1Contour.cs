@@ -196,16 +196,16 @@ public sealed class Arc1Contour : Shape
     internal static void BeginDrawing(ImageBox imageBox)
     {
         if (imageBox.Image != null)
-            if (!imageBox.Roi.IsDrawing)
+            if (!imageBox.Roi.isDirty)
             {
                 var m = imageBox.ImagePosition;
-                imageBox.Roi.CursorLocation.X = m.X;
-                imageBox.Roi.CursorLocation.Y = m.Y;
-                Arc1Contour r = new(imageBox.Roi.CursorLocation, imageBox.Roi.CursorLocation, imageBox.Roi.CursorLocation, ArcType.Center, Arc_Dir.逆时针);
+                imageBox.Roi.pointBuffer.X = m.X;
+                imageBox.Roi.pointBuffer.Y = m.Y;
+                Arc1Contour r = new(imageBox.Roi.pointBuffer, imageBox.Roi.pointBuffer, imageBox.Roi.pointBuffer, ArcType.Center, Arc_Dir.逆时针);
                 imageBox.Roi.Add(r);
                 imageBox.Roi.Items[imageBox.Roi.Count - 1].EditObj.color = imageBox.Roi.DefaultColor;
                 imageBox.Roi.Items[imageBox.Roi.Count - 1].isDirty = true;
-                imageBox.Roi.IsDrawing = true;
+                imageBox.Roi.isDirty = true;
             }
     }
 
@@ -216,30 +216,30 @@ public sealed class Arc1Contour : Shape
     internal static void SetRoiToHandle(ImageBox imageBox, int Index)
     {
         var draw = (Arc1Contour)imageBox.Roi.Items[Index].EditObj.obj;
-        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.oldir))
+        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.Index))
         {
             case PosType.Start:
                 {
-                    imageBox.Roi.CursorLocation.X = draw.StartPoint.X;
-                    imageBox.Roi.CursorLocation.Y = draw.StartPoint.Y;
+                    imageBox.Roi.pointBuffer.X = draw.StartPoint.X;
+                    imageBox.Roi.pointBuffer.Y = draw.StartPoint.Y;
                 }
                 break;
             case PosType.Mid:
                 {
-                    imageBox.Roi.CursorLocation.X = draw.MidPoint.X;
-                    imageBox.Roi.CursorLocation.Y = draw.MidPoint.Y;
+                    imageBox.Roi.pointBuffer.X = draw.MidPoint.X;
+                    imageBox.Roi.pointBuffer.Y = draw.MidPoint.Y;
                 }
                 break;
             case PosType.End:
                 {
-                    imageBox.Roi.CursorLocation.X = draw.EndPoint.X;
-                    imageBox.Roi.CursorLocation.Y = draw.EndPoint.Y;
+                    imageBox.Roi.pointBuffer.X = draw.EndPoint.X;
+                    imageBox.Roi.pointBuffer.Y = draw.EndPoint.Y;
                 }
                 break;
             case PosType.Center:
                 {
-                    imageBox.Roi.CursorLocation.X = draw.StartPoint.X;
-                    imageBox.Roi.CursorLocation.Y = draw.StartPoint.Y;
+                    imageBox.Roi.pointBuffer.X = draw.StartPoint.X;
+                    imageBox.Roi.pointBuffer.Y = draw.StartPoint.Y;
                 }
                 break;
             default:
@@ -254,13 +254,13 @@ public sealed class Arc1Contour : Shape
     internal static void EndDrawing(ImageBox imageBox)
     {
         if (imageBox.Image != null)
-            if (imageBox.Roi.IsDrawing)
+            if (imageBox.Roi.isDirty)
             {
                 imageBox.Roi.Items[imageBox.Roi.Count - 1].isDirty = false;
                 var rect = (Arc1Contour)imageBox.Roi.Items[imageBox.Roi.Count - 1].Shape;
                 if (rect.StartPoint.X == rect.EndPoint.X && rect.StartPoint.Y == rect.EndPoint.Y)
                     imageBox.Roi.Items.RemoveAt(imageBox.Roi.Count - 1);
-                imageBox.Roi.IsDrawing = false;
+                imageBox.Roi.isDirty = false;
             }
     }
 
@@ -281,7 +281,7 @@ public sealed class Arc1Contour : Shape
                     arccontour.EndPoint.Y = pt.Y;
                     arccontour.MidPoint.X = (arccontour.EndPoint.X + arccontour.StartPoint.X) / 2;
                     arccontour.MidPoint.Y = (arccontour.EndPoint.Y + arccontour.StartPoint.Y) / 2;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[i], Contour.ContoursChangedAction.Change);
                 }
                 break;
             }
@@ -297,27 +297,27 @@ public sealed class Arc1Contour : Shape
             var shape = (Arc1Contour)imageBox.Roi.Items[Index].EditObj.obj;
             var pt = imageBox.ImagePosition;
             var drp = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
-            var diridx = (PosType)imageBox.Roi.Items[Index].EditObj.oldir;
+            var diridx = (PosType)imageBox.Roi.Items[Index].EditObj.Index;
             switch (diridx)
             {
                 case PosType.Start:
                     shape.StartPoint.X = drp.X;
                     shape.StartPoint.Y = drp.Y;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.Mid:
                     shape.MidPoint.X = drp.X;
                     shape.MidPoint.Y = drp.Y;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.End:
                     shape.EndPoint.X = drp.X;
                     shape.EndPoint.Y = drp.Y;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.Center:
                     imageBox.Roi.Items[Index].Shape.MoveTo(drp.X, drp.Y);
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 default:
                     break;
@@ -331,8 +331,8 @@ public sealed class Arc1Contour : Shape
     /// </summary>
     internal static bool SetHoverCursor(ImageBox imageBox, int Index, PointF MP, ref bool OtherAdjust)
     {
-        imageBox.Roi.Items[Index].EditObj.oldir = imageBox.Roi.CursorPos(Index, MP);
-        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.oldir))
+        imageBox.Roi.Items[Index].EditObj.Index = imageBox.Roi.HitTestContour(Index, MP);
+        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.Index))
         {
             case PosType.Start:
             case PosType.Mid:

@@ -110,24 +110,24 @@ public sealed class ArcContour : Shape
     internal static void BeginDrawing(ImageBox imageBox)
     {
         if (imageBox.Image != null)
-            if (!imageBox.Roi.IsDrawing)
+            if (!imageBox.Roi.isDirty)
             {
                 var m = imageBox.ImagePosition;
-                imageBox.Roi.CursorLocation.X = m.X;
-                imageBox.Roi.CursorLocation.Y = m.Y;
+                imageBox.Roi.pointBuffer.X = m.X;
+                imageBox.Roi.pointBuffer.Y = m.Y;
                 // The arc starts with radius 0 and a 180° sweep; DragRadius then sets the radius.
-                var r = new ArcContour(imageBox.Roi.CursorLocation, 0, 0, 180);
+                var r = new ArcContour(imageBox.Roi.pointBuffer, 0, 0, 180);
                 imageBox.Roi.Add(r);
                 imageBox.Roi.Items[imageBox.Roi.Count - 1].EditObj.color = imageBox.Roi.DefaultColor;
                 imageBox.Roi.Items[imageBox.Roi.Count - 1].isDirty = true;
-                imageBox.Roi.IsDrawing = true;
+                imageBox.Roi.isDirty = true;
             }
     }
 
     internal static void SetRoiToHandle(ImageBox imageBox, int Index)
     {
         var draw = (ArcContour)imageBox.Roi.Items[Index].EditObj.obj;
-        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.oldir))
+        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.Index))
         {
             case PosType.Start:
                 {
@@ -136,8 +136,8 @@ public sealed class ArcContour : Shape
                         X = draw.Center.X + draw.Radius * (float)Math.Cos(draw.StartAngle / (180 / Math.PI)),
                         Y = draw.Center.Y + draw.Radius * (float)Math.Sin(draw.StartAngle / (180 / Math.PI)),
                     };
-                    imageBox.Roi.CursorLocation.X = p2.X;
-                    imageBox.Roi.CursorLocation.Y = p2.Y;
+                    imageBox.Roi.pointBuffer.X = p2.X;
+                    imageBox.Roi.pointBuffer.Y = p2.Y;
                 }
                 break;
             case PosType.End:
@@ -147,14 +147,14 @@ public sealed class ArcContour : Shape
                         X = draw.Center.X + draw.Radius * (float)Math.Cos((draw.StartAngle + draw.SweepAngle) / (180 / Math.PI)),
                         Y = draw.Center.Y + draw.Radius * (float)Math.Sin((draw.StartAngle + draw.SweepAngle) / (180 / Math.PI)),
                     };
-                    imageBox.Roi.CursorLocation.X = p2.X;
-                    imageBox.Roi.CursorLocation.Y = p2.Y;
+                    imageBox.Roi.pointBuffer.X = p2.X;
+                    imageBox.Roi.pointBuffer.Y = p2.Y;
                 }
                 break;
             default:
                 {
-                    imageBox.Roi.CursorLocation.X = draw.Center.X;
-                    imageBox.Roi.CursorLocation.Y = draw.Center.Y;
+                    imageBox.Roi.pointBuffer.X = draw.Center.X;
+                    imageBox.Roi.pointBuffer.Y = draw.Center.Y;
                 }
                 break;
         }
@@ -163,14 +163,14 @@ public sealed class ArcContour : Shape
     internal static void EndDrawing(ImageBox imageBox)
     {
         if (imageBox.Image != null)
-            if (imageBox.Roi.IsDrawing)
+            if (imageBox.Roi.isDirty)
             {
                 imageBox.Roi.Items[imageBox.Roi.Count - 1].isDirty = false;
                 var arc = (ArcContour)imageBox.Roi.Items[imageBox.Roi.Count - 1].Shape;
                 // A radius of 0 means the user never dragged, so the arc is discarded.
                 if (arc.Radius == 0 || arc.SweepAngle == 0)
                     imageBox.Roi.Items.RemoveAt(imageBox.Roi.Count - 1);
-                imageBox.Roi.IsDrawing = false;
+                imageBox.Roi.isDirty = false;
             }
     }
 
@@ -185,7 +185,7 @@ public sealed class ArcContour : Shape
                     var pt = imageBox.ImagePosition;
                     var drp = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
                     arccontour.Radius = (float)Main.GetDistance(drp, arccontour.Center);
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[i], Contour.ContoursChangedAction.Change);
                 }
                 break;
             }
@@ -197,13 +197,13 @@ public sealed class ArcContour : Shape
             var shape = (ArcContour)imageBox.Roi.Items[Index].EditObj.obj;
             var pt = imageBox.ImagePosition;
             var drp = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
-            var diridx = (PosType)imageBox.Roi.Items[Index].EditObj.oldir;
+            var diridx = (PosType)imageBox.Roi.Items[Index].EditObj.Index;
             switch (diridx)
             {
                 case PosType.Center:
                     shape.Center.X = drp.X;
                     shape.Center.Y = drp.Y;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.Start:
                     shape.Radius = (float)Main.GetDistance(shape.Center, drp);
@@ -217,7 +217,7 @@ public sealed class ArcContour : Shape
                     // C# % keeps the sign, so the sweep stays in (-360, 360).
                     shape.SweepAngle = shape.SweepAngle % 360;
                     shape.StartAngle = (float)Start_angle;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.End:
                     shape.Radius = (float)Main.GetDistance(shape.Center, drp);
@@ -233,7 +233,7 @@ public sealed class ArcContour : Shape
                     else
                         shape.SweepAngle += (float)(End_angle + 360);
                     shape.SweepAngle = shape.SweepAngle % 360;
-                    imageBox.OnContoursChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
+                    imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 default:
                     break;
@@ -243,8 +243,8 @@ public sealed class ArcContour : Shape
 
     internal static bool SetHoverCursor(ImageBox imageBox, int Index, PointF MP, ref bool OtherAdjust)
     {
-        imageBox.Roi.Items[Index].EditObj.oldir = imageBox.Roi.CursorPos(Index, MP);
-        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.oldir))
+        imageBox.Roi.Items[Index].EditObj.Index = imageBox.Roi.HitTestContour(Index, MP);
+        switch ((PosType)(imageBox.Roi.Items[Index].EditObj.Index))
         {
             case PosType.Center:
                 imageBox.Cursor = Cursors.SizeAll;

@@ -132,7 +132,7 @@ namespace Emgu.CV.UI.Overlay
 		{
 			if (picMain.Image != null)
 			{
-				if (!picMain.Roi.bRoiEditing)	// 編輯 CurveContour Start
+				if (!picMain.Roi.isDirty)	// 編輯 CurveContour Start
 				{
 					// 取得游標在圖片中點位置
 					System.Drawing.PointF p = picMain.ImagePosition;
@@ -146,7 +146,7 @@ namespace Emgu.CV.UI.Overlay
 					// Marks this item as the one being drawn. The mouse-move handlers look for the
 					// dirty item.
 					picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = true;
-					picMain.Roi.bRoiEditing = true;
+					picMain.Roi.isDirty = true;
 				}
 				else
 				{
@@ -174,7 +174,7 @@ namespace Emgu.CV.UI.Overlay
 				// Moves only the tail point, which is the one added by the last click.
 				Curve.Points[Curve.Points.Count - 1].X = p.X;
 				Curve.Points[Curve.Points.Count - 1].Y = p.Y;
-				picMain.OnContoursChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 				return;
 			}
 		}
@@ -188,15 +188,15 @@ namespace Emgu.CV.UI.Overlay
 			// A posType equal to the whole-curve value moves the whole shape. Larger values select
 			// single points: posType 2 is point 0, 3 is point 1, and so on. That is why the index
 			// is posType - 2.
-			if (picMain.Roi.Items[iIdx].EditObj.posType == (int)CurveContour.PosType.Curve)
+			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)CurveContour.PosType.Curve)
 			{
 				picMain.Roi.Items[iIdx].Shape.MoveTo(p.X, p.Y);
-				picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 			}
-			else if (picMain.Roi.Items[iIdx].EditObj.posType > (int)CurveContour.PosType.Curve)
+			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)CurveContour.PosType.Curve)
 			{
-				((CurveContour)picMain.Roi.Items[iIdx].EditObj.obj).Points[picMain.Roi.Items[iIdx].EditObj.posType - 2] = picMain.Roi.RelativePoint(p);
-				picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				((CurveContour)picMain.Roi.Items[iIdx].EditObj.obj).Points[picMain.Roi.Items[iIdx].EditObj.Index - 2] = new PointContour(p);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 			}
 		}
 
@@ -206,15 +206,15 @@ namespace Emgu.CV.UI.Overlay
 		internal static bool CheckCurveHitAndSetCursor(ImageBox picMain, int iIdx, System.Drawing.PointF p, ref bool bEditor)
 		{
 			// 判斷座標點屬於 Curve 中的那部分
-			picMain.Roi.Items[iIdx].EditObj.posType = picMain.Roi.RegionPosition(iIdx, p);
-			if (picMain.Roi.Items[iIdx].EditObj.posType == (int)CurveContour.PosType.Curve)
+			picMain.Roi.Items[iIdx].EditObj.Index = picMain.Roi.HitTestContour(iIdx, p);
+			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)CurveContour.PosType.Curve)
 			{
 				// SizeAll means the whole shape will move. Cross means a single point will be
 				// dragged.
 				picMain.Cursor = Cursors.SizeAll;
 				bEditor = true;
 			}
-			else if (picMain.Roi.Items[iIdx].EditObj.posType > (int)CurveContour.PosType.Curve)
+			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)CurveContour.PosType.Curve)
 			{
 				picMain.Cursor = Cursors.Cross;
 				bEditor = true;
@@ -339,7 +339,7 @@ namespace Emgu.CV.UI.Overlay
 		{
 			if (picMain.Image != null)
 			{
-				if (!picMain.Roi.bRoiEditing)	// 編輯 FreehandLine Start
+				if (!picMain.Roi.isDirty)	// 編輯 FreehandLine Start
 				{
 					// 取得游標在圖片中點位置
 					System.Drawing.PointF p = picMain.ImagePosition;
@@ -349,10 +349,10 @@ namespace Emgu.CV.UI.Overlay
 					picMain.Roi.Add(line);
 					picMain.Roi.Items[picMain.Roi.Count - 1].EditObj.color = picMain.Roi.DefaultColor;
 					picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = true;
-					picMain.Roi.bRoiEditing = true;
+					picMain.Roi.isDirty = true;
 					// Starts the sampling counter from zero so the first added point comes ten
 					// moves after the click.
-					picMain.MouseMoveCount = 0;
+					picMain.extraState = 0;
 				}
 			}
 		}
@@ -362,13 +362,13 @@ namespace Emgu.CV.UI.Overlay
 		/// </summary>
 		internal static void EndFreehandLine(ImageBox picMain)
 		{
-			if (picMain.Roi.bRoiEditing)	// 編輯 FreehandLine
+			if (picMain.Roi.isDirty)	// 編輯 FreehandLine
 			{
 				// The item being drawn is assumed to be the last one added.
 				picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = false;
-				picMain.Roi.bRoiEditing = false;
+				picMain.Roi.isDirty = false;
 				// Resets the counter so the next line does not inherit a partial count.
-				picMain.MouseMoveCount = 0;
+				picMain.extraState = 0;
 			}
 		}
 
@@ -378,9 +378,9 @@ namespace Emgu.CV.UI.Overlay
 		internal static void AddFreehandLinePoint(ImageBox picMain)
 		{
 			// For Free Hand Line,每10次滑鼠移動才繪製一點
-			picMain.MouseMoveCount++;
-			if (picMain.MouseMoveCount < 10) return;
-			picMain.MouseMoveCount = 0;
+			picMain.extraState++;
+			if (picMain.extraState < 10) return;
+			picMain.extraState = 0;
 
 			for (int i = 0; i < picMain.Roi.Count; i++)
 			{
@@ -395,7 +395,7 @@ namespace Emgu.CV.UI.Overlay
 				System.Drawing.PointF p = picMain.ImagePosition;
 				PointContour newFlPos = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
 				fl.Points.Add(newFlPos);
-				picMain.OnContoursChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 				return;
 			}
 		}
@@ -406,18 +406,18 @@ namespace Emgu.CV.UI.Overlay
 		internal static void MoveFreehandLineEditPoint(ImageBox picMain, int iIdx)
 		{
 			System.Drawing.PointF p = picMain.ImagePosition;
-			if (picMain.Roi.Items[iIdx].EditObj.posType == (int)FreehandLineContour.PosType.FreehandLine)
+			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)FreehandLineContour.PosType.FreehandLine)
 			{
 				picMain.Roi.Items[iIdx].Shape.MoveTo(p.X, p.Y);
-				picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 			}
-			else if (picMain.Roi.Items[iIdx].EditObj.posType > (int)FreehandLineContour.PosType.FreehandLine)
+			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)FreehandLineContour.PosType.FreehandLine)
 			{
 				FreehandLineContour fl = (FreehandLineContour)picMain.Roi.Items[iIdx].EditObj.obj;
 				// posType - 2 maps the hit code to a point index, as for the curve. The dragged
 				// point is replaced with a new PointContour at the cursor.
-				fl.Points[picMain.Roi.Items[iIdx].EditObj.posType - 2] = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
-				picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				fl.Points[picMain.Roi.Items[iIdx].EditObj.Index - 2] = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 			}
 		}
 
@@ -427,13 +427,13 @@ namespace Emgu.CV.UI.Overlay
 		internal static bool CheckFreehandLineHitAndSetCursor(ImageBox picMain, int iIdx, System.Drawing.PointF p, ref bool bEditor)
 		{
 			// 判斷座標點屬於 FreehandLine 中的那部分
-			picMain.Roi.Items[iIdx].EditObj.posType = picMain.Roi.RegionPosition(iIdx, p);
-			if (picMain.Roi.Items[iIdx].EditObj.posType == (int)FreehandLineContour.PosType.FreehandLine)
+			picMain.Roi.Items[iIdx].EditObj.Index = picMain.Roi.HitTestContour(iIdx, p);
+			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)FreehandLineContour.PosType.FreehandLine)
 			{
 				picMain.Cursor = Cursors.SizeAll;
 				bEditor = true;
 			}
-			else if (picMain.Roi.Items[iIdx].EditObj.posType > (int)FreehandLineContour.PosType.FreehandLine)
+			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)FreehandLineContour.PosType.FreehandLine)
 			{
 				picMain.Cursor = Cursors.Cross;
 				bEditor = true;
@@ -554,7 +554,7 @@ namespace Emgu.CV.UI.Overlay
 		{
 			if (picMain.Image != null)
 			{
-				if (!picMain.Roi.bRoiEditing)	// 編輯 FreehandRegion Start
+				if (!picMain.Roi.isDirty)	// 編輯 FreehandRegion Start
 				{
 					// 取得游標在圖片中點位置
 					System.Drawing.PointF p = picMain.ImagePosition;
@@ -564,7 +564,7 @@ namespace Emgu.CV.UI.Overlay
 					picMain.Roi.Add(FreehandRegion);
 					picMain.Roi.Items[picMain.Roi.Count - 1].EditObj.color = picMain.Roi.DefaultColor;
 					picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = true;
-					picMain.Roi.bRoiEditing = true;
+					picMain.Roi.isDirty = true;
 				}
 			}
 		}
@@ -578,10 +578,10 @@ namespace Emgu.CV.UI.Overlay
 		/// </summary>
 		internal static void EndFreehandRegion(ImageBox picMain)
 		{
-			if (picMain.Roi.bRoiEditing)	// 編輯 FreehandRegion
+			if (picMain.Roi.isDirty)	// 編輯 FreehandRegion
 			{
 				picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = false;
-				picMain.Roi.bRoiEditing = false;
+				picMain.Roi.isDirty = false;
 			}
 		}
 
@@ -601,7 +601,7 @@ namespace Emgu.CV.UI.Overlay
 				System.Drawing.PointF p = picMain.ImagePosition;
 				PointContour newFreehandRegionPos = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
 				FreehandRegion.Points.Add(newFreehandRegionPos);
-				picMain.OnContoursChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 				return;
 			}
 		}
@@ -612,18 +612,18 @@ namespace Emgu.CV.UI.Overlay
 		internal static void MoveFreehandRegionEditPoint(ImageBox picMain, int iIdx)
 		{
 			System.Drawing.PointF p = picMain.ImagePosition;
-			if (picMain.Roi.Items[iIdx].EditObj.posType == (int)FreehandRegionContour.PosType.FreehandRegion)
+			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)FreehandRegionContour.PosType.FreehandRegion)
 			{
 				picMain.Roi.Items[iIdx].Shape.MoveTo(p.X, p.Y);
-				picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 			}
-			else if (picMain.Roi.Items[iIdx].EditObj.posType > (int)FreehandRegionContour.PosType.FreehandRegion)
+			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)FreehandRegionContour.PosType.FreehandRegion)
 			{
 				FreehandRegionContour FreehandRegion = (FreehandRegionContour)picMain.Roi.Items[iIdx].EditObj.obj;
 				// posType 2 selects point 0. Values above the whole-region code index single
 				// points.
-				FreehandRegion.Points[picMain.Roi.Items[iIdx].EditObj.posType - 2] = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
-				picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				FreehandRegion.Points[picMain.Roi.Items[iIdx].EditObj.Index - 2] = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 			}
 		}
 
@@ -633,13 +633,13 @@ namespace Emgu.CV.UI.Overlay
 		internal static bool CheckFreehandRegionHitAndSetCursor(ImageBox picMain, int iIdx, System.Drawing.PointF p, ref bool bEditor)
 		{
 			// 判斷座標點屬於 FreehandRegion 中的那部分
-			picMain.Roi.Items[iIdx].EditObj.posType = picMain.Roi.RegionPosition(iIdx, p);
-			if (picMain.Roi.Items[iIdx].EditObj.posType == (int)FreehandRegionContour.PosType.FreehandRegion)
+			picMain.Roi.Items[iIdx].EditObj.Index = picMain.Roi.HitTestContour(iIdx, p);
+			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)FreehandRegionContour.PosType.FreehandRegion)
 			{
 				picMain.Cursor = Cursors.SizeAll;
 				bEditor = true;
 			}
-			else if (picMain.Roi.Items[iIdx].EditObj.posType > (int)FreehandRegionContour.PosType.FreehandRegion)
+			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)FreehandRegionContour.PosType.FreehandRegion)
 			{
 				picMain.Cursor = Cursors.Cross;
 				bEditor = true;
@@ -846,7 +846,7 @@ namespace Emgu.CV.UI.Overlay
 		{
 			if (picMain.Image != null)
 			{
-				if (!picMain.Roi.bRoiEditing)	// 編輯 Line Start
+				if (!picMain.Roi.isDirty)	// 編輯 Line Start
 				{
 					// 取得游標在圖片中點位置
 					System.Drawing.PointF p = picMain.ImagePosition;
@@ -858,12 +858,12 @@ namespace Emgu.CV.UI.Overlay
 					picMain.Roi.Add(line);
 					picMain.Roi.Items[picMain.Roi.Count - 1].EditObj.color = picMain.Roi.DefaultColor;
 					picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = true;
-					picMain.Roi.bRoiEditing = true;
+					picMain.Roi.isDirty = true;
 				}
 				else
 				{
 					picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = false;
-					picMain.Roi.bRoiEditing = false;
+					picMain.Roi.isDirty = false;
 				}
 			}
 		}
@@ -885,7 +885,7 @@ namespace Emgu.CV.UI.Overlay
 				// Only End follows the mouse while the line is being drawn.
 				line.End.X = p.X;
 				line.End.Y = p.Y;
-				picMain.OnContoursChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+				picMain.RaiseRoiChanged(picMain.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 				return;
 			}
 		}
@@ -896,35 +896,35 @@ namespace Emgu.CV.UI.Overlay
 		internal static void MoveLineEditPoint(ImageBox picMain, int iIdx)
 		{
 			System.Drawing.PointF p = picMain.ImagePosition;
-			System.Drawing.PointF p1 = picMain.CurXY;
+			System.Drawing.PointF p1 = picMain.panStartPosition;
 			// Start and End move a single endpoint. Line moves both. Any other posType does
 			// nothing.
-			switch (picMain.Roi.Items[iIdx].EditObj.posType)
+			switch (picMain.Roi.Items[iIdx].EditObj.Index)
 			{
 				case (int)LineContour.PosType.Start:
 					((LineContour)picMain.Roi.Items[iIdx].EditObj.obj).Start.Move(p.X - p1.X, p.Y - p1.Y);
 					p1.X = p.X;
 					p1.Y = p.Y;
-					picMain.CurXY = p1;
+					picMain.panStartPosition = p1;
 					picMain.Invalidate();
-					picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+					picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 					break;
 				case (int)LineContour.PosType.End:
 					((LineContour)picMain.Roi.Items[iIdx].EditObj.obj).End.Move(p.X - p1.X, p.Y - p1.Y);
 					p1.X = p.X;
 					p1.Y = p.Y;
-					picMain.CurXY = p1;
+					picMain.panStartPosition = p1;
 					picMain.Invalidate();
 					picMain.Invalidate();
-					picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+					picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 					break;
 				case (int)LineContour.PosType.Line:
 					picMain.Roi.Items[iIdx].Shape.Move(p.X - p1.X, p.Y - p1.Y);
 					p1.X = p.X;
 					p1.Y = p.Y;
-					picMain.CurXY = p1;
+					picMain.panStartPosition = p1;
 					picMain.Invalidate();
-					picMain.OnContoursChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+					picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
 					break;
 
 			}
@@ -936,10 +936,10 @@ namespace Emgu.CV.UI.Overlay
 		internal static bool CheckLineHitAndSetCursor(ImageBox picMain, int iIdx, System.Drawing.PointF p, ref bool bEditor)
 		{
 			// 判斷座標點屬於 Line 中的那部分
-			picMain.Roi.Items[iIdx].EditObj.posType = picMain.Roi.RegionPosition(iIdx, p);
+			picMain.Roi.Items[iIdx].EditObj.Index = picMain.Roi.HitTestContour(iIdx, p);
 			// Endpoints show Cross and the line body shows SizeAll. Any other code leaves the
 			// cursor and bEditor unchanged.
-			switch (picMain.Roi.Items[iIdx].EditObj.posType)
+			switch (picMain.Roi.Items[iIdx].EditObj.Index)
 			{
 				case (int)LineContour.PosType.Start:
 					picMain.Cursor = Cursors.Cross;

@@ -204,14 +204,14 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void StartDrawing(ImageBox imgBox)
         {
-            if ((object)imgBox.Image != null && !imgBox.Roi.IsDrawing)
+            if ((object)imgBox.Image != null && !imgBox.Roi.isDirty)
             {
                 PointF pos = imgBox.ImagePosition;
-                imgBox.Roi.TempPoint.X = pos.X;
-                imgBox.Roi.TempPoint.Y = pos.Y;
+                imgBox.Roi.pointBuffer.X = pos.X;
+                imgBox.Roi.pointBuffer.Y = pos.Y;
                 // Starts with zero size at the press point. UpdateDrawnOval grows it while the
                 // mouse moves, and FinishDrawing drops it if it is still flat.
-                OvalContour temp = new Emgu.CV.UI.Overlay.OvalContour(imgBox.Roi.TempPoint.X, imgBox.Roi.TempPoint.Y, 0, 0);
+                OvalContour temp = new Emgu.CV.UI.Overlay.OvalContour(imgBox.Roi.pointBuffer.X, imgBox.Roi.pointBuffer.Y, 0, 0);
                 // The new oval becomes the last item. FinishDrawing and the color and dirty steps
                 // below rely on that position.
                 imgBox.Roi.Add(temp);
@@ -219,47 +219,47 @@ namespace Emgu.CV.UI.Overlay
                 // The dirty flag marks this item as the one UpdateDrawnOval resizes.
                 imgBox.Roi.Items[imgBox.Roi.Count - 1].isDirty = true;
                 // Setting this flag blocks a second StartDrawing until FinishDrawing clears it.
-                imgBox.Roi.IsDrawing = true;
+                imgBox.Roi.isDirty = true;
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SyncRoiHandle(ImageBox imgBox, int i)
         {
             Emgu.CV.UI.Overlay.OvalContour obj = (Emgu.CV.UI.Overlay.OvalContour)imgBox.Roi.Items[i].EditObj.obj;
-            switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.HandleType)
+            switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.Index)
             {
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Center:
                     {
-                        imgBox.Roi.TempPoint.X = obj.Center.X;
-                        imgBox.Roi.TempPoint.Y = obj.Center.Y;
+                        imgBox.Roi.pointBuffer.X = obj.Center.X;
+                        imgBox.Roi.pointBuffer.Y = obj.Center.Y;
                         break;
                     }
 
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Left:
                     {
-                        imgBox.Roi.TempPoint.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Left).X;
-                        imgBox.Roi.TempPoint.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Left).Y;
+                        imgBox.Roi.pointBuffer.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Left).X;
+                        imgBox.Roi.pointBuffer.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Left).Y;
                         break;
                     }
 
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Right:
                     {
-                        imgBox.Roi.TempPoint.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Right).X;
-                        imgBox.Roi.TempPoint.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Right).Y;
+                        imgBox.Roi.pointBuffer.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Right).X;
+                        imgBox.Roi.pointBuffer.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Right).Y;
                         break;
                     }
 
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Top:
                     {
-                        imgBox.Roi.TempPoint.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Top).X;
-                        imgBox.Roi.TempPoint.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Top).Y;
+                        imgBox.Roi.pointBuffer.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Top).X;
+                        imgBox.Roi.pointBuffer.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Top).Y;
                         break;
                     }
 
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom:
                     {
-                        imgBox.Roi.TempPoint.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom).X;
-                        imgBox.Roi.TempPoint.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom).Y;
+                        imgBox.Roi.pointBuffer.X = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom).X;
+                        imgBox.Roi.pointBuffer.Y = obj.Point(Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom).Y;
                         break;
                     }
             }
@@ -267,7 +267,7 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void FinishDrawing(ImageBox imgBox)
         {
-            if ((object)imgBox.Image != null && imgBox.Roi.IsDrawing)
+            if ((object)imgBox.Image != null && imgBox.Roi.isDirty)
             {
                 // The dirty flag is cleared before any removal, so no later update resizes this
                 // item.
@@ -279,7 +279,7 @@ namespace Emgu.CV.UI.Overlay
                 {
                     imgBox.Roi.Items.RemoveAt(imgBox.Roi.Count - 1);
                 }
-                imgBox.Roi.IsDrawing = false;
+                imgBox.Roi.isDirty = false;
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -298,15 +298,15 @@ namespace Emgu.CV.UI.Overlay
                     {
                         OvalContour Obj = (OvalContour)imgBox.Roi.Items[i].EditObj.obj;
                         PointF pos = imgBox.ImagePosition;
-                        float dx = pos.X - imgBox.Roi.TempPoint.X;
-                        float dy = pos.Y - imgBox.Roi.TempPoint.Y;
-                        Obj.Center.X = imgBox.Roi.TempPoint.X + dx / 2;
-                        Obj.Center.Y = imgBox.Roi.TempPoint.Y + dy / 2;
+                        float dx = pos.X - imgBox.Roi.pointBuffer.X;
+                        float dy = pos.Y - imgBox.Roi.pointBuffer.Y;
+                        Obj.Center.X = imgBox.Roi.pointBuffer.X + dx / 2;
+                        Obj.Center.Y = imgBox.Roi.pointBuffer.Y + dy / 2;
                         // Abs keeps the size positive when the drag goes left or up from the
                         // anchor.
                         Obj.Width = Math.Abs(dx);
                         Obj.Height = Math.Abs(dy);
-                        imgBox.RaiseContoursChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+                        imgBox.RaiseRoiChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 }
@@ -317,14 +317,14 @@ namespace Emgu.CV.UI.Overlay
         {
             Emgu.CV.UI.Overlay.OvalContour Obj = (Emgu.CV.UI.Overlay.OvalContour)imgBox.Roi.Items[i].EditObj.obj;
             PointF pos = imgBox.ImagePosition;
-            switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.HandleType)
+            switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.Index)
             {
                 // Dragging the center moves the oval to the mouse and keeps its size.
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Center:
                     {
                         Obj.Center.X = pos.X;
                         Obj.Center.Y = pos.Y;
-                        imgBox.RaiseContoursChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+                        imgBox.RaiseRoiChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
 
@@ -334,7 +334,7 @@ namespace Emgu.CV.UI.Overlay
                         // Abs lets a Left handle dragged past the center still give a positive
                         // width.
                         Obj.Width = Math.Abs(pos.X - Obj.Center.X) * 2;
-                        imgBox.RaiseContoursChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+                        imgBox.RaiseRoiChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
 
@@ -342,7 +342,7 @@ namespace Emgu.CV.UI.Overlay
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom:
                     {
                         Obj.Height = Math.Abs(pos.Y - Obj.Center.Y) * 2;
-                        imgBox.RaiseContoursChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
+                        imgBox.RaiseRoiChanged(imgBox.Roi.Items[i], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
             }
@@ -350,8 +350,8 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool SetHandleCursor(ImageBox imgBox, int i, PointF pos, ref bool MouseEdit)
         {
-            imgBox.Roi.Items[i].EditObj.HandleType = imgBox.Roi.HitTest(i, pos);
-            switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.HandleType)
+            imgBox.Roi.Items[i].EditObj.Index = imgBox.Roi.HitTestContour(i, pos);
+            switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.Index)
             {
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Center:
                     {

@@ -65,6 +65,11 @@ namespace Emgu.CV.UI.Overlay
             /// </summary>
             public int SelectNum;
             /// <summary>
+            /// The hit code of the part under the mouse, as ViewerRoi.HitTestContour returns it;
+            /// 0 means none.
+            /// </summary>
+            public int Index;
+            /// <summary>
             /// Any positive value switches drawing to contrast colours sampled from the image.
             /// </summary>
             internal int reversibleState;
@@ -82,6 +87,7 @@ namespace Emgu.CV.UI.Overlay
                 this.Text = "";
                 this.Bitmap = null;
                 this.SelectNum = 0;
+                this.Index = 0;
                 reversibleState = 0;
             }
         }
@@ -781,7 +787,7 @@ namespace Emgu.CV.UI.Overlay
         internal void DrawItem(ImageBox imageBox, OverlayStructure os)
         {
             // Nothing is drawn unless the viewer has a Graphics to paint into.
-            if (imageBox.Graphics != null)
+            if (imageBox.currentGraphics != null)
             {
                 switch (os.Type)
                 {
@@ -864,7 +870,7 @@ namespace Emgu.CV.UI.Overlay
 
                         using (SolidBrush brush = new SolidBrush(color.Color))
                         {
-                            imageBox.Graphics.FillRectangle(brush, new RectangleF(point.X - 1, point.Y - 1, 2, 2));
+                            imageBox.currentGraphics.FillRectangle(brush, new RectangleF(point.X - 1, point.Y - 1, 2, 2));
                         }
                         break;
                     case PointContour.PointSymbolType.Cross:
@@ -902,7 +908,7 @@ namespace Emgu.CV.UI.Overlay
                     Brush brush = new SolidBrush(color.Color);
                     using (brush)
                     {
-                        imageBox.Graphics.FillRectangle(brush, new RectangleF(point.X - 1, point.Y - 1, 2, 2));
+                        imageBox.currentGraphics.FillRectangle(brush, new RectangleF(point.X - 1, point.Y - 1, 2, 2));
                     }
                     break;
                 case PointContour.PointSymbolType.Cross:
@@ -1005,7 +1011,7 @@ namespace Emgu.CV.UI.Overlay
             using (p)
             using (SolidBrush brush = new SolidBrush(color.Color))
             {
-                imageBox.Graphics.DrawLine(p, startP, endP); // 선 그리기 
+                imageBox.currentGraphics.DrawLine(p, startP, endP); // 선 그리기 
                 if (type == LineContour.LineType.DragStart || type == LineContour.LineType.DragStartEnd || type == LineContour.LineType.DragStartArrow)
                 {
                     OvalContour oval = new OvalContour(line.Start.X, line.Start.Y, r, r);
@@ -1041,14 +1047,14 @@ namespace Emgu.CV.UI.Overlay
                     points.Add(p1);
                     // Anti-aliasing is switched on only for the filled head and reset afterwards,
                     // so later overlay strokes keep crisp pixel edges.
-                    imageBox.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                    imageBox.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    imageBox.Graphics.CompositingQuality = CompositingQuality.HighQuality;
+                    imageBox.currentGraphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    imageBox.currentGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    imageBox.currentGraphics.CompositingQuality = CompositingQuality.HighQuality;
 
-                    imageBox.Graphics.FillPolygon(brush, points.ToArray());
-                    imageBox.Graphics.SmoothingMode = SmoothingMode.None;
-                    imageBox.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
-                    imageBox.Graphics.CompositingQuality = CompositingQuality.Default;
+                    imageBox.currentGraphics.FillPolygon(brush, points.ToArray());
+                    imageBox.currentGraphics.SmoothingMode = SmoothingMode.None;
+                    imageBox.currentGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                    imageBox.currentGraphics.CompositingQuality = CompositingQuality.Default;
                 }
 
                 if (type == LineContour.LineType.DragStartDoubleArrow || type == LineContour.LineType.DoubleArrow)
@@ -1071,14 +1077,14 @@ namespace Emgu.CV.UI.Overlay
                     points.Add(p2);
                     points.Add(p1);
 
-                    imageBox.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                    imageBox.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    imageBox.Graphics.CompositingQuality = CompositingQuality.HighQuality;
+                    imageBox.currentGraphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    imageBox.currentGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    imageBox.currentGraphics.CompositingQuality = CompositingQuality.HighQuality;
 
-                    imageBox.Graphics.FillPolygon(brush, points.ToArray());
-                    imageBox.Graphics.SmoothingMode = SmoothingMode.None;
-                    imageBox.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
-                    imageBox.Graphics.CompositingQuality = CompositingQuality.Default;
+                    imageBox.currentGraphics.FillPolygon(brush, points.ToArray());
+                    imageBox.currentGraphics.SmoothingMode = SmoothingMode.None;
+                    imageBox.currentGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                    imageBox.currentGraphics.CompositingQuality = CompositingQuality.Default;
                 }
             }
         }
@@ -1124,15 +1130,15 @@ namespace Emgu.CV.UI.Overlay
                 // where the head sits.
                 using (SolidBrush brush = new SolidBrush(cs[cs.Length - 1]))
                 {
-                    imageBox.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                    imageBox.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    imageBox.Graphics.CompositingQuality = CompositingQuality.HighQuality;
+                    imageBox.currentGraphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    imageBox.currentGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    imageBox.currentGraphics.CompositingQuality = CompositingQuality.HighQuality;
 
-                    imageBox.Graphics.FillPolygon(brush, points.ToArray());
+                    imageBox.currentGraphics.FillPolygon(brush, points.ToArray());
                 }
-                imageBox.Graphics.SmoothingMode = SmoothingMode.None;
-                imageBox.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
-                imageBox.Graphics.CompositingQuality = CompositingQuality.Default;
+                imageBox.currentGraphics.SmoothingMode = SmoothingMode.None;
+                imageBox.currentGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                imageBox.currentGraphics.CompositingQuality = CompositingQuality.Default;
             }
             if (type == LineContour.LineType.DragStartDoubleArrow || type == LineContour.LineType.DoubleArrow)
             {
@@ -1154,15 +1160,15 @@ namespace Emgu.CV.UI.Overlay
                 points.Add(p1);
                 using (SolidBrush brush = new SolidBrush(cs[cs.Length - 1]))
                 {
-                    imageBox.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                    imageBox.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    imageBox.Graphics.CompositingQuality = CompositingQuality.HighQuality;
+                    imageBox.currentGraphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    imageBox.currentGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    imageBox.currentGraphics.CompositingQuality = CompositingQuality.HighQuality;
 
-                    imageBox.Graphics.FillPolygon(brush, points.ToArray());
+                    imageBox.currentGraphics.FillPolygon(brush, points.ToArray());
                 }
-                imageBox.Graphics.SmoothingMode = SmoothingMode.None;
-                imageBox.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
-                imageBox.Graphics.CompositingQuality = CompositingQuality.Default;
+                imageBox.currentGraphics.SmoothingMode = SmoothingMode.None;
+                imageBox.currentGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                imageBox.currentGraphics.CompositingQuality = CompositingQuality.Default;
             }
             // The last sampled colour is returned so that callers can match other marks to the
             // line end.
@@ -1216,11 +1222,11 @@ namespace Emgu.CV.UI.Overlay
                     if (points.Length == 1)
                     {
                         // A single point still gets a small ring, so it stays visible.
-                        imageBox.Graphics.DrawEllipse(p, new RectangleF(points[0].X - 1, points[0].Y - 1, 2, 2));
+                        imageBox.currentGraphics.DrawEllipse(p, new RectangleF(points[0].X - 1, points[0].Y - 1, 2, 2));
                     }
                     if (points.Length == 2)
                     {
-                        imageBox.Graphics.DrawLine(p, points[0], points[1]);
+                        imageBox.currentGraphics.DrawLine(p, points[0], points[1]);
                     }
                     if (points.Length > 2)
                     {
@@ -1229,22 +1235,22 @@ namespace Emgu.CV.UI.Overlay
                             case DrawingMode.DrawValue:
                                 for (int i = 1; i < points.Length; i++)
                                 {
-                                    imageBox.Graphics.DrawLine(p, points[i - 1], points[i]); // 선 그리기
+                                    imageBox.currentGraphics.DrawLine(p, points[i - 1], points[i]); // 선 그리기
                                 }
                                 break;
                             case DrawingMode.PaintValue:
                                 for (int i = 1; i < points.Length; i++)
                                 {
-                                    imageBox.Graphics.DrawLine(p, points[i - 1], points[i]); // 선 그리기
+                                    imageBox.currentGraphics.DrawLine(p, points[i - 1], points[i]); // 선 그리기
                                 }
                                 break;
                             case DrawingMode.ClosedDraw:
-                                imageBox.Graphics.DrawPolygon(p, points); // 닫힌 선 그리기
+                                imageBox.currentGraphics.DrawPolygon(p, points); // 닫힌 선 그리기
                                 break;
                             case DrawingMode.ClosedPaint:
                                 using (SolidBrush brush = new SolidBrush(os.color.Color))
                                 {
-                                    imageBox.Graphics.FillPolygon(brush, points); // 닫힌 선  내부 색칠
+                                    imageBox.currentGraphics.FillPolygon(brush, points); // 닫힌 선  내부 색칠
                                 }
                                 break;
                             default:
@@ -1350,7 +1356,7 @@ namespace Emgu.CV.UI.Overlay
                         rect.Y = (int)(points[os.SelectNum - 1].Y - R / 2);
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.Graphics.FillEllipse(brush, rect);
+                            imageBox.currentGraphics.FillEllipse(brush, rect);
                         }
                     }
                 }
@@ -1395,7 +1401,7 @@ namespace Emgu.CV.UI.Overlay
                 p2.Width = (float)(1 / imageBox.ZoomScale);
                 using (p2)
                 {
-                    imageBox.Graphics.DrawLine(p2, p[0], p[1]);
+                    imageBox.currentGraphics.DrawLine(p2, p[0], p[1]);
                 }
             }
             else if (num == 3)
@@ -1417,7 +1423,7 @@ namespace Emgu.CV.UI.Overlay
                     arc.Radius = arcGetCenter.R;
                     arc.StartAngle = anglePS;
 
-                    if (arcGetCenter.Arc_Dir == Arc_DIR.CCW)
+                    if (arcGetCenter.Arc_Dir == Arc_Dir.顺时针)
                     {
                         if (anglePE > anglePS)
                         {
@@ -1450,7 +1456,7 @@ namespace Emgu.CV.UI.Overlay
 
                     using (p4)
                     {
-                        imageBox.Graphics.DrawArc(p4, (float)(arc.Center.X - arc.Radius), (float)(arc.Center.Y - arc.Radius),
+                        imageBox.currentGraphics.DrawArc(p4, (float)(arc.Center.X - arc.Radius), (float)(arc.Center.Y - arc.Radius),
                             (float)(arc.Radius * 2), (float)(arc.Radius * 2), (float)arc.StartAngle, (float)arc.SweepAngle);
                     }
                 }
@@ -1464,7 +1470,7 @@ namespace Emgu.CV.UI.Overlay
                         p5.Width = (float)(1 / imageBox.ZoomScale);
                         using (p5)
                         {
-                            imageBox.Graphics.DrawCurve(p5, p);
+                            imageBox.currentGraphics.DrawCurve(p5, p);
                         }
                         break;
                     case DrawingMode.ClosedDraw:
@@ -1472,14 +1478,14 @@ namespace Emgu.CV.UI.Overlay
                         p7.Width = (float)(1 / imageBox.ZoomScale);
                         using (p7)
                         {
-                            imageBox.Graphics.DrawClosedCurve(p7, p);
+                            imageBox.currentGraphics.DrawClosedCurve(p7, p);
                         }
                         break;
                     case DrawingMode.PaintValue:
                     case DrawingMode.ClosedPaint:
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.Graphics.FillClosedCurve(brush, p);
+                            imageBox.currentGraphics.FillClosedCurve(brush, p);
                         }
                         break;
                     default:
@@ -1506,7 +1512,7 @@ namespace Emgu.CV.UI.Overlay
                                 rect.Height = (int)(R * 2);
                                 rect.X = (int)(p[i].X - R);
                                 rect.Y = (int)(p[i].Y - R);
-                                imageBox.Graphics.DrawEllipse(pen, rect);
+                                imageBox.currentGraphics.DrawEllipse(pen, rect);
                             }
                         }
                     }
@@ -1522,7 +1528,7 @@ namespace Emgu.CV.UI.Overlay
                         rect.Y = (int)(p[os.SelectNum - 1].Y - R);
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.Graphics.FillEllipse(brush, rect);
+                            imageBox.currentGraphics.FillEllipse(brush, rect);
                         }
                     }
                 }
@@ -1548,7 +1554,7 @@ namespace Emgu.CV.UI.Overlay
                     p.Width = (float)(1 / imageBox.ZoomScale);
                     using (p)
                     {
-                        imageBox.Graphics.DrawLine(p, points[0], points[1]);
+                        imageBox.currentGraphics.DrawLine(p, points[0], points[1]);
                     }
                 }
                 else if (num > 2)
@@ -1560,14 +1566,14 @@ namespace Emgu.CV.UI.Overlay
                             px.Width = (float)(1 / imageBox.ZoomScale);
                             using (px)
                             {
-                                imageBox.Graphics.DrawPolygon(px, points);
+                                imageBox.currentGraphics.DrawPolygon(px, points);
                             }
                             break;
                         case DrawingMode.PaintValue:
                             SolidBrush ps = new SolidBrush(os.color.Color);
                             using (ps)
                             {
-                                imageBox.Graphics.FillPolygon(ps, points);
+                                imageBox.currentGraphics.FillPolygon(ps, points);
                             }
                             break;
                         default:
@@ -1577,7 +1583,7 @@ namespace Emgu.CV.UI.Overlay
                             {
                                 for (int j = 1; j < points.Length; j++)
                                 {
-                                    imageBox.Graphics.DrawLine(py, points[j - 1], points[j]); // 선 그리기
+                                    imageBox.currentGraphics.DrawLine(py, points[j - 1], points[j]); // 선 그리기
                                 }
                             }
                             break;
@@ -1598,7 +1604,7 @@ namespace Emgu.CV.UI.Overlay
                         {
                             using (SolidBrush brush = new SolidBrush(os.color.Color))
                             {
-                                imageBox.Graphics.FillEllipse(brush, rect);
+                                imageBox.currentGraphics.FillEllipse(brush, rect);
                             }
                         }
                         else
@@ -1607,7 +1613,7 @@ namespace Emgu.CV.UI.Overlay
                             p.Width = (float)(1 / imageBox.ZoomScale);
                             using (p)
                             {
-                                imageBox.Graphics.DrawEllipse(p, rect);
+                                imageBox.currentGraphics.DrawEllipse(p, rect);
                             }
                         }
                     }
@@ -1639,7 +1645,7 @@ namespace Emgu.CV.UI.Overlay
                         p.Width = (float)(1 / imageBox.ZoomScale);
                         using (p)
                         {
-                            imageBox.Graphics.DrawRectangle(p, rect.Left, rect.Top, rect.Width, rect.Height);
+                            imageBox.currentGraphics.DrawRectangle(p, rect.Left, rect.Top, rect.Width, rect.Height);
 
                             if (os.IsReversibleColor == true)
                             {
@@ -1648,16 +1654,16 @@ namespace Emgu.CV.UI.Overlay
                                 rect1.Height = (int)R * 2;
                                 rect1.X = (int)(rect.Left - R);
                                 rect1.Y = (int)(rect.Top - R);
-                                imageBox.Graphics.DrawEllipse(p, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p, rect1);
                                 rect1.X = (int)(rect.Left + rect.Width - R);
                                 rect1.Y = (int)(rect.Top - R);
-                                imageBox.Graphics.DrawEllipse(p, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p, rect1);
                                 rect1.X = (int)(rect.Left + rect.Width - R);
                                 rect1.Y = (int)(rect.Top + rect.Height - R);
-                                imageBox.Graphics.DrawEllipse(p, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p, rect1);
                                 rect1.X = (int)(rect.Left - R);
                                 rect1.Y = (int)(rect.Top + rect.Height - R);
-                                imageBox.Graphics.DrawEllipse(p, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p, rect1);
                             }
                         }
                         if (os.IsReversibleColor == true)
@@ -1666,7 +1672,7 @@ namespace Emgu.CV.UI.Overlay
                     case DrawingMode.PaintValue:
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.Graphics.FillRectangle(brush, rect);
+                            imageBox.currentGraphics.FillRectangle(brush, rect);
                         }
                         break;
                     default:
@@ -1723,7 +1729,7 @@ namespace Emgu.CV.UI.Overlay
                                 pointF[idx].X = Plist[idx].X;
                                 pointF[idx].Y = Plist[idx].Y;
                             }
-                            imageBox.Graphics.DrawPolygon(p1, pointF);
+                            imageBox.currentGraphics.DrawPolygon(p1, pointF);
 
                             if (os.IsReversibleColor == true)
                             {
@@ -1736,22 +1742,22 @@ namespace Emgu.CV.UI.Overlay
                                 {
                                     rect1.X = (int)(Plist[i].X - R);
                                     rect1.Y = (int)(Plist[i].Y - R);
-                                    imageBox.Graphics.DrawEllipse(p1, rect1);
+                                    imageBox.currentGraphics.DrawEllipse(p1, rect1);
                                     
                                 }
 
-                                imageBox.Graphics.DrawLine(p1, Plist[4], Plist[5]);
-                                imageBox.Graphics.DrawLine(p1, Plist[6], Plist[7]);
+                                imageBox.currentGraphics.DrawLine(p1, Plist[4], Plist[5]);
+                                imageBox.currentGraphics.DrawLine(p1, Plist[6], Plist[7]);
                                 
                                 rect1.X = (int)(Plist[4].X - R);
                                 rect1.Y = (int)(Plist[4].Y - R);
-                                imageBox.Graphics.DrawEllipse(p1, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p1, rect1);
                                 rect1.X = (int)(Plist[6].X - R);
                                 rect1.Y = (int)(Plist[6].Y - R);
-                                imageBox.Graphics.DrawEllipse(p1, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p1, rect1);
                                 rect1.X = (int)(Plist[7].X - R);
                                 rect1.Y = (int)(Plist[7].Y - R);
-                                imageBox.Graphics.DrawEllipse(p1, rect1);
+                                imageBox.currentGraphics.DrawEllipse(p1, rect1);
                             }
                         }
                         if (os.IsReversibleColor == true)
@@ -1773,7 +1779,7 @@ namespace Emgu.CV.UI.Overlay
                                 center.X = Plist[5].X;
                                 center.Y = Plist[5].Y;
                                 points.Add(center);
-                                imageBox.Graphics.FillPolygon(brush, points.ToArray());
+                                imageBox.currentGraphics.FillPolygon(brush, points.ToArray());
                             }
                         }
                         
@@ -1781,7 +1787,7 @@ namespace Emgu.CV.UI.Overlay
                     case DrawingMode.PaintValue:
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.Graphics.FillPolygon(brush, Plist.ToArray());
+                            imageBox.currentGraphics.FillPolygon(brush, Plist.ToArray());
                         }
                         break;
                     default:
@@ -1820,7 +1826,7 @@ namespace Emgu.CV.UI.Overlay
                             p.Width = (float)(1 / imageBox.ZoomScale);
                             using (p)
                             {
-                                imageBox.Graphics.DrawArc(p, arc.Center.X - arc.Radius, arc.Center.Y - arc.Radius,
+                                imageBox.currentGraphics.DrawArc(p, arc.Center.X - arc.Radius, arc.Center.Y - arc.Radius,
                                     arc.Radius * 2, arc.Radius * 2, arc.StartAngle, arc.SweepAngle);
 
                                 if (os.IsReversibleColor == true)
@@ -1832,10 +1838,10 @@ namespace Emgu.CV.UI.Overlay
                                     // end angle, which is start plus sweep.
                                     rect.X = (int)(arc.Center.X + arc.Radius * Math.Cos(arc.StartAngle / 57.29577951308232) - R);
                                     rect.Y = (int)(arc.Center.Y + arc.Radius * Math.Sin(arc.StartAngle / 57.29577951308232) - R);
-                                    imageBox.Graphics.DrawEllipse(p, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p, rect);
                                     rect.X = (int)(arc.Center.X + arc.Radius * Math.Cos((arc.StartAngle + arc.SweepAngle) / 57.29577951308232) - R);
                                     rect.Y = (int)(arc.Center.Y + arc.Radius * Math.Sin((arc.StartAngle + arc.SweepAngle) / 57.29577951308232) - R);
-                                    imageBox.Graphics.DrawEllipse(p, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p, rect);
                                 }
                             }
                             if (os.IsReversibleColor == true)
@@ -1844,7 +1850,7 @@ namespace Emgu.CV.UI.Overlay
                         case DrawingMode.PaintValue:
                             using (SolidBrush brush = new SolidBrush(os.color.Color))
                             {
-                                imageBox.Graphics.FillPie(brush, arc.Center.X - arc.Radius, arc.Center.Y - arc.Radius,
+                                imageBox.currentGraphics.FillPie(brush, arc.Center.X - arc.Radius, arc.Center.Y - arc.Radius,
                                     arc.Radius * 2, arc.Radius * 2, arc.StartAngle, arc.SweepAngle);
                             }
                             break;
@@ -1909,7 +1915,7 @@ namespace Emgu.CV.UI.Overlay
                             check = true;
                             ap.StartAngle = (float)(Main.Angle(ap.Center, arcc.StartPoint) * 57.29577951308232);
                             angle = ap.CenterAngle;
-                            if (ap.Arc_Dir == Arc_DIR.CCW)
+                            if (ap.Arc_Dir == Arc_Dir.顺时针)
                             {
                                 // The step splits the sweep into Int(angle) equal pieces, so it
                                 // lands exactly on the end angle. For example, angle 90.5 gives
@@ -1956,7 +1962,7 @@ namespace Emgu.CV.UI.Overlay
                         {
                             float startAngle = (float)(Main.Angle(arcc.MidPoint, arcc.StartPoint) * 57.29577951308232);
                             float endAngle = (float)(Main.Angle(arcc.MidPoint, arcc.EndPoint) * 57.29577951308232);
-                            if (arcc.ArcDir == Arc_DIR.CCW)
+                            if (arcc.ArcDir == Arc_Dir.顺时针)
                             {
                                 if (endAngle >= startAngle)
                                 {
@@ -2050,15 +2056,15 @@ namespace Emgu.CV.UI.Overlay
                             {
                                 if (pf.Count == 1)
                                 {
-                                    imageBox.Graphics.DrawRectangle(p, new Rectangle((int)pf[0].X, (int)pf[0].Y, 1, 1));
+                                    imageBox.currentGraphics.DrawRectangle(p, new Rectangle((int)pf[0].X, (int)pf[0].Y, 1, 1));
                                 }
                                 else if (pf.Count == 2)
                                 {
-                                    imageBox.Graphics.DrawLine(p, pf[0], pf[1]);
+                                    imageBox.currentGraphics.DrawLine(p, pf[0], pf[1]);
                                 }
                                 else if (pf.Count > 2)
                                 {
-                                    imageBox.Graphics.DrawCurve(p, pf.ToArray());
+                                    imageBox.currentGraphics.DrawCurve(p, pf.ToArray());
                                 }
                             }
                             break;
@@ -2067,7 +2073,7 @@ namespace Emgu.CV.UI.Overlay
                             {
                                 using (Pen p1 = new Pen(os.color.Color))
                                 {
-                                    imageBox.Graphics.DrawRectangle(p1, new Rectangle((int)pf[0].X, (int)pf[0].Y, 1, 1));
+                                    imageBox.currentGraphics.DrawRectangle(p1, new Rectangle((int)pf[0].X, (int)pf[0].Y, 1, 1));
                                 }
                             }
                             else if (pf.Count == 2)
@@ -2076,14 +2082,14 @@ namespace Emgu.CV.UI.Overlay
                                 p1.Width = (float)(1 / imageBox.ZoomScale);
                                 using (p1)
                                 {
-                                    imageBox.Graphics.DrawLine(p1, pf[0], pf[1]);
+                                    imageBox.currentGraphics.DrawLine(p1, pf[0], pf[1]);
                                 }
                             }
                             else if (pf.Count > 2)
                             {
                                 using (SolidBrush brush = new SolidBrush(os.color.Color))
                                 {
-                                    imageBox.Graphics.FillClosedCurve(brush, pf.ToArray());
+                                    imageBox.currentGraphics.FillClosedCurve(brush, pf.ToArray());
                                 }
                             }
                             break;
@@ -2105,13 +2111,13 @@ namespace Emgu.CV.UI.Overlay
                                     rect.Height = (int)(R * 2);
                                     rect.X = (int)(arcc.StartPoint.X - R);
                                     rect.Y = (int)(arcc.StartPoint.Y - R);
-                                    imageBox.Graphics.DrawEllipse(p4, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p4, rect);
                                     rect.X = (int)(arcc.MidPoint.X - R);
                                     rect.Y = (int)(arcc.MidPoint.Y - R);
-                                    imageBox.Graphics.DrawEllipse(p4, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p4, rect);
                                     rect.X = (int)(arcc.EndPoint.X - R);
                                     rect.Y = (int)(arcc.EndPoint.Y - R);
-                                    imageBox.Graphics.DrawEllipse(p4, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p4, rect);
                                 }
                                 PointContour p = new PointContour()
                                 {
@@ -2132,10 +2138,10 @@ namespace Emgu.CV.UI.Overlay
                                     rect.Height = (int)(R * 2);
                                     rect.X = (int)(arcc.StartPoint.X - R);
                                     rect.Y = (int)(arcc.StartPoint.Y - R);
-                                    imageBox.Graphics.DrawEllipse(p4, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p4, rect);
                                     rect.X = (int)(arcc.EndPoint.X - R);
                                     rect.Y = (int)(arcc.EndPoint.Y - R);
-                                    imageBox.Graphics.DrawEllipse(p4, rect);
+                                    imageBox.currentGraphics.DrawEllipse(p4, rect);
                                 }
                                 DrawContrastPoint(imageBox, arcc.MidPoint);
                             }
@@ -2188,7 +2194,7 @@ namespace Emgu.CV.UI.Overlay
                         p.Width = (float)(1 / imageBox.ZoomScale);
                         using (p)
                         {
-                            imageBox.Graphics.DrawEllipse(p, new RectangleF(oval.Left, oval.Top, oval.Width, oval.Height));
+                            imageBox.currentGraphics.DrawEllipse(p, new RectangleF(oval.Left, oval.Top, oval.Width, oval.Height));
 
                             if (os.IsReversibleColor == true)
                             {
@@ -2197,16 +2203,16 @@ namespace Emgu.CV.UI.Overlay
                                 rect.Height = 8;
                                 rect.X = (int)(oval.Point(OvalContour.PosType.Left).X - R);
                                 rect.Y = (int)(oval.Point(OvalContour.PosType.Left).Y - R);
-                                imageBox.Graphics.DrawEllipse(p, rect);
+                                imageBox.currentGraphics.DrawEllipse(p, rect);
                                 rect.X = (int)(oval.Point(OvalContour.PosType.Right).X - R);
                                 rect.Y = (int)(oval.Point(OvalContour.PosType.Right).Y - R);
-                                imageBox.Graphics.DrawEllipse(p, rect);
+                                imageBox.currentGraphics.DrawEllipse(p, rect);
                                 rect.X = (int)(oval.Point(OvalContour.PosType.Top).X - R);
                                 rect.Y = (int)(oval.Point(OvalContour.PosType.Top).Y - R);
-                                imageBox.Graphics.DrawEllipse(p, rect);
+                                imageBox.currentGraphics.DrawEllipse(p, rect);
                                 rect.X = (int)(oval.Point(OvalContour.PosType.Bottom).X - R);
                                 rect.Y = (int)(oval.Point(OvalContour.PosType.Bottom).Y - R);
-                                imageBox.Graphics.DrawEllipse(p, rect);
+                                imageBox.currentGraphics.DrawEllipse(p, rect);
                             }
                         }
                         if (os.IsReversibleColor == true)
@@ -2215,7 +2221,7 @@ namespace Emgu.CV.UI.Overlay
                     case DrawingMode.PaintValue:
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.Graphics.FillEllipse(brush, new RectangleF(oval.Left, oval.Top, oval.Width, oval.Height));
+                            imageBox.currentGraphics.FillEllipse(brush, new RectangleF(oval.Left, oval.Top, oval.Width, oval.Height));
                         }
                         break;
                     default:
@@ -2230,7 +2236,7 @@ namespace Emgu.CV.UI.Overlay
             p.Width = (float)(1 / imageBox.ZoomScale);
             using (p)
             {
-                imageBox.Graphics.DrawEllipse(p, new RectangleF(oval.Left, oval.Top, oval.Width, oval.Height));
+                imageBox.currentGraphics.DrawEllipse(p, new RectangleF(oval.Left, oval.Top, oval.Width, oval.Height));
             }
         }
 
@@ -2283,11 +2289,11 @@ namespace Emgu.CV.UI.Overlay
                                 rayLine.End.Y = (float)(a.Center.Y + a.OuterRadius * Math.Sin(angle / 57.29577951308232));
                                 DrawLineContrast(imageBox, rayLine);
                             }
-                            imageBox.Graphics.DrawArc(p,
+                            imageBox.currentGraphics.DrawArc(p,
                                 a.Center.X - a.InnerRadius, a.Center.Y - a.InnerRadius, a.InnerRadius * 2, a.InnerRadius * 2,
                                 a.StartAngle, AngleEnd);
 
-                            imageBox.Graphics.DrawArc(p,
+                            imageBox.currentGraphics.DrawArc(p,
                                a.Center.X - a.OuterRadius, a.Center.Y - a.OuterRadius, a.OuterRadius * 2, a.OuterRadius * 2,
                                a.StartAngle, AngleEnd);
 
@@ -2318,7 +2324,7 @@ namespace Emgu.CV.UI.Overlay
                         case DrawingMode.PaintValue:
                             using (SolidBrush brush = new SolidBrush(os.color.Color))
                             {
-                                imageBox.Graphics.FillPie(brush,
+                                imageBox.currentGraphics.FillPie(brush,
                                     a.Center.X - a.OuterRadius, a.Center.Y - a.OuterRadius, a.OuterRadius * 2, a.OuterRadius * 2,
                                     a.StartAngle, AngleEnd);
                             }
@@ -2394,7 +2400,7 @@ namespace Emgu.CV.UI.Overlay
                     // alignment, so it covers what DrawString puts around p.
                     if (os.options.BackgroundColor != Rgb32Value.TransparentColor)
                     {
-                        SizeF ss = imageBox.Graphics.MeasureString(os.Text, font);
+                        SizeF ss = imageBox.currentGraphics.MeasureString(os.Text, font);
                         RectangleF rect = new RectangleF();
                         switch (os.options.HorizontalAlignment)
                         {
@@ -2442,10 +2448,10 @@ namespace Emgu.CV.UI.Overlay
                                 break;
                         }
                         SolidBrush brush1 = new SolidBrush(os.options.BackgroundColor.Color);
-                        imageBox.Graphics.FillRectangle(brush1, rect);
+                        imageBox.currentGraphics.FillRectangle(brush1, rect);
                         brush1.Dispose();
                     }
-                    imageBox.Graphics.DrawString(os.Text, font, brush, p, strFormat);
+                    imageBox.currentGraphics.DrawString(os.Text, font, brush, p, strFormat);
                 }
                 else
                 {
@@ -2453,15 +2459,15 @@ namespace Emgu.CV.UI.Overlay
                     p.Y = pos.Y;
                     // The Graphics is moved to the origin and rotated, so the text and its box are
                     // laid out around (0,0) in rotated space.
-                    imageBox.Graphics.TranslateTransform(p.X, p.Y);
-                    imageBox.Graphics.RotateTransform(os.options.Angle);
+                    imageBox.currentGraphics.TranslateTransform(p.X, p.Y);
+                    imageBox.currentGraphics.RotateTransform(os.options.Angle);
 
                     // After the transform, the origin in local coordinates is (0,0).
                     p.X = 0;
                     p.Y = 0;
                     if (os.options.BackgroundColor != Rgb32Value.TransparentColor)
                     {
-                        SizeF ss = imageBox.Graphics.MeasureString(os.Text, font);
+                        SizeF ss = imageBox.currentGraphics.MeasureString(os.Text, font);
                         RectangleF rect = new RectangleF();
                         switch (os.options.HorizontalAlignment)
                         {
@@ -2509,10 +2515,10 @@ namespace Emgu.CV.UI.Overlay
                                 break;
                         }
                         SolidBrush brush1 = new SolidBrush(os.options.BackgroundColor.Color);
-                        imageBox.Graphics.FillRectangle(brush1, rect);
+                        imageBox.currentGraphics.FillRectangle(brush1, rect);
                         brush1.Dispose();
                     }
-                    imageBox.Graphics.DrawString(os.Text, font, brush, p, strFormat);
+                    imageBox.currentGraphics.DrawString(os.Text, font, brush, p, strFormat);
                 }
             }
         }
@@ -2536,11 +2542,11 @@ namespace Emgu.CV.UI.Overlay
             // own size.
             if (rect.Width == 0)
             {
-                imageBox.Graphics.DrawImage(os.Bitmap, rect.Location);
+                imageBox.currentGraphics.DrawImage(os.Bitmap, rect.Location);
             }
             else
             {
-                imageBox.Graphics.DrawImage(os.Bitmap, rect.X, rect.Y, rect.Width, rect.Height);
+                imageBox.currentGraphics.DrawImage(os.Bitmap, rect.X, rect.Y, rect.Width, rect.Height);
             }
         }
 
@@ -2583,7 +2589,7 @@ namespace Emgu.CV.UI.Overlay
                 float y1 = line.Start.Y + x * dy - d1 / 2;
                 using (SolidBrush brush = new SolidBrush(cs[(int)(i / d)]))
                 {
-                    imageBox.Graphics.FillRectangle(brush, new RectangleF(x1, y1, d1, d1));
+                    imageBox.currentGraphics.FillRectangle(brush, new RectangleF(x1, y1, d1, d1));
                 }
             }
         }
@@ -2621,7 +2627,7 @@ namespace Emgu.CV.UI.Overlay
                 // methods must keep the same formula.
                 using (SolidBrush brush = new SolidBrush(cs[(int)(r / dAngle)]))
                 {
-                    imageBox.Graphics.FillRectangle(brush, new RectangleF(x1, y1, i, i));
+                    imageBox.currentGraphics.FillRectangle(brush, new RectangleF(x1, y1, i, i));
                 }
             }
         }
@@ -2655,7 +2661,7 @@ namespace Emgu.CV.UI.Overlay
                 // from StartAngle onward.
                 using (SolidBrush brush = new SolidBrush(cs[(int)((r - arc.StartAngle) / dAngle)]))
                 {
-                    imageBox.Graphics.FillRectangle(brush, new RectangleF(x1, y1, i, i));
+                    imageBox.currentGraphics.FillRectangle(brush, new RectangleF(x1, y1, i, i));
                 }
             }
         }
@@ -2691,7 +2697,7 @@ namespace Emgu.CV.UI.Overlay
                 // same ArcInfo.
                 using (SolidBrush brush = new SolidBrush(cs[(int)((r - ai.startAng) / dAngle)]))
                 {
-                    imageBox.Graphics.FillRectangle(brush, new RectangleF(x1, y1, i, i));
+                    imageBox.currentGraphics.FillRectangle(brush, new RectangleF(x1, y1, i, i));
                 }
             }
         }

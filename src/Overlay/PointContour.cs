@@ -175,13 +175,13 @@ namespace Emgu.CV.UI.Overlay
         internal static void DragPoint(ImageBox c, int i)
         {
             PointF point = c.ImagePosition;
-            PointF ptMove = c.prevImagePosition;
+            PointF ptMove = c.panStartPosition;
             c.Roi.Items[i].Shape.Move(point.X - ptMove.X, point.Y - ptMove.Y);
             ptMove.X = point.X;
             ptMove.Y = point.Y;
-            c.prevImagePosition = ptMove;
+            c.panStartPosition = ptMove;
             c.Invalidate();
-            c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+            c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
         }
 
         /// <summary>
@@ -191,8 +191,8 @@ namespace Emgu.CV.UI.Overlay
         internal static bool HitTestPoint(ImageBox c, int i, PointF point, ref bool bl)
         {
             c
-              .Roi.Items[i].EditObj.PosIndex = c
-                                 .Roi.getMouseDownPos(i, 
+              .Roi.Items[i].EditObj.Index = c
+                                 .Roi.HitTestContour(i, 
                                                        point);
             if (c.Roi.Items[i].IsEditable())
             {

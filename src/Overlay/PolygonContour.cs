@@ -123,7 +123,7 @@ namespace Emgu.CV.UI.Overlay
                 PointF point = c.ImagePosition;
                 PointContour _pc;
 
-                if (c.Roi.isDrawing)
+                if (c.Roi.isDirty)
                 {
                     _pc = new PointContour(point.X, point.Y, PointContour.PointSymbolType.Cross);
                     (c.Roi.Items[(c.Roi.Count - 1)].EditObj.obj as PolygonContour).Points.Add(_pc);
@@ -135,7 +135,7 @@ namespace Emgu.CV.UI.Overlay
                     c.Roi.Items[c.Roi.Count - 1].EditObj.color = c.Roi.DefaultColor;
                     c.Roi.Items[c.Roi.Count - 1].EditObj.Mode = Overlay.DrawingMode.DrawValue;
                     c.Roi.Items[c.Roi.Count - 1].isDirty = true;
-                    c.Roi.isDrawing = true;
+                    c.Roi.isDirty = true;
                 }
             }
         }
@@ -158,7 +158,7 @@ namespace Emgu.CV.UI.Overlay
                     PolygonContour _pl = c.Roi.Items[i].EditObj.obj as PolygonContour;
                     _pl.Points[_pl.Points.Count - 1].X = point.X;
                     _pl.Points[_pl.Points.Count - 1].Y = point.Y;
-                    c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
                     break;
                 }
             }
@@ -172,15 +172,15 @@ namespace Emgu.CV.UI.Overlay
         {
             PointF point = c.ImagePosition;
             PointContour _endPt = new PointContour(point.X, point.Y, PointContour.PointSymbolType.Cross);
-            if (c.Roi.Items[i].EditObj.PosIndex == (int)PosType.Polygon)
+            if (c.Roi.Items[i].EditObj.Index == (int)PosType.Polygon)
             {
                 c.Roi.Items[i].Shape.MoveTo(_endPt.X, _endPt.Y);
-                c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
             }
-            else if (c.Roi.Items[i].EditObj.PosIndex > (int)PosType.Polygon)
+            else if (c.Roi.Items[i].EditObj.Index > (int)PosType.Polygon)
             {
-                (c.Roi.Items[i].EditObj.obj as PolygonContour).Points[c.Roi.Items[i].EditObj.PosIndex - 2] = _endPt;
-                c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                (c.Roi.Items[i].EditObj.obj as PolygonContour).Points[c.Roi.Items[i].EditObj.Index - 2] = _endPt;
+                c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
             }
         }
 
@@ -190,14 +190,14 @@ namespace Emgu.CV.UI.Overlay
         /// </summary>
         internal static bool HitTestPolygon(ImageBox c, int i, PointF point, ref bool bl)
         {
-            c.Roi.Items[i].EditObj.PosIndex = c.Roi.getMouseDownPos(i, point);
+            c.Roi.Items[i].EditObj.Index = c.Roi.HitTestContour(i, point);
 
-            if (c.Roi.Items[i].EditObj.PosIndex == (int)PosType.Polygon)
+            if (c.Roi.Items[i].EditObj.Index == (int)PosType.Polygon)
             {
                 c.Cursor = Cursors.SizeAll;
                 bl = true;
             }
-            else if (c.Roi.Items[i].EditObj.PosIndex > (int)PosType.Polygon)
+            else if (c.Roi.Items[i].EditObj.Index > (int)PosType.Polygon)
             {
                 c.Cursor = Cursors.Cross;
                 bl = true;

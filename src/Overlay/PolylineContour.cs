@@ -113,7 +113,7 @@ namespace Emgu.CV.UI.Overlay
                 PointF point = c.ImagePosition;
                 PointContour _pc;
 
-                if (c.Roi.isDrawing)
+                if (c.Roi.isDirty)
                 {
                     _pc = new PointContour(point.X, point.Y, PointContour.PointSymbolType.Cross);
                     (c.Roi.Items[(c.Roi.Count - 1)].EditObj.obj as PolylineContour).Points.Add(_pc);
@@ -124,7 +124,7 @@ namespace Emgu.CV.UI.Overlay
                     c.Roi.Add(_pl);
                     c.Roi.Items[c.Roi.Count - 1].EditObj.color = c.Roi.DefaultColor;
                     c.Roi.Items[c.Roi.Count - 1].isDirty = true;
-                    c.Roi.isDrawing = true;
+                    c.Roi.isDirty = true;
                 }
             }
         }
@@ -142,7 +142,7 @@ namespace Emgu.CV.UI.Overlay
                     PolylineContour _pl = c.Roi.Items[i].EditObj.obj as PolylineContour;
                     _pl.Points[_pl.Points.Count - 1].X = point.X;
                     _pl.Points[_pl.Points.Count - 1].Y = point.Y;
-                    c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
                     break;
                 }
             }
@@ -157,15 +157,15 @@ namespace Emgu.CV.UI.Overlay
             PointF point = c.ImagePosition;
             PointContour _endPt = new PointContour(point.X, point.Y, PointContour.PointSymbolType.Cross);
 
-            if (c.Roi.Items[i].EditObj.PosIndex == (int)PosType.Polyline)
+            if (c.Roi.Items[i].EditObj.Index == (int)PosType.Polyline)
             {
                 c.Roi.Items[i].Shape.MoveTo(_endPt.X, _endPt.Y);
-                c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
             }
-            else if (c.Roi.Items[i].EditObj.PosIndex > (int)PosType.Polyline)
+            else if (c.Roi.Items[i].EditObj.Index > (int)PosType.Polyline)
             {
-                (c.Roi.Items[i].EditObj.obj as PolylineContour).Points[c.Roi.Items[i].EditObj.PosIndex - 2] = _endPt;
-                c.OnContoursChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
+                (c.Roi.Items[i].EditObj.obj as PolylineContour).Points[c.Roi.Items[i].EditObj.Index - 2] = _endPt;
+                c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
             }
         }
 
@@ -174,13 +174,13 @@ namespace Emgu.CV.UI.Overlay
         /// </summary>
         internal static bool HitTestPolyline(ImageBox c, int i, PointF point, ref bool bl)
         {
-            c.Roi.Items[i].EditObj.PosIndex = c.Roi.getMouseDownPos(i, point);
-            if (c.Roi.Items[i].EditObj.PosIndex == (int)PosType.Polyline)
+            c.Roi.Items[i].EditObj.Index = c.Roi.HitTestContour(i, point);
+            if (c.Roi.Items[i].EditObj.Index == (int)PosType.Polyline)
             {
                 c.Cursor = Cursors.SizeAll;
                 bl = true;
             }
-            else if (c.Roi.Items[i].EditObj.PosIndex > (int)PosType.Polyline)
+            else if (c.Roi.Items[i].EditObj.Index > (int)PosType.Polyline)
             {
                 c.Cursor = Cursors.Cross;
                 bl = true;

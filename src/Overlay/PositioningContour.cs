@@ -178,12 +178,12 @@ namespace Emgu.CV.UI.Overlay
             var a = (PositioningContour)c.Roi.Items[n].EditObj.obj;
 
             var p = c.ImagePosition;
-            var pp = c.ImagePositionStart;
+            var pp = c.panStartPosition;
 
             PointContour p1 = new PointContour(p.X, p.Y,
                 PointContour.PointSymbolType.Cross);
 
-            PositioningContour.PosType pos = (PositioningContour.PosType)c.Roi.Items[n].EditObj.opos;
+            PositioningContour.PosType pos = (PositioningContour.PosType)c.Roi.Items[n].EditObj.Index;
             switch (pos)
             {
                 case PositioningContour.PosType.Center:
@@ -192,8 +192,8 @@ namespace Emgu.CV.UI.Overlay
                     c.Roi.Items[n].Shape.Move(p.X - pp.X, p.Y - pp.Y);
                     pp.X = p.X;
                     pp.Y = p.Y;
-                    c.ImagePositionStart = pp;
-                    c.Contours_Changed(c.Roi.Items[n],
+                    c.panStartPosition = pp;
+                    c.RaiseRoiChanged(c.Roi.Items[n],
                         Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     break;
                 case PositioningContour.PosType.WidthLeft:
@@ -204,7 +204,7 @@ namespace Emgu.CV.UI.Overlay
                     pr1.X = p1.X - a.X;
                     pr1.Y = p1.Y - a.Y;
                     a.Weight = (float)(Main.Angle(pr1) * (180 / Math.PI)) % 360;
-                    c.Contours_Changed(c.Roi.Items[n],
+                    c.RaiseRoiChanged(c.Roi.Items[n],
                         Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     break;
                 case PositioningContour.PosType.HeightUp:
@@ -212,7 +212,7 @@ namespace Emgu.CV.UI.Overlay
                     ph.X = p1.X - a.X;
                     ph.Y = p1.Y - a.Y;
                     a.Weight = ((float)(Main.Angle(ph) * (180 / Math.PI) + 90) % 360);
-                    c.Contours_Changed(c.Roi.Items[n],
+                    c.RaiseRoiChanged(c.Roi.Items[n],
                         Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     break;
                 default:
@@ -228,10 +228,10 @@ namespace Emgu.CV.UI.Overlay
             int n, PointF p, ref Boolean Is)
         {
             PositioningContour a = (PositioningContour)c.Roi.Items[n].Shape;
-            c.Roi.Items[n].EditObj.opos = c.Roi.ContainsPoint(n, p);
+            c.Roi.Items[n].EditObj.Index = c.Roi.HitTestContour(n, p);
 
             float z = 0;
-            switch ((PositioningContour.PosType)c.Roi.Items[n].EditObj.opos)
+            switch ((PositioningContour.PosType)c.Roi.Items[n].EditObj.Index)
             {
                 case PositioningContour.PosType.WidthRight:
 

@@ -304,18 +304,18 @@ namespace Emgu.CV.UI.Overlay
         /// <param name="c">ImageBox</param>
         internal static void BeginRectangleCreation(ImageBox c)
         {
-            if (c.Image != null && !c.Roi.Edit)
+            if (c.Image != null && !c.Roi.isDirty)
             {
                 var p = c.ImagePosition;
-                c.Roi.ImagePosition0.X = p.X;
-                c.Roi.ImagePosition0.Y = p.Y;
+                c.Roi.pointBuffer.X = p.X;
+                c.Roi.pointBuffer.Y = p.Y;
 
-                RectangleContour node = new RectangleContour(c.Roi.ImagePosition0.X, c.Roi.ImagePosition0.Y, 0, 0);
+                RectangleContour node = new RectangleContour(c.Roi.pointBuffer.X, c.Roi.pointBuffer.Y, 0, 0);
                 c.Roi.Add(node);
                 c.Roi.Items[c.Roi.Count - 1].EditObj.color = c.Roi.DefaultColor;
 
                 c.Roi.Items[c.Roi.Count - 1].isDirty = true;
-                c.Roi.Edit = true;
+                c.Roi.isDirty = true;
             }
 
 
@@ -327,41 +327,41 @@ namespace Emgu.CV.UI.Overlay
         internal static void SyncRoiPointToEdit(ImageBox c, int n)
         {
             RectangleContour a = (RectangleContour)c.Roi.Items[n].EditObj.obj;
-            RectangleContour.PosType pos = (RectangleContour.PosType)c.Roi.Items[n].EditObj.opos;
+            RectangleContour.PosType pos = (RectangleContour.PosType)c.Roi.Items[n].EditObj.Index;
             switch (pos)
             {
                 case RectangleContour.PosType.LeftUp: //Operational area LeftUp
-                    c.Roi.ImagePosition0.X = a.Right;
-                    c.Roi.ImagePosition0.Y = a.Bottom;
+                    c.Roi.pointBuffer.X = a.Right;
+                    c.Roi.pointBuffer.Y = a.Bottom;
                     break;
                 case RectangleContour.PosType.RightUp: //Operational area RightUp
-                    c.Roi.ImagePosition0.X = a.Left;
-                    c.Roi.ImagePosition0.Y = a.Bottom;
+                    c.Roi.pointBuffer.X = a.Left;
+                    c.Roi.pointBuffer.Y = a.Bottom;
                     break;
                 case RectangleContour.PosType.RightDown: //Operational area RightDown
-                    c.Roi.ImagePosition0.X = a.Left;
-                    c.Roi.ImagePosition0.Y = a.Top;
+                    c.Roi.pointBuffer.X = a.Left;
+                    c.Roi.pointBuffer.Y = a.Top;
                     break;
                 case RectangleContour.PosType.LeftDown: //Operational area LeftDown
-                    c.Roi.ImagePosition0.X = a.Right;
-                    c.Roi.ImagePosition0.Y = a.Top;
+                    c.Roi.pointBuffer.X = a.Right;
+                    c.Roi.pointBuffer.Y = a.Top;
                     break;
                 case RectangleContour.PosType.Center:   //Operational area Center
-                    c.Roi.ImagePosition0.X = a.Center.X;
-                    c.Roi.ImagePosition0.Y = a.Center.Y;
+                    c.Roi.pointBuffer.X = a.Center.X;
+                    c.Roi.pointBuffer.Y = a.Center.Y;
                     break;
                 case RectangleContour.PosType.TopEdge: //Operational area Top
-                    c.Roi.ImagePosition0.Y = a.Bottom;
+                    c.Roi.pointBuffer.Y = a.Bottom;
                     break;
                 case RectangleContour.PosType.RightEdge: //Operational area Right
-                    c.Roi.ImagePosition0.X = a.Left;
+                    c.Roi.pointBuffer.X = a.Left;
 
                     break;
                 case RectangleContour.PosType.BottomEdge: //Operational area Bottom
-                    c.Roi.ImagePosition0.Y = a.Top;
+                    c.Roi.pointBuffer.Y = a.Top;
                     break;
                 case RectangleContour.PosType.LeftEdge: //Operational area Left
-                    c.Roi.ImagePosition0.X = a.Right;
+                    c.Roi.pointBuffer.X = a.Right;
 
                     break;
                 default:
@@ -372,7 +372,7 @@ namespace Emgu.CV.UI.Overlay
 
         internal static void EndRectangleCreation(ImageBox c)
         {
-            if (c.Image != null && c.Roi.Edit)
+            if (c.Image != null && c.Roi.isDirty)
             {
                 c.Roi.Items[c.Roi.Count - 1].isDirty = false;
 
@@ -382,7 +382,7 @@ namespace Emgu.CV.UI.Overlay
                     c.Roi.Items.RemoveAt(c.Roi.Count - 1);
                 }
 
-                c.Roi.Edit = false;
+                c.Roi.isDirty = false;
             }
 
         }
@@ -403,11 +403,11 @@ namespace Emgu.CV.UI.Overlay
                     }
                     RectangleContour a = (RectangleContour)c.Roi.Items[n].EditObj.obj;
                     //The width is the horizontal distance between the mouse and the left mouse click point.
-                    a.Width = Math.Abs(p.X - c.Roi.ImagePosition0.X);
+                    a.Width = Math.Abs(p.X - c.Roi.pointBuffer.X);
 
-                    if (p.X >= c.Roi.ImagePosition0.X)
+                    if (p.X >= c.Roi.pointBuffer.X)
                     {//If the mouse is to the right of the left mouse click, the horizontal coordinates of the center of the center of the rectangle are left mouse + wide / 2;
-                        a.Center.X = c.Roi.ImagePosition0.X + a.Width / 2;
+                        a.Center.X = c.Roi.pointBuffer.X + a.Width / 2;
 
                     }
                     else
@@ -418,11 +418,11 @@ namespace Emgu.CV.UI.Overlay
 
 
                     //The height is the vertical distance between the mouse and the left mouse click point.
-                    a.Height = Math.Abs(p.Y - c.Roi.ImagePosition0.Y);
+                    a.Height = Math.Abs(p.Y - c.Roi.pointBuffer.Y);
 
-                    if (p.Y >= c.Roi.ImagePosition0.Y)
+                    if (p.Y >= c.Roi.pointBuffer.Y)
                     {//If the mouse is within a range from the left mouse to the bottom, the y-coordinate of the rectangle center is left mouse y + height / 2;
-                        a.Center.Y = c.Roi.ImagePosition0.Y + a.Height / 2;
+                        a.Center.Y = c.Roi.pointBuffer.Y + a.Height / 2;
 
                     }
                     else
@@ -430,7 +430,7 @@ namespace Emgu.CV.UI.Overlay
                         a.Center.Y = p.Y + a.Height / 2;
                     }
 
-                    c.Contours_Changed(c.Roi.Items[n],
+                    c.RaiseRoiChanged(c.Roi.Items[n],
                         Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     break;
                 }
@@ -453,180 +453,180 @@ namespace Emgu.CV.UI.Overlay
             float w = 0, h = 0;
             bool isleft = false, istop = false;
 
-            RectangleContour.PosType pos = (RectangleContour.PosType)c.Roi.Items[n].EditObj.opos;
+            RectangleContour.PosType pos = (RectangleContour.PosType)c.Roi.Items[n].EditObj.Index;
             switch (pos)
             {
                 case RectangleContour.PosType.LeftUp: //Operational area LeftUp
-                    if (p1.X > c.Roi.ImagePosition0.X) { isleft = true; }//Avoid negative definitions
-                    if (p1.Y > c.Roi.ImagePosition0.Y) { istop = true; }//Avoid negative definitions
+                    if (p1.X > c.Roi.pointBuffer.X) { isleft = true; }//Avoid negative definitions
+                    if (p1.Y > c.Roi.pointBuffer.Y) { istop = true; }//Avoid negative definitions
                     if (isleft && istop)//opposite
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightDown;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightDown;
                     }
                     else if (isleft)//Right left and right
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightUp;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightUp;
                     }
                     else if (istop)//Left up and right down
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftDown;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftDown;
                     }
                     else//normal
                     {
-                        w = p1.X - c.Roi.ImagePosition0.X;
-                        h = p1.Y - c.Roi.ImagePosition0.Y;
+                        w = p1.X - c.Roi.pointBuffer.X;
+                        h = p1.Y - c.Roi.pointBuffer.Y;
                         a.Width = Math.Abs(w);
                         a.Height = Math.Abs(h);
                         a.Center.X = p1.X - w / 2;
                         a.Center.Y = p1.Y - h / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
                 case RectangleContour.PosType.RightUp: //Operational area RightUp
-                    if (p1.X < c.Roi.ImagePosition0.X) { isleft = true; }//Avoid negative definitions
-                    if (p1.Y > c.Roi.ImagePosition0.Y) { istop = true; }//Avoid negative definitions
+                    if (p1.X < c.Roi.pointBuffer.X) { isleft = true; }//Avoid negative definitions
+                    if (p1.Y > c.Roi.pointBuffer.Y) { istop = true; }//Avoid negative definitions
                     if (isleft && istop)//opposite
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftDown;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftDown;
                     }
                     else if (isleft)//Right left and right
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftUp;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftUp;
                     }
                     else if (istop)//Right down and left up
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightDown;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightDown;
                     }
                     else//normal
                     {
-                        w = p1.X - c.Roi.ImagePosition0.X;
-                        h = p1.Y - c.Roi.ImagePosition0.Y;
+                        w = p1.X - c.Roi.pointBuffer.X;
+                        h = p1.Y - c.Roi.pointBuffer.Y;
                         a.Width = Math.Abs(w);
                         a.Height = Math.Abs(h);
                         a.Center.X = p1.X - w / 2;
                         a.Center.Y = p1.Y - h / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
                 case RectangleContour.PosType.RightDown: //Operational area RightDown
-                    if (p1.X < c.Roi.ImagePosition0.X) { isleft = true; }//Avoid negative definitions
-                    if (p1.Y < c.Roi.ImagePosition0.Y) { istop = true; }//Avoid negative definitions
+                    if (p1.X < c.Roi.pointBuffer.X) { isleft = true; }//Avoid negative definitions
+                    if (p1.Y < c.Roi.pointBuffer.Y) { istop = true; }//Avoid negative definitions
                     if (isleft && istop)//opposite
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftUp;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftUp;
                     }
                     else if (isleft)//Right left and right
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftDown;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftDown;
                     }
                     else if (istop)//Right up and left down
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightUp;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightUp;
                     }
                     else//normal
                     {
-                        w = p1.X - c.Roi.ImagePosition0.X;
-                        h = p1.Y - c.Roi.ImagePosition0.Y;
+                        w = p1.X - c.Roi.pointBuffer.X;
+                        h = p1.Y - c.Roi.pointBuffer.Y;
                         a.Width = Math.Abs(w);
                         a.Height = Math.Abs(h);
                         a.Center.X = p1.X - w / 2;
                         a.Center.Y = p1.Y - h / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
                 case RectangleContour.PosType.LeftDown: //Operational area LeftDown
-                    if (p1.X > c.Roi.ImagePosition0.X) { isleft = true; }//Avoid negative definitions
-                    if (p1.Y < c.Roi.ImagePosition0.Y) { istop = true; }//Avoid negative definitions
+                    if (p1.X > c.Roi.pointBuffer.X) { isleft = true; }//Avoid negative definitions
+                    if (p1.Y < c.Roi.pointBuffer.Y) { istop = true; }//Avoid negative definitions
                     if (isleft && istop)//opposite
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightUp;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightUp;
                     }
                     else if (isleft)//Right left and right
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightDown;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightDown;
                     }
                     else if (istop)//Right down and left up
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftUp;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftUp;
                     }
                     else//normal
                     {
-                        w = p1.X - c.Roi.ImagePosition0.X;
-                        h = p1.Y - c.Roi.ImagePosition0.Y;
+                        w = p1.X - c.Roi.pointBuffer.X;
+                        h = p1.Y - c.Roi.pointBuffer.Y;
                         a.Width = Math.Abs(w);
                         a.Height = Math.Abs(h);
                         a.Center.X = p1.X - w / 2;
                         a.Center.Y = p1.Y - h / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
                 case RectangleContour.PosType.Center:   //Operational area Center
                     c.Roi.Items[n].Shape.MoveTo(p1.X, p1.Y);
-                    c.Contours_Changed(c.Roi.Items[n],
+                    c.RaiseRoiChanged(c.Roi.Items[n],
                         Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     break;
                 case RectangleContour.PosType.TopEdge: //Operational area Top
-                    if (p1.Y > c.Roi.ImagePosition0.Y) { istop = true; }
+                    if (p1.Y > c.Roi.pointBuffer.Y) { istop = true; }
                     if (istop)
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.BottomEdge;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.BottomEdge;
                     }
                     else
                     {
-                        h = p1.Y - c.Roi.ImagePosition0.Y;
+                        h = p1.Y - c.Roi.pointBuffer.Y;
                         a.Height = Math.Abs(h);
                         a.Center.Y = p1.Y - h / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
 
                     break;
                 case RectangleContour.PosType.RightEdge: //Operational area Right
-                    if (p1.X < c.Roi.ImagePosition0.X) { isleft = true; }
+                    if (p1.X < c.Roi.pointBuffer.X) { isleft = true; }
                     if (isleft)
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.LeftEdge;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.LeftEdge;
                     }
                     else
                     {
-                        w = p1.X - c.Roi.ImagePosition0.X;
+                        w = p1.X - c.Roi.pointBuffer.X;
                         a.Width = Math.Abs(w);
                         a.Center.X = p1.X - w / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
                 case RectangleContour.PosType.BottomEdge: //Operational area Bottom
-                    if (p1.Y < c.Roi.ImagePosition0.Y) { istop = true; }//Avoid negative definitions
+                    if (p1.Y < c.Roi.pointBuffer.Y) { istop = true; }//Avoid negative definitions
                     if (istop)
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.TopEdge;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.TopEdge;
                     }
                     else
                     {
-                        h = p1.Y - c.Roi.ImagePosition0.Y;
+                        h = p1.Y - c.Roi.pointBuffer.Y;
                         a.Height = Math.Abs(h);
                         a.Center.Y = p1.Y - h / 2;
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
                 case RectangleContour.PosType.LeftEdge: //Operational area Left
-                    if (p1.X > c.Roi.ImagePosition0.X) { isleft = true; }
-                    w = p1.X - c.Roi.ImagePosition0.X;
+                    if (p1.X > c.Roi.pointBuffer.X) { isleft = true; }
+                    w = p1.X - c.Roi.pointBuffer.X;
                     a.Width = Math.Abs(w);
                     a.Center.X = p1.X - w / 2;
                     if (isleft)
                     {
-                        c.Roi.Items[n].EditObj.opos = (Int32)RectangleContour.PosType.RightEdge;
+                        c.Roi.Items[n].EditObj.Index = (Int32)RectangleContour.PosType.RightEdge;
                     }
                     else
                     {
-                        c.Contours_Changed(c.Roi.Items[n],
+                        c.RaiseRoiChanged(c.Roi.Items[n],
                             Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
                     }
                     break;
@@ -646,8 +646,8 @@ namespace Emgu.CV.UI.Overlay
         internal static bool UpdateRectangleCursor(ImageBox c, int n, PointF p, ref Boolean Is)
         {
 
-            c.Roi.Items[n].EditObj.opos = c.Roi.ContainsPoint(n, p);
-            switch ((RectangleContour.PosType)c.Roi.Items[n].EditObj.opos)
+            c.Roi.Items[n].EditObj.Index = c.Roi.HitTestContour(n, p);
+            switch ((RectangleContour.PosType)c.Roi.Items[n].EditObj.Index)
             {
                 case RectangleContour.PosType.LeftUp: //Operational area LeftUp
                     c.Cursor = Cursors.Cross;

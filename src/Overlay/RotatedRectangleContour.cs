@@ -360,21 +360,21 @@ namespace Emgu.CV.UI.Overlay
         /// </summary>
         internal static void BeginDrawing(ImageBox c)
         {
-            if ((c.VisionImage != null) && (c.Roi.EnableDraw == false))
+            if ((c.VisionImage != null) && (c.Roi.isDirty == false))
             {
                 PointF UnkonwPos = c.ImagePosition;
-                c.Roi.FirstPos.X = UnkonwPos.X;
-                c.Roi.FirstPos.Y = UnkonwPos.Y;
+                c.Roi.pointBuffer.X = UnkonwPos.X;
+                c.Roi.pointBuffer.Y = UnkonwPos.Y;
 
                 // The constructor copies FirstPos, so later changes to FirstPos leave this shape's
                 // center alone.
-                RotatedRectangleContour Temp = new RotatedRectangleContour(c.Roi.FirstPos, 0, 0, 0);
+                RotatedRectangleContour Temp = new RotatedRectangleContour(c.Roi.pointBuffer, 0, 0, 0);
                 c.Roi.Add(Temp);
                 c.Roi.Items[c.Roi.Count - 1].EditObj.color = c.Roi.DefaultColor;
                 // isDirty marks the shape still being drawn, which is how ResizeWhileDrawing finds
                 // it.
                 c.Roi.Items[c.Roi.Count - 1].isDirty = true;
-                c.Roi.EnableDraw = true;
+                c.Roi.isDirty = true;
             }
         }
         /// <summary>
@@ -384,7 +384,7 @@ namespace Emgu.CV.UI.Overlay
         /// </summary>
         internal static void EndDrawing(ImageBox c)
         {
-            if ((c.VisionImage != null) && (c.Roi.EnableDraw == true))
+            if ((c.VisionImage != null) && (c.Roi.isDirty == true))
             {
                 c.Roi.Items[c.Roi.Count - 1].isDirty = false;
 
@@ -392,7 +392,7 @@ namespace Emgu.CV.UI.Overlay
                 if ((Temp.Width == 0) || (Temp.Height == 0))
                     c.Roi.Items.RemoveAt(c.Roi.Count - 1);
 
-                c.Roi.EnableDraw = false;
+                c.Roi.isDirty = false;
             }
 
         }
@@ -412,97 +412,97 @@ namespace Emgu.CV.UI.Overlay
                 case RotatedRectangleContour.PosType.WidthEdge:
                 case RotatedRectangleContour.PosType.HeightEdge:
                     // For a move, FirstPos starts at the center. DragHandle, however, reads
-                    // c.FirstPos rather than c.Roi.FirstPos.
-                    c.Roi.FirstPos.X = Temp.Center.X;
-                    c.Roi.FirstPos.Y = Temp.Center.Y;
-                    c.Roi.FirstPos.Weight = Temp.Angle;
+                    // c.panStartPosition rather than c.Roi.pointBuffer.
+                    c.Roi.pointBuffer.X = Temp.Center.X;
+                    c.Roi.pointBuffer.Y = Temp.Center.Y;
+                    c.Roi.pointBuffer.Weight = Temp.Angle;
                     break;
                 case RotatedRectangleContour.PosType.LeftUp:
                     {
                         // MovePos1 is the side the width is measured to and MovePos2 the side the
                         // height is measured to. Both are cloned so that resizing Temp does not
                         // change them.
-                        c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
-                        c.Roi.MovePos2 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.BottomEdge).Clone();
+                        c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
+                        c.Roi.lineBufferB = (LineContour)Temp.Line(RotatedRectangleContour.PosType.BottomEdge).Clone();
 
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.RightDown).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.RightDown).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.RightDown).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.RightDown).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 case RotatedRectangleContour.PosType.RightUp:
                     {
-                        c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.LeftEdge).Clone();
-                        c.Roi.MovePos2 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.BottomEdge).Clone();
+                        c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.LeftEdge).Clone();
+                        c.Roi.lineBufferB = (LineContour)Temp.Line(RotatedRectangleContour.PosType.BottomEdge).Clone();
 
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.LeftDown).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.LeftDown).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.LeftDown).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.LeftDown).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 case RotatedRectangleContour.PosType.RightDown:
                     {
-                        c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.LeftEdge).Clone();
-                        c.Roi.MovePos2 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.TopEdge).Clone();
+                        c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.LeftEdge).Clone();
+                        c.Roi.lineBufferB = (LineContour)Temp.Line(RotatedRectangleContour.PosType.TopEdge).Clone();
 
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.LeftUp).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.LeftUp).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.LeftUp).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.LeftUp).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 case RotatedRectangleContour.PosType.LeftDown:
                     {
-                        c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
-                        c.Roi.MovePos2 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.TopEdge).Clone();
+                        c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
+                        c.Roi.lineBufferB = (LineContour)Temp.Line(RotatedRectangleContour.PosType.TopEdge).Clone();
 
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.RightUp).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.RightUp).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.RightUp).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.RightUp).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 case RotatedRectangleContour.PosType.WidthLeft:
                     {
                         // The current ZoomScale is passed so the recorded point matches the
                         // on-screen handle.
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.WidthLeft, (float)(c.ZoomScale)).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.WidthLeft, (float)(c.ZoomScale)).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.WidthLeft, (float)(c.ZoomScale)).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.WidthLeft, (float)(c.ZoomScale)).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 case RotatedRectangleContour.PosType.WidthRight:
                     {
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.WidthRight, (float)(c.ZoomScale)).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.WidthRight, (float)(c.ZoomScale)).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.WidthRight, (float)(c.ZoomScale)).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.WidthRight, (float)(c.ZoomScale)).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                case RotatedRectangleContour.PosType.HeightUp:
                     {
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.HeightUp, (float)(c.ZoomScale)).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.HeightUp, (float)(c.ZoomScale)).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.HeightUp, (float)(c.ZoomScale)).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.HeightUp, (float)(c.ZoomScale)).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 case RotatedRectangleContour.PosType.HeightDown:
                     {
-                        c.Roi.FirstPos.X = Temp.Point(RotatedRectangleContour.PosType.HeightDown, (float)(c.ZoomScale)).X;
-                        c.Roi.FirstPos.Y = Temp.Point(RotatedRectangleContour.PosType.HeightDown, (float)(c.ZoomScale)).Y;
-                        c.Roi.FirstPos.Weight = Temp.Angle;
+                        c.Roi.pointBuffer.X = Temp.Point(RotatedRectangleContour.PosType.HeightDown, (float)(c.ZoomScale)).X;
+                        c.Roi.pointBuffer.Y = Temp.Point(RotatedRectangleContour.PosType.HeightDown, (float)(c.ZoomScale)).Y;
+                        c.Roi.pointBuffer.Weight = Temp.Angle;
                     }
                     break;
                 // Side drags need only the opposite side. Its Start corner becomes the anchor for
                 // the new center.
                 case RotatedRectangleContour.PosType.TopEdge:
-                    c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.BottomEdge).Clone();
+                    c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.BottomEdge).Clone();
                     break;
                 case RotatedRectangleContour.PosType.BottomEdge:
-                    c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.TopEdge).Clone();
+                    c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.TopEdge).Clone();
                     break;
                 case RotatedRectangleContour.PosType.RightEdge:
-                    c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.LeftEdge).Clone();
+                    c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.LeftEdge).Clone();
                     break;
                 case RotatedRectangleContour.PosType.LeftEdge:
-                    c.Roi.MovePos1 = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
+                    c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
                     break;
             }
         }
@@ -522,19 +522,19 @@ namespace Emgu.CV.UI.Overlay
                 {
                     RotatedRectangleContour Temp = (RotatedRectangleContour)c.Roi.Items[i].EditObj.obj;
 
-                    Temp.Width = (float)(Math.Abs(UnkonwPos.X - c.Roi.FirstPos.X) * Math.Cos(Temp.Angle / (180 / Math.PI)));
-                    if (UnkonwPos.X >= c.Roi.FirstPos.X)
-                        Temp.Center.X = c.Roi.FirstPos.X + Temp.Width / 2;
+                    Temp.Width = (float)(Math.Abs(UnkonwPos.X - c.Roi.pointBuffer.X) * Math.Cos(Temp.Angle / (180 / Math.PI)));
+                    if (UnkonwPos.X >= c.Roi.pointBuffer.X)
+                        Temp.Center.X = c.Roi.pointBuffer.X + Temp.Width / 2;
                     else
                         Temp.Center.X = UnkonwPos.X + Temp.Width / 2;
 
-                    Temp.Height = (float)(Math.Abs(UnkonwPos.Y - c.Roi.FirstPos.Y) * Math.Cos(Temp.Angle / (180 / Math.PI)));
-                    if (UnkonwPos.Y >= c.Roi.FirstPos.Y)
-                        Temp.Center.Y = c.Roi.FirstPos.Y + Temp.Height / 2;
+                    Temp.Height = (float)(Math.Abs(UnkonwPos.Y - c.Roi.pointBuffer.Y) * Math.Cos(Temp.Angle / (180 / Math.PI)));
+                    if (UnkonwPos.Y >= c.Roi.pointBuffer.Y)
+                        Temp.Center.Y = c.Roi.pointBuffer.Y + Temp.Height / 2;
                     else
                         Temp.Center.Y = UnkonwPos.Y + Temp.Height / 2;
 
-                    c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                    c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                     break;
                 }
             }
@@ -549,9 +549,9 @@ namespace Emgu.CV.UI.Overlay
             RotatedRectangleContour Temp1 = (RotatedRectangleContour)c.Roi.Items[i].EditObj.obj;
 
             PointF UnkonwPos = c.ImagePosition;
-            // This is the control's FirstPos, not Roi.FirstPos. It is updated on every step, so
+            // This is the control's FirstPos, not Roi.pointBuffer. It is updated on every step, so
             // each Move applies only the offset since the previous event.
-            PointF FirstPos = c.FirstPos;
+            PointF FirstPos = c.panStartPosition;
 
             PointContour UnknowPoint = new PointContour(UnkonwPos.X, UnkonwPos.Y, PointContour.PointSymbolType.Cross);
 
@@ -566,18 +566,18 @@ namespace Emgu.CV.UI.Overlay
                         c.Roi.Items[i].Shape.Move(UnkonwPos.X - FirstPos.X, UnkonwPos.Y - FirstPos.Y);
                         FirstPos.X = UnkonwPos.X;
                         FirstPos.Y = UnkonwPos.Y;
-                        c.FirstPos = FirstPos;
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.panStartPosition = FirstPos;
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.LeftUp:
                     {
                         // The new size is the cursor's perpendicular distance to the two fixed
                         // sides, so it stays correct at any Angle.
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos2);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos2);
+                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
+                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
+                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
                         // If the cursor has crossed a fixed side, the handle is switched to the
                         // corner it now acts as, and the step returns without resizing. The next
                         // move event then resizes using the new index. The sign that counts as
@@ -615,21 +615,21 @@ namespace Emgu.CV.UI.Overlay
                         double l2 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                         double angaf = Math.Asin((l1) / (l2));
                         double ang = (Math.PI) + angaf;
-                        ptInit.X = (float)(c.Roi.FirstPos.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.FirstPos.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
 
 
                         // MoveTo receives the absolute center found above.
                         c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.RightUp:
                     {
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos2);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos2);
+                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
+                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
+                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
                         if (BalanceX <= 0)
                             Right = true;
                         if (Balanceang <= 0)
@@ -658,18 +658,18 @@ namespace Emgu.CV.UI.Overlay
                         // angle is 2π minus the diagonal angle.
                         double angaf = (Math.PI * 2) - Math.Asin((l1) / (l2));
                         double ang = (angaf);
-                        ptInit.X = (float)(c.Roi.FirstPos.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.FirstPos.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                         c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.RightDown:
                     {
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos2);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos2);
+                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
+                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
+                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
                         if (BalanceX <= 0)
                             Right = true;
                         if (Balanceang >= 0)
@@ -698,18 +698,18 @@ namespace Emgu.CV.UI.Overlay
                         // diagonal angle is used as it is.
                         double angaf = Math.Asin((l1) / (l2));
                         double ang = (angaf);
-                        ptInit.X = (float)(c.Roi.FirstPos.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.FirstPos.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                         c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.LeftDown:
                     {
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos2);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos2);
+                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
+                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
+                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
                         if (BalanceX > 0)
                             Right = true;
                         if (Balanceang > 0)
@@ -738,10 +738,10 @@ namespace Emgu.CV.UI.Overlay
                         // angle is π minus the diagonal angle.
                         double angaf = (Math.PI) - Math.Asin((l1) / (l2));
                         double ang = (angaf);
-                        ptInit.X = (float)(c.Roi.FirstPos.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.FirstPos.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                         c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 // Rotation handle. Angle is set from the cursor's direction around the center,
@@ -755,7 +755,7 @@ namespace Emgu.CV.UI.Overlay
                         LastPos.X = UnknowPoint.X - Temp1.Center.X;
                         LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI) + 180)) % 360;
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.WidthRight:
@@ -764,7 +764,7 @@ namespace Emgu.CV.UI.Overlay
                         LastPos.X = UnknowPoint.X - Temp1.Center.X;
                         LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI))) % 360;
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.HeightUp:
@@ -773,7 +773,7 @@ namespace Emgu.CV.UI.Overlay
                         LastPos.X = UnknowPoint.X - Temp1.Center.X;
                         LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI) + 90)) % 360;
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.HeightDown:
@@ -782,7 +782,7 @@ namespace Emgu.CV.UI.Overlay
                         LastPos.X = UnknowPoint.X - Temp1.Center.X;
                         LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI) + 270)) % 360;
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 // Side drag. Only Height changes, and it becomes the distance to the fixed bottom
@@ -792,10 +792,10 @@ namespace Emgu.CV.UI.Overlay
                 // Angle 0.
                 case RotatedRectangleContour.PosType.TopEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
+                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
                         // On the crossed side, nothing is resized; only the handle index changes,
                         // below.
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1) <= 0)
+                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) <= 0)
                             Right = true;
                         else
                         {
@@ -805,8 +805,8 @@ namespace Emgu.CV.UI.Overlay
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             double angaf = ((Math.PI) * 2) - Math.Acos((l11) / (l21));
                             double ang = (angaf);
-                            ptInit.X = (float)(c.Roi.MovePos1.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.MovePos1.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                             c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
                         }
                                       
@@ -816,13 +816,13 @@ namespace Emgu.CV.UI.Overlay
                             return;
                         }
  
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.BottomEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1) >= 0)
+                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) >= 0)
                             Right = true;
                         else
                         {
@@ -834,8 +834,8 @@ namespace Emgu.CV.UI.Overlay
                             // to the right, so no 2π offset is needed.
                             double angaf = Math.Acos((l11) / (l21));
                             double ang = (angaf);
-                            ptInit.X = (float)(c.Roi.MovePos1.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.MovePos1.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                             c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
                         }
 
@@ -845,7 +845,7 @@ namespace Emgu.CV.UI.Overlay
                             return;
                         }
 
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 // Only Width changes, and it becomes the distance to the fixed right side. The
@@ -853,8 +853,8 @@ namespace Emgu.CV.UI.Overlay
                 // the left by π plus the diagonal angle.
                 case RotatedRectangleContour.PosType.LeftEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1) >= 0)
+                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) >= 0)
                             Left = true;
                         else
                         {
@@ -864,8 +864,8 @@ namespace Emgu.CV.UI.Overlay
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             double angaf = Math.Asin((l11) / (l21));
                             double ang = (Math.PI) + angaf;
-                            ptInit.X = (float)(c.Roi.MovePos1.End.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.MovePos1.End.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.X = (float)(c.Roi.lineBufferA.End.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.Y = (float)(c.Roi.lineBufferA.End.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                             c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
                         }
                         
@@ -874,13 +874,13 @@ namespace Emgu.CV.UI.Overlay
                             c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.RightEdge;
                             return;
                         }
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.RightEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.MovePos1);
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.MovePos1) <= 0)
+                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) <= 0)
                             Left = true;
                         else
                         {
@@ -893,8 +893,8 @@ namespace Emgu.CV.UI.Overlay
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             double angaf = Math.Asin((l11) / (l21));
                             double ang = (angaf);
-                            ptInit.X = (float)(c.Roi.MovePos1.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.MovePos1.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            ptInit.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
                             c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
                         }
 
@@ -903,7 +903,7 @@ namespace Emgu.CV.UI.Overlay
                             c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.LeftEdge;
                             return;
                         }
-                        c.ExecContoursChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
+                        c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
             }
@@ -920,7 +920,7 @@ namespace Emgu.CV.UI.Overlay
 
             // InImage returns a PosType value as int. Whatever the switch below decides depends on
             // that mapping.
-            c.Roi.Items[Escape].EditObj.Index = c.Roi.InImage(Escape, Mold);
+            c.Roi.Items[Escape].EditObj.Index = c.Roi.HitTestContour(Escape, Mold);
             float t = 0.0f;
             switch ((RotatedRectangleContour.PosType)(c.Roi.Items[Escape].EditObj.Index))
             {

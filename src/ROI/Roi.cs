@@ -235,7 +235,7 @@ public Contour(Emgu.CV.UI.Overlay.Shape shape)
         {
             // Editable only while this counter on the overlay structure is positive; zero or
             // negative means read-only.
-            return EditObj.oTXghK1qEx > 0;
+            return EditObj.Index > 0;
         }
 
         /// <summary>

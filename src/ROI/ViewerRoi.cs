@@ -55,7 +55,7 @@ namespace Emgu.CV.UI.ROI
             if (base.Items.Count > 0)
             {
                 base.Items.Clear();
-                viewer.NotifyObserversForContoursChanged(null, Contour.ContoursChangedAction.Clear);
+                viewer.RaiseRoiChanged(null, Contour.ContoursChangedAction.Clear);
                 isDirty = false;
             }
         }
@@ -72,7 +72,7 @@ namespace Emgu.CV.UI.ROI
                 base.Items.RemoveAt(index);
                 // The removed shape is gone by now, so observers get null and must read the list
                 // again to see the change.
-                viewer.NotifyObserversForContoursChanged(null, Contour.ContoursChangedAction.Remove);
+                viewer.RaiseRoiChanged(null, Contour.ContoursChangedAction.Remove);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Emgu.CV.UI.ROI
             base.Items.Insert(index, item);
             // The item is read back from the list at the same index, so observers get the instance
             // that was actually stored.
-            viewer.NotifyObserversForContoursChanged(base.Items[index], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[index], Contour.ContoursChangedAction.Add);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -126,7 +126,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -136,7 +136,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -146,7 +146,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -156,7 +156,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -166,7 +166,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -176,7 +176,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -186,7 +186,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -196,7 +196,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -206,7 +206,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -216,7 +216,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -226,7 +226,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -236,7 +236,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -246,7 +246,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -256,7 +256,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -266,7 +266,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -276,7 +276,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -286,7 +286,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -296,7 +296,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -306,7 +306,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -316,7 +316,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -326,7 +326,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -336,7 +336,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -346,7 +346,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -356,7 +356,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -366,7 +366,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -376,7 +376,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = DefaultColor
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -386,7 +386,7 @@ namespace Emgu.CV.UI.ROI
             {
                 Color = Color
             });
-            viewer.NotifyObserversForContoursChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
+            viewer.RaiseRoiChanged(base.Items[base.Items.Count - 1], Contour.ContoursChangedAction.Add);
         }
 
         /// <summary>
@@ -397,14 +397,14 @@ namespace Emgu.CV.UI.ROI
         internal void DrawContour(ImageBox c, Contour e)
         {
             // Both are needed by the overlay drawers, so drawing waits until an image is loaded.
-            if (c.Image == null || c.Xych == null)
+            if (c.Image == null || c.currentGraphics == null)
             {
                 return;
             }
             switch (e.Type)
             {
                 case Contour.ContourType.Positioning:
-                    Overlay.Overlay.PositionEdit(c, e.EditObj);
+                    Overlay.Overlay.DrawPositioningItem(c, e.EditObj);
                     break;
                 case Contour.ContourType.Point:
                     Overlay.Overlay.DrawPointItem(c, e.EditObj);
@@ -783,7 +783,7 @@ namespace Emgu.CV.UI.ROI
                             // Both angles are measured around MidPoint and converted to degrees.
                             float num13 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.StartPoint) * 57.29577951308232);
                             float num14 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.EndPoint) * 57.29577951308232);
-                            if (arc1Contour.ArcDir == ArcPass.DrawArcDir.Positive)
+                            if (arc1Contour.ArcDir == Arc_Dir.顺时针)
                             {
                                 // For a positive direction, the swept angle is end minus start,
                                 // plus 360 when the end angle is smaller. For example, start 300
@@ -863,7 +863,7 @@ namespace Emgu.CV.UI.ROI
                             // by CenterAngle, plus Circle full turns, in steps close to 1°.
                             float num21 = (float)(Main.Angle(arcPass.Center, arc1Contour.StartPoint) * 57.29577951308232);
                             float centerAngle = arcPass.CenterAngle;
-                            if (arcPass.Arc_Dir == ArcPass.DrawArcDir.Positive)
+                            if (arcPass.Arc_Dir == Arc_Dir.顺时针)
                             {
                                 float num22 = (float)((double)centerAngle / (double)Conversion.Int(centerAngle));
                                 for (float num23 = num21; (double)num23 <= (double)num21 + (double)centerAngle + (double)(float)checked(arc1Contour.Circle * 360); num23 += num22)
