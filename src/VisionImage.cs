@@ -294,7 +294,13 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
-				OnImageChanged();
+				// Every sample that GetLinePixels reads takes the value.
+				Rgb32Value[] array = new Rgb32Value[(int)Main.GetDistance(line.Start, line.End)];
+				for (int i = 0; i < array.Length; i++)
+				{
+					array[i] = value.Color;
+				}
+				SetLinePixels(line, new PixelValue1D(array));
 			}
 		}
 
@@ -302,6 +308,20 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
+				// The write side of GetLinePixels: the same samples, sample i taking pixels[i].
+				// Samples off the image, and samples past the end of pixels, are not written.
+				int num = (int)Main.GetDistance(line.Start, line.End);
+				float num2 = (line.End.X - line.Start.X) / (float)num;
+				float num3 = (line.End.Y - line.Start.Y) / (float)num;
+				for (int i = 0; i < num && i < pixels.Color.Length; i++)
+				{
+					float x = line.Start.X + num2 * (float)i;
+					float y = line.Start.Y + num3 * (float)i;
+					if (Convert.ToInt32(x) >= 0 && Convert.ToInt32(x) < Image.Width && Convert.ToInt32(y) >= 0 && Convert.ToInt32(y) < Image.Height)
+					{
+						CvInvoke.cvSet2D(Image.Ptr, (int)y, (int)x, pixels.Color[i].Scalar);
+					}
+				}
 				OnImageChanged();
 			}
 		}
@@ -318,6 +338,15 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
+				// The write side of ImageToArray(): cell [row, column] goes to the pixel at
+				// (column, row). Cells beyond the image are not written.
+				for (int i = 0; i < array.Color.GetLength(0) && i < Image.Height; i++)
+				{
+					for (int j = 0; j < array.Color.GetLength(1) && j < Image.Width; j++)
+					{
+						CvInvoke.cvSet2D(Image.Ptr, i, j, array.Color[i, j].Scalar);
+					}
+				}
 				OnImageChanged();
 			}
 		}
@@ -544,9 +573,9 @@ namespace Emgu.CV.UI
 				if (roi.obj is ArcContour)
 				{
 					ArcContour arcContour = (ArcContour)roi.obj;
-					// Sweeps above one degree are sampled in one-degree steps from StartAngle.
-					// Otherwise a single point at the SweepAngle angle is read.
-					if (arcContour.SweepAngle > 1f)
+					// Sweeps above one degree either way are sampled in one-degree steps from the
+					// lower angle. Otherwise a single point at the SweepAngle angle is read.
+					if (Math.Abs(arcContour.SweepAngle) > 1f)
 					{
 						if (arcContour.SweepAngle >= 0f)
 						{
@@ -585,7 +614,7 @@ namespace Emgu.CV.UI
 						// loops below step in degrees.
 						float num24 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.StartPoint) * 180.0 / Math.PI);
 						float num25 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.EndPoint) * 180.0 / Math.PI);
-						// Left sweeps with increasing angle and the else branch with decreasing
+						// 顺时针 sweeps with increasing angle and the else branch with decreasing
 						// angle, so the sweep is measured the other way round. A result below zero
 						// is wrapped by adding 360.
 						if (arc1Contour.ArcDir == Arc_Dir.顺时针)
@@ -642,7 +671,7 @@ namespace Emgu.CV.UI
 							}
 							float num28 = (num23 - num22) / Conversion.Int(num21);
 							num19 = (0f - num21) / Conversion.Int(num21);
-							for (float num29 = num24; num29 <= num24 - num21 + (float)arc1Contour.Circle * 360f; num29 += num19)
+							for (float num29 = num24; num29 >= num24 - num21 - (float)arc1Contour.Circle * 360f; num29 += num19)
 							{
 								PointContour point2 = new PointContour();
 								if (num29 <= num24 - num21)
@@ -695,7 +724,7 @@ namespace Emgu.CV.UI
 							else
 							{
 								float num36 = (0f - centerAngle) / Conversion.Int(centerAngle);
-								for (float num37 = num30; num37 <= num30 - centerAngle + (float)arc1Contour.Circle * 360f; num37 += num36)
+								for (float num37 = num30; num37 >= num30 - centerAngle - (float)arc1Contour.Circle * 360f; num37 += num36)
 								{
 									PointContour point4 = new PointContour
 									{
