@@ -100,7 +100,7 @@ namespace Emgu.CV.UI
 
                 }
                 //圆弧长度
-                Out.ArcLength = (float)((Out.R * 2f * Math.PI * Out.CenterAngle) / (2f * Math.PI));
+                Out.ArcLength = (float)((Out.R * 2f * Math.PI * Out.CenterAngle) / 360f);
 
                 return true;
             }
@@ -137,7 +137,7 @@ namespace Emgu.CV.UI
 
                     }
                     //圆弧长度
-                    Out.ArcLength = (float)((Out.R * 2f * Math.PI * Out.CenterAngle) / (2f * Math.PI));
+                    Out.ArcLength = (float)((Out.R * 2f * Math.PI * Out.CenterAngle) / 360f);
                     return true;
                 }
                 A2 = (-1 * (p3.X - p2.X)) / (p3.Y - p2.Y);
@@ -174,7 +174,7 @@ namespace Emgu.CV.UI
 
                 }
                 //圆弧长度
-                Out.ArcLength = (float)((Out.R * 2f * Math.PI * Out.CenterAngle) / (2f * Math.PI));
+                Out.ArcLength = (float)((Out.R * 2f * Math.PI * Out.CenterAngle) / 360f);
                 return true;
             }
         }
