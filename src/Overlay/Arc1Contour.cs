@@ -78,6 +78,8 @@ public sealed class Arc1Contour : Shape
         EndPoint = new PointContour();
         MidPoint = new PointContour();
         Type = Arc.Type;
+        ArcDir = Arc.ArcDir;
+        Circle = Arc.Circle;
         StartPoint.X = Arc.StartPoint.X;
         StartPoint.Y = Arc.StartPoint.Y;
         MidPoint.X = Arc.MidPoint.X;
@@ -431,7 +433,7 @@ public sealed class Arc1Contour : Shape
 
     /// <summary>
     /// The sweep is the sum of the unsigned angles A→B and B→C, so it is always between 0 and 360.
-    /// The start angle is taken from A itself, not from A relative to the centre.
+    /// The start angle is that of A about the centre.
     /// </summary>
     public static bool CalculateCircleProperties(PointContour A, PointContour B, PointContour C, out PointContour center, out float radius, out float arcLength,out float startAng,out float sweepAngle, out bool IsClockwise)
     {
@@ -443,7 +445,7 @@ public sealed class Arc1Contour : Shape
             // 10 the arc length is about 31.4.
             sweepAngle = (AngleSpanBA + AngleSpanCB) * (float)(180 / Math.PI);
             arcLength = (AngleSpanBA + AngleSpanCB) * radius;
-            startAng = CalculateAngle(A);
+            startAng = CalculateAngle(A - center);
             IsClockwise = IsPointsArcDirectionClockwise(A, B, C);
             return true;
         }
