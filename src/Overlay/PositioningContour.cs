@@ -41,6 +41,11 @@ namespace Emgu.CV.UI.Overlay
 
         }
 
+        public override object Clone()
+        {
+            return new PositioningContour(X, Y, Weight, Radius, LineLength);
+        }
+
         public enum PosType
         {
             None,
