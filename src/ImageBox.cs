@@ -554,10 +554,10 @@ namespace Emgu.CV.UI
                         case ViewerTools.ZoomIn:
                             // 0.83333 is about 1/1.2, so one ZoomIn click followed by one ZoomOut
                             // click returns close to the starting scale.
-                            this.ZoomScale = this.ZoomScale * 0.83333;
+                            this.ZoomScale = this.ZoomScale * 1.2;
                             break;
                         case ViewerTools.ZoomOut:
-                            this.ZoomScale = this.ZoomScale * 1.2;
+                            this.ZoomScale = this.ZoomScale * 0.83333;
                             break;
                         case ViewerTools.Point:
                             PointContour.OnSetCrossHair(this);
@@ -974,6 +974,8 @@ namespace Emgu.CV.UI
                     base.Image = null;
 
                 }
+                // The scroll ranges follow the new image's size, which centres a small image.
+                setScrollBars();
             }
         }
 

@@ -227,7 +227,7 @@ namespace Emgu.CV.UI
             }
         }
 
-        private void setScrollBars()
+        internal void setScrollBars()
         {
             // Always visible, so GetViewSize always subtracts the bar thickness.
             horizontalScroll.Visible = true;
@@ -559,8 +559,7 @@ namespace Emgu.CV.UI
             {
                 if (zoomFactor != value)
                 {
-                    zoomFactor = value;
-                    this.SetZoomScale(zoomFactor, Point.Empty);
+                    this.SetZoomScale(value, Point.Empty);
                 }
             }
         }
