@@ -851,11 +851,9 @@ namespace Emgu.CV.UI
                             {
                                 if (!imageChanged)
                                 {
-                                    using (InputArray ia = prevImage.GetInputArray())
-                                        using (Mat mat = ia.GetMat())
-                                        {
-                                            currentImageDisplayed = mat.Clone();
-                                        };
+                                    // The first in-place operation works on a copy of the source's
+                                    // own type, so the source stays as it was for the next run.
+                                    img = (IInputArray)img.GetType().GetMethod("Clone", Type.EmptyTypes).Invoke(img, null);
                                     imageChanged = true;
                                 }
                                 operation.InvokeMethod(img);
