@@ -10,7 +10,7 @@ namespace Emgu.CV.Structure
         MCvScalar MCvScalar { get; set; }
     }
 
-    public struct MCvScalar
+    public struct MCvScalar : Emgu.Util.ICodeGenerable
     {
         public double V0;
         public double V1;
@@ -29,6 +29,13 @@ namespace Emgu.CV.Structure
             V2 = v2;
             V3 = v3;
         }
+
+        public override string ToString() => $"[{V0},{V1},{V2},{V3}]";
+
+        /// <summary>The constructor call that makes this scalar, in C# or Visual Basic.</summary>
+        public string ToCode(Emgu.Util.TypeEnum.ProgrammingLanguage language) =>
+            string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} MCvScalar({1}, {2}, {3}, {4})",
+                language == Emgu.Util.TypeEnum.ProgrammingLanguage.CSharp ? "new" : "New", V0, V1, V2, V3);
     }
 
     public struct Bgr : IColor
