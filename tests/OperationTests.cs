@@ -12,42 +12,42 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>An image whose exposable methods exercise the menu's key rules.</summary>
-    public class KeyedImage : IInputArray
-    {
-        private readonly Mat mat = new Mat(2, 2, 3);
-
-        public InputArray GetInputArray() => new InputArray(mat);
-
-        public void Dispose()
-        {
-        }
-
-        [ExposableMethod(Category = "Filter|Smooth")]
-        public void _Blur(int size)
-        {
-        }
-
-        [ExposableMethod(Category = "Filter|Smooth")]
-        public T Pick<T>()
-        {
-            return default(T);
-        }
-
-        [ExposableMethod(Category = "Filter")]
-        public KeyedImage Sharpen()
-        {
-            return this;
-        }
-
-        [ExposableMethod]
-        public void Invert()
-        {
-        }
-    }
-
     public class OperationTests
     {
+        /// <summary>An image whose exposable methods exercise the menu's key rules.</summary>
+        public class KeyedImage : IInputArray
+        {
+            private readonly Mat mat = new Mat(2, 2, 3);
+
+            public InputArray GetInputArray() => new InputArray(mat);
+
+            public void Dispose()
+            {
+            }
+
+            [ExposableMethod(Category = "Filter|Smooth")]
+            public void _Blur(int size)
+            {
+            }
+
+            [ExposableMethod(Category = "Filter|Smooth")]
+            public T Pick<T>()
+            {
+                return default(T);
+            }
+
+            [ExposableMethod(Category = "Filter")]
+            public KeyedImage Sharpen()
+            {
+                return this;
+            }
+
+            [ExposableMethod]
+            public void Invert()
+            {
+            }
+        }
+
         private static readonly MethodInfo SetValue = typeof(Image<Bgr, byte>).GetMethod("SetValue", new[] { typeof(MCvScalar) });
         private static readonly MethodInfo Convert = typeof(Image<Bgr, byte>).GetMethod("Convert");
 
