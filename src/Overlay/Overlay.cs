@@ -2459,6 +2459,7 @@ namespace Emgu.CV.UI.Overlay
                     p.Y = pos.Y;
                     // The Graphics is moved to the origin and rotated, so the text and its box are
                     // laid out around (0,0) in rotated space.
+                    GraphicsState state = imageBox.currentGraphics.Save();
                     imageBox.currentGraphics.TranslateTransform(p.X, p.Y);
                     imageBox.currentGraphics.RotateTransform(os.options.Angle);
 
@@ -2519,6 +2520,7 @@ namespace Emgu.CV.UI.Overlay
                         brush1.Dispose();
                     }
                     imageBox.currentGraphics.DrawString(os.Text, font, brush, p, strFormat);
+                    imageBox.currentGraphics.Restore(state);
                 }
             }
         }
