@@ -2643,8 +2643,8 @@ namespace Emgu.CV.UI.Overlay
             List<Color> cs = new List<Color>();
             for (float r = arc.StartAngle; r <= arc.StartAngle + arc.SweepAngle; r += dAngle)
             {
-                float x1 = arc.Center.X + (float)(arc.Radius * Math.Sin(r / 57.29577951308232));
-                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Cos(r / 57.29577951308232));
+                float x1 = arc.Center.X + (float)(arc.Radius * Math.Cos(r / 57.29577951308232));
+                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Sin(r / 57.29577951308232));
                 cs.Add(imageBox.VisionImage.GetPixel(x1, y1).Color.ReversibleColor.Color);
             }
             return cs.ToArray();
@@ -2657,8 +2657,8 @@ namespace Emgu.CV.UI.Overlay
             for (float r = arc.StartAngle; r <= arc.StartAngle + arc.SweepAngle; r += dAngle)
             {
                 float i = 1 / (float)imageBox.ZoomScale;
-                float x1 = arc.Center.X + (float)(arc.Radius * Math.Sin(r / 57.29577951308232)) - i / 2;
-                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Cos(r / 57.29577951308232)) - i / 2;
+                float x1 = arc.Center.X + (float)(arc.Radius * Math.Cos(r / 57.29577951308232)) - i / 2;
+                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Sin(r / 57.29577951308232)) - i / 2;
                 // The index is counted from StartAngle, so it lines up with the colour list built
                 // from StartAngle onward.
                 using (SolidBrush brush = new SolidBrush(cs[(int)((r - arc.StartAngle) / dAngle)]))
