@@ -78,7 +78,7 @@ namespace Tests
         [Theory]
         [InlineData("Point"), InlineData("PointSymbol"), InlineData("Points"), InlineData("Positioning")]
         [InlineData("Line"), InlineData("Polyline"), InlineData("Curve"), InlineData("Polygon")]
-        [InlineData("Text"), InlineData("TextOptions"), InlineData("Arc"), InlineData("Arc1")]
+        [InlineData("Text"), InlineData("TextOptions"), InlineData("Arc"), InlineData("Arc1"), InlineData("Arc1Back")]
         [InlineData("Rectangle"), InlineData("RotatedRectangle"), InlineData("Oval")]
         [InlineData("Bitmap"), InlineData("BitmapRect")]
         public void EachAddedItemIsDrawnWhereItLies(string kind)
@@ -160,6 +160,11 @@ namespace Tests
                     n.AddArc(new Arc1Contour(P(30, 40), P(50, 20), P(70, 40), Arc1Contour.ArcType.Three), Rgb32Value.GreenColor);
                     hit = new[] { new PointF(50, 20), new PointF(36, 26) };
                     miss = new[] { new PointF(50, 60) };
+                    break;
+                case "Arc1Back":
+                    n.AddArc(new Arc1Contour(P(30, 40), P(50, 60), P(70, 40), Arc1Contour.ArcType.Three), Rgb32Value.RedColor, Overlay.DrawingMode.DrawValue);
+                    hit = new[] { new PointF(50, 60), new PointF(36, 54) };
+                    miss = new[] { new PointF(50, 20) };
                     break;
                 case "Rectangle":
                     d.AddRectangle(new RectangleContour(20, 20, 40, 30));

@@ -1941,7 +1941,7 @@ namespace Emgu.CV.UI.Overlay
                                 // start angle.
                                 dis = -angle / Microsoft.VisualBasic.Conversion.Int(angle);
 
-                                for (float i = ap.StartAngle; i <= ap.StartAngle - angle - arcc.Circle * 360; i += dis)
+                                for (float i = ap.StartAngle; i >= ap.StartAngle - angle - arcc.Circle * 360; i += dis)
                                 {
                                     PointF tempP = new PointF();
                                     tempP.X = (float)(ap.Center.X + ap.R * Math.Cos(i / 57.29577951308232));
