@@ -378,11 +378,13 @@ namespace Tests
             options.BackgroundColor = Rgb32Value.YellowColor;
             image.Overlays.Default.AddLine(new LineContour(0, 10, 99, 10));
             image.Overlays.Default.AddText("MMMM", P(10, 30), Rgb32Value.BlueColor, options);
+            image.Overlays.Default.AddCurve(new CurveContour(new[] { P(40, 20), P(47, 13), P(54, 20) }), Rgb32Value.MagentaColor);
             image.Overlays["marks"].AddRectangle(new RectangleContour(20, 40, 30, 20));
             Contrast(image.Overlays["marks"]);
             Paint();
 
             Assert.Equal(1, Count(Color.Red, 5, 0, (float)(1 / zoom), 20));
+            Assert.Equal(1, Count(Color.Magenta, 47, 11, (float)(1 / zoom), 8));
             int textRows = 0;
             for (int y = 0; y < shot.Height; y++)
                 if (Count(Color.Yellow, 0, (float)(y / zoom), 100, (float)(1 / zoom)) > 0)

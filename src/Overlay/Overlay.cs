@@ -1453,6 +1453,7 @@ namespace Emgu.CV.UI.Overlay
                     }
 
                     Pen p4 = new Pen(os.color.Color);
+                    p4.Width = (float)(1 / imageBox.ZoomScale);
 
                     using (p4)
                     {
