@@ -211,9 +211,11 @@ namespace Tests
             box.VerticalScrollBar.Value = 10;
             Paint();
 
-            Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(40, 40).ToArgb());
-            Assert.Equal(16, Count(Color.Red, 29, 19, 2, 2) / 4);
-            Assert.NotEqual(Color.Red.ToArgb(), shot.GetPixel(30, 20).ToArgb());
+            // The 2 x 2 mark at (29, 19) lands on screen at ((29 - 20) * 4, (19 - 10) * 4), 8 x 8.
+            Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(36, 36).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(43, 43).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), shot.GetPixel(35, 36).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), shot.GetPixel(44, 43).ToArgb());
         }
 
         [Fact]
