@@ -1453,6 +1453,7 @@ namespace Emgu.CV.UI.Overlay
                     }
 
                     Pen p4 = new Pen(os.color.Color);
+                    p4.Width = (float)(1 / imageBox.ZoomScale);
 
                     using (p4)
                     {
@@ -1941,7 +1942,7 @@ namespace Emgu.CV.UI.Overlay
                                 // start angle.
                                 dis = -angle / Microsoft.VisualBasic.Conversion.Int(angle);
 
-                                for (float i = ap.StartAngle; i <= ap.StartAngle - angle - arcc.Circle * 360; i += dis)
+                                for (float i = ap.StartAngle; i >= ap.StartAngle - angle - arcc.Circle * 360; i += dis)
                                 {
                                     PointF tempP = new PointF();
                                     tempP.X = (float)(ap.Center.X + ap.R * Math.Cos(i / 57.29577951308232));
@@ -2459,6 +2460,7 @@ namespace Emgu.CV.UI.Overlay
                     p.Y = pos.Y;
                     // The Graphics is moved to the origin and rotated, so the text and its box are
                     // laid out around (0,0) in rotated space.
+                    GraphicsState state = imageBox.currentGraphics.Save();
                     imageBox.currentGraphics.TranslateTransform(p.X, p.Y);
                     imageBox.currentGraphics.RotateTransform(os.options.Angle);
 
@@ -2519,6 +2521,7 @@ namespace Emgu.CV.UI.Overlay
                         brush1.Dispose();
                     }
                     imageBox.currentGraphics.DrawString(os.Text, font, brush, p, strFormat);
+                    imageBox.currentGraphics.Restore(state);
                 }
             }
         }
@@ -2641,8 +2644,8 @@ namespace Emgu.CV.UI.Overlay
             List<Color> cs = new List<Color>();
             for (float r = arc.StartAngle; r <= arc.StartAngle + arc.SweepAngle; r += dAngle)
             {
-                float x1 = arc.Center.X + (float)(arc.Radius * Math.Sin(r / 57.29577951308232));
-                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Cos(r / 57.29577951308232));
+                float x1 = arc.Center.X + (float)(arc.Radius * Math.Cos(r / 57.29577951308232));
+                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Sin(r / 57.29577951308232));
                 cs.Add(imageBox.VisionImage.GetPixel(x1, y1).Color.ReversibleColor.Color);
             }
             return cs.ToArray();
@@ -2655,8 +2658,8 @@ namespace Emgu.CV.UI.Overlay
             for (float r = arc.StartAngle; r <= arc.StartAngle + arc.SweepAngle; r += dAngle)
             {
                 float i = 1 / (float)imageBox.ZoomScale;
-                float x1 = arc.Center.X + (float)(arc.Radius * Math.Sin(r / 57.29577951308232)) - i / 2;
-                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Cos(r / 57.29577951308232)) - i / 2;
+                float x1 = arc.Center.X + (float)(arc.Radius * Math.Cos(r / 57.29577951308232)) - i / 2;
+                float y1 = arc.Center.Y + (float)(arc.Radius * Math.Sin(r / 57.29577951308232)) - i / 2;
                 // The index is counted from StartAngle, so it lines up with the colour list built
                 // from StartAngle onward.
                 using (SolidBrush brush = new SolidBrush(cs[(int)((r - arc.StartAngle) / dAngle)]))
