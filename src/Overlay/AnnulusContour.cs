@@ -370,9 +370,9 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// Gives the shape being drawn an inner radius of one third of its outer radius. With
-        /// OuterRadius 90, the target is 30, which is accepted because 30 &lt; 85. Only the first
-        /// dirty annulus found is changed, and the loop then stops.
+        /// Gives the shape being drawn the mouse distance from its center as outer radius, and one
+        /// third of that as inner radius. With OuterRadius 90, the target is 30, which is accepted
+        /// because 30 &lt; 85. Only the first dirty annulus found is changed, and the loop then stops.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ResetInnerRadius(ImageBox c)
@@ -384,6 +384,7 @@ namespace Emgu.CV.UI.Overlay
                     AnnulusContour annulus = c.Roi.Items[i].EditObj.obj as AnnulusContour;
                     if (annulus != null)
                     {
+                        annulus.OuterRadius = (float)Main.GetDistance(annulus.Center, c.ImagePosition);
                         annulus.InnerRadius = annulus.OuterRadius / 3;
                         // A change is reported only when an annulus was found.
                         c.RaiseRoiChanged(c.Roi.Items[i], Contour.ContoursChangedAction.Change);
