@@ -206,6 +206,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ArcStartHandleDraggedAcrossZeroDegreesKeepsTheEndInPlace()
+        {
+            MouseBox box = new MouseBox();
+            box.Roi.Add(new ArcContour(new PointContour(100, 100), 40, 10, 90));
+            box.ActiveTool = Tool.Selection;
+            box.Move(139.4f, 106.9f);
+            box.Drag(139.4f, 106.9f, 139.4f, 93.1f);
+
+            ArcContour arc = (ArcContour)box.Roi[0].Shape;
+            Assert.Equal(350, arc.StartAngle, 0);
+            Assert.Equal(100, arc.StartAngle + arc.SweepAngle - 360, 0);
+        }
+
+        [Fact]
         public void HoverClearsThePreviousPickSoOnlyTheLastPickedRoiMoves()
         {
             MouseBox box = new MouseBox();

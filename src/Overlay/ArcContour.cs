@@ -213,7 +213,7 @@ public sealed class ArcContour : Shape
                     if (Math.Abs(Start_angle - shape.StartAngle) < 180)
                         shape.SweepAngle -= (float)(Start_angle - shape.StartAngle);
                     else
-                        shape.SweepAngle -= (float)(360 - Start_angle - shape.StartAngle);
+                        shape.SweepAngle -= (float)(Start_angle - shape.StartAngle - Math.Sign(Start_angle - shape.StartAngle) * 360);
                     // C# % keeps the sign, so the sweep stays in (-360, 360).
                     shape.SweepAngle = shape.SweepAngle % 360;
                     shape.StartAngle = (float)Start_angle;
