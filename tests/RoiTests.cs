@@ -34,6 +34,12 @@ namespace Tests
 
         public void Move(float x, float y, MouseButtons b = MouseButtons.None) => OnMouseMove(At(x, y, b));
 
+        public void Down(float x, float y)
+        {
+            Move(x, y);
+            OnMouseDown(At(x, y, MouseButtons.Left));
+        }
+
         public void Click(float x, float y, MouseButtons b = MouseButtons.Left)
         {
             Move(x, y);
@@ -44,8 +50,7 @@ namespace Tests
         /// <summary>Presses at (x0, y0), moves there in ten equal steps with the button down, releases.</summary>
         public void Drag(float x0, float y0, float x1, float y1)
         {
-            Move(x0, y0);
-            OnMouseDown(At(x0, y0, MouseButtons.Left));
+            Down(x0, y0);
             for (int i = 1; i <= 10; i++)
                 Move(x0 + (x1 - x0) * i / 10, y0 + (y1 - y0) * i / 10, MouseButtons.Left);
             OnMouseUp(At(x1, y1, MouseButtons.Left));
@@ -148,6 +153,18 @@ namespace Tests
             Assert.Equal(geometry, Describe(box.Roi[0].Shape));
             Assert.Equal(Action.Add, box.Changes[0]);
             Assert.True(box.GreenPixels() > before + 20);
+        }
+
+        [Fact]
+        public void AnnulusIsDrawnWhileTheToolHasGivenItNoInnerRadiusYet()
+        {
+            MouseBox box = new MouseBox();
+            box.ActiveTool = Tool.Annulus;
+            box.Down(50, 40);
+            box.Move(56, 40, MouseButtons.Left);
+
+            Assert.Equal("50,40 r0-6 0-360", Describe(box.Roi[0].Shape));
+            Assert.True(box.GreenPixels() > 20);
         }
 
         [Theory]

@@ -2289,6 +2289,9 @@ namespace Emgu.CV.UI.Overlay
                                 rayLine.End.Y = (float)(a.Center.Y + a.OuterRadius * Math.Sin(angle / 57.29577951308232));
                                 DrawLineContrast(imageBox, rayLine);
                             }
+                            // An arc of zero size makes GDI+ throw; the annulus tool passes through
+                            // InnerRadius 0 while the outer radius is still small.
+                            if (a.InnerRadius > 0)
                             imageBox.currentGraphics.DrawArc(p,
                                 a.Center.X - a.InnerRadius, a.Center.Y - a.InnerRadius, a.InnerRadius * 2, a.InnerRadius * 2,
                                 a.StartAngle, AngleEnd);
