@@ -70,7 +70,7 @@ namespace Tests
             for (int i = 0; i < overlay.Count; i++)
             {
                 Overlay.OverlayStructure s = overlay.Items[i];
-                s.reversibleState = 1;
+                s.Index = 1;
                 overlay.Items[i] = s;
             }
         }

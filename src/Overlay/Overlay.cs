@@ -65,18 +65,14 @@ namespace Emgu.CV.UI.Overlay
             /// </summary>
             public int SelectNum;
             /// <summary>
-            /// The hit code of the part under the mouse, as ViewerRoi.HitTestContour returns it;
-            /// 0 means none.
+            /// Any positive value switches drawing to contrast colours sampled from the image. It
+            /// is the hit code of the ROI part under the mouse (ViewerRoi.HitTestContour), 0 for none.
             /// </summary>
-            public int Index;
+            internal int Index;
             /// <summary>
-            /// Any positive value switches drawing to contrast colours sampled from the image.
+            /// This is derived only from Index.
             /// </summary>
-            internal int reversibleState;
-            /// <summary>
-            /// This is derived only from reversibleState.
-            /// </summary>
-            public bool IsReversibleColor => reversibleState > 0;
+            public bool IsReversibleColor => Index > 0;
             public OverlayStructure(Rgb32Value color)
             {
                 this.color = color;
@@ -87,8 +83,7 @@ namespace Emgu.CV.UI.Overlay
                 this.Text = "";
                 this.Bitmap = null;
                 this.SelectNum = 0;
-                this.Index = 0;
-                reversibleState = 0;
+                Index = 0;
             }
         }
         [Serializable]
