@@ -243,9 +243,12 @@ namespace Tests
             box.Roi.Add(new RectangleContour(20, 20, 40, 40));
             box.Roi.Add(new RectangleContour(120, 80, 40, 40));
             box.ActiveTool = Tool.Selection;
+            int bothGreen = box.GreenPixels();
 
             box.Move(40, 40);
             Assert.Equal(5, box.Roi[0].EditObj.Index);
+            // The picked ROI is drawn in contrast colours with its handles; the other stays green.
+            Assert.InRange(box.GreenPixels(), 1, bothGreen * 2 / 3);
             box.Move(140, 100);
             Assert.Equal(0, box.Roi[0].EditObj.Index);
             box.Drag(140, 100, 150, 106);
