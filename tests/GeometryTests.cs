@@ -235,7 +235,7 @@ namespace Tests
 
         [Theory]
         [InlineData(10, 20, true, 0)]
-        [InlineData(10, 0, false, 0)]
+        [InlineData(10, 0, false, 180)]
         [InlineData(20, 10, true, 90)]
         public void Arc1InfoDescribesTheCircleThroughItsPoints(float midX, float midY, bool clockwise, float start)
         {

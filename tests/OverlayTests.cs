@@ -323,6 +323,7 @@ namespace Tests
         [InlineData("Line", 50, 40, "White", 50, 44)]
         [InlineData("Line", 80, 40, "Black", 80, 44)]
         [InlineData("Arc", 50, 60, "White", 50, 20)]
+        [InlineData("Arc1", 50, 60, "White", 50, 20)]
         [InlineData("Oval", 50, 20, "White", 40, 30)]
         public void ContrastItemsTakeColoursFromTheImage(string kind, float x, float y, string colour, float missX, float missY)
         {
@@ -332,6 +333,7 @@ namespace Tests
             {
                 case "Line": o.AddLine(new LineContour(5, 40, 95, 40)); break;
                 case "Arc": o.AddArc(new ArcContour(P(50, 40), 20, 0, 180)); break;
+                case "Arc1": o.AddArc(new Arc1Contour(P(30, 40), P(50, 60), P(70, 40), Arc1Contour.ArcType.Three)); break;
                 default: o.AddOval(new OvalContour(50, 40, 40, 40)); break;
             }
             Contrast(o);

@@ -153,6 +153,12 @@ namespace Tests
             Assert.Equal(geometry, Describe(box.Roi[0].Shape));
             Assert.Equal(Action.Add, box.Changes[0]);
             Assert.True(box.GreenPixels() > before + 20);
+
+            // Hovered where it was started, the ROI is picked and drawn with its handles.
+            box.ActiveTool = Tool.Selection;
+            box.Move(50, 40);
+            Assert.NotEqual(0, box.Roi[0].EditObj.Index);
+            box.GreenPixels();
         }
 
         [Fact]

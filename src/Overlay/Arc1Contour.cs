@@ -433,7 +433,8 @@ public sealed class Arc1Contour : Shape
 
     /// <summary>
     /// The sweep is the sum of the unsigned angles A→B and B→C, so it is always between 0 and 360.
-    /// The start angle is that of A about the centre.
+    /// The start angle is that of the end the arc leaves with growing angle: A about the centre
+    /// for a clockwise arc, C otherwise.
     /// </summary>
     public static bool CalculateCircleProperties(PointContour A, PointContour B, PointContour C, out PointContour center, out float radius, out float arcLength,out float startAng,out float sweepAngle, out bool IsClockwise)
     {
@@ -445,8 +446,8 @@ public sealed class Arc1Contour : Shape
             // 10 the arc length is about 31.4.
             sweepAngle = (AngleSpanBA + AngleSpanCB) * (float)(180 / Math.PI);
             arcLength = (AngleSpanBA + AngleSpanCB) * radius;
-            startAng = CalculateAngle(A - center);
             IsClockwise = IsPointsArcDirectionClockwise(A, B, C);
+            startAng = CalculateAngle((IsClockwise ? A : C) - center);
             return true;
         }
         arcLength = 0f;

@@ -1886,7 +1886,9 @@ namespace Emgu.CV.UI.Overlay
         internal static void DrawArc1Item(ImageBox imageBox, Overlay.OverlayStructure os)
         {
             Arc1Contour arcc = (Arc1Contour)os.obj;
-            if (os.IsReversibleColor == true)
+            // The contrast path follows Info, a circle through three points on the arc, so a
+            // Center arc is drawn in its colour with the handles below.
+            if (os.IsReversibleColor == true && arcc.Type == Arc1Contour.ArcType.Three)
             {
                 DrawArc1Contrast(imageBox, arcc, true);
             }
@@ -2677,8 +2679,8 @@ namespace Emgu.CV.UI.Overlay
             List<Color> cs = new List<Color>();
             for (float r = ai.startAng; r <= ai.startAng + ai.sweepAngle; r += dAngle)
             {
-                float x1 = ai.center.X + (float)(ai.radius * Math.Sin(r / 57.29577951308232));
-                float y1 = ai.center.Y + (float)(ai.radius * Math.Cos(r / 57.29577951308232));
+                float x1 = ai.center.X + (float)(ai.radius * Math.Cos(r / 57.29577951308232));
+                float y1 = ai.center.Y + (float)(ai.radius * Math.Sin(r / 57.29577951308232));
                 cs.Add(imageBox.VisionImage.GetPixel(x1, y1).Color.ReversibleColor.Color);
             }
             return cs.ToArray();
@@ -2692,8 +2694,8 @@ namespace Emgu.CV.UI.Overlay
             for (float r = ai.startAng; r <= ai.startAng + ai.sweepAngle; r += dAngle)
             {
                 float i = 1 / (float)imageBox.ZoomScale;
-                float x1 = ai.center.X + (float)(ai.radius * Math.Sin(r / 57.29577951308232)) - i / 2;
-                float y1 = ai.center.Y + (float)(ai.radius * Math.Cos(r / 57.29577951308232)) - i / 2;
+                float x1 = ai.center.X + (float)(ai.radius * Math.Cos(r / 57.29577951308232)) - i / 2;
+                float y1 = ai.center.Y + (float)(ai.radius * Math.Sin(r / 57.29577951308232)) - i / 2;
                 // The index is counted from startAng, so it matches the analysis pass over the
                 // same ArcInfo.
                 using (SolidBrush brush = new SolidBrush(cs[(int)((r - ai.startAng) / dAngle)]))
