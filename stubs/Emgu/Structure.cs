@@ -63,8 +63,6 @@ namespace Emgu.CV.Structure
                 Red = value.V2;
             }
         }
-
-        public override string ToString() => $"[{Blue},{Green},{Red}]";
     }
 
     public struct Gray : IColor
@@ -83,8 +81,6 @@ namespace Emgu.CV.Structure
             get => new MCvScalar(Intensity);
             set => Intensity = value.V0;
         }
-
-        public override string ToString() => $"[{Intensity}]";
     }
 }
 
@@ -109,7 +105,6 @@ namespace Emgu.CV.CvEnum
 
     public enum Inter
     {
-        Nearest = 0,
         Linear = 1,
     }
 
