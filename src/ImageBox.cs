@@ -1035,14 +1035,9 @@ namespace Emgu.CV.UI
 
         void NewVisionImage_ImageChanged(object sender)
         {
+            // ImageChange's first listener, ImageBox_ImageChange, shows the new image.
             if (!IsDesignMode)
-            {
-                if (this._visionImage != null)
-                    this.Image = this._visionImage.Image;
-                else
-                    this.Image = null;
-            }
-
+                HandleImageChanged(sender);
         }
 
         /// <summary>
@@ -1243,9 +1238,8 @@ namespace Emgu.CV.UI
                 {
                     string fileName = openFileDialog2.FileName;
                     // Files are loaded as 3-channel 8-bit BGR whatever their format on disk, and
-                    // replace the current image through the Image setter, so the operations are
-                    // applied to them.
-                    this.Image = new Image<Bgr, Byte>(fileName);
+                    // replace the VisionImage's image, which shows them like an attached image.
+                    this.VisionImage.Image = new Image<Bgr, Byte>(fileName);
                 }
                 catch (Exception exception)
                 {

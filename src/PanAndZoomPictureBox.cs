@@ -303,11 +303,11 @@ namespace Emgu.CV.UI
             else if (e.Delta < 0)
             {
                 // 0.83333 is about 1/1.2, so a wheel step in followed by one out returns close to
-                // the starting zoom. Zooming out never goes below the fit zoom.
+                // the starting zoom. While LimitMinZoom is set, zooming out stops at the fit zoom.
                 double zoomScale = this.ZoomScale * 0.83333;
 
                 // 缩放等级低于最小值
-                if (zoomScale >= this.ZoomToFitZoom)
+                if (!this.LimitMinZoom || zoomScale >= this.ZoomToFitZoom)
                 {
                     SetZoomScale(zoomScale, e.Location);
                 }
@@ -752,7 +752,8 @@ namespace Emgu.CV.UI
                 }
                 Rectangle rect = GetFixedRectangle(e.Location, lastMouseDrag);
                 // Boxes of 2 image pixels or less on a side are ignored. Scroll targets are
-                // computed with the old zoom, before the zoom and scroll ranges change.
+                // computed with the old zoom, before the zoom and scroll ranges change, and
+                // clamped to the new ranges, as ScrollBar.Value throws outside them.
                 if (rect.Width / zoomFactor > 2 && rect.Height / zoomFactor > 2)
                 {
                     int value1 = horizontalScroll.Value + (int)(rect.Location.X / zoomFactor);
@@ -761,8 +762,8 @@ namespace Emgu.CV.UI
                     // 200-pixel box in an 800-pixel view at zoom 1 gives zoom 4.
                     this.zoomFactor *= ((double)viewSize.Width) / rect.Width;
                     setScrollBars();
-                    horizontalScroll.Value = value1;
-                    verticalScroll.Value = value2;
+                    horizontalScroll.Value = Math.Min(Math.Max(horizontalScroll.Minimum, value1), horizontalScroll.Maximum);
+                    verticalScroll.Value = Math.Min(Math.Max(verticalScroll.Minimum, value2), verticalScroll.Maximum);
                     // Sets the field directly, so neither ZoomToFitChange nor the setter's
                     // invalidate fires here.
                     zoomToFit = false;
@@ -958,12 +959,12 @@ namespace Emgu.CV.UI
         /// </summary>
         internal void HandleImageChanged(object sender)
         {
+            if (ImageChange != null) { ImageChange(sender, System.EventArgs.Empty); }
             if (this.ZoomToFit)
             {
-                // Re-fits before notifying, so ImageChange listeners see the final zoom.
+                // Re-fits once the listeners have shown the new image, so the fit is its own.
                 this.ZoomScale = ZoomToFitZoom;
             }
-            if (ImageChange != null) { ImageChange(sender, System.EventArgs.Empty); }
         }
 
         internal void RaiseRefreshImage()

@@ -71,16 +71,57 @@ namespace Tests
             Assert.Same(image.Image, box.Image);
             Assert.Equal(new Size(8, 5), ((PictureBox)box).Image.Size);
 
-            // What File > open file does with the chosen name.
-            box.Image = new Image<Bgr, byte>(WritePng(10, 7));
-            Assert.Equal(new Size(10, 7), ((PictureBox)box).Image.Size);
-            Assert.Equal(200, ((PictureBox)box).Image is Bitmap b ? b.GetPixel(2, 1).R : 0);
-
             box.Image = null;
             Assert.Null(((PictureBox)box).Image);
             Assert.Null(box.DisplayedImage);
             Assert.False(Item(box, "saveImageToolStripMenuItem").Enabled);
             Assert.False(Item(box, "setRoiFunctionsToolStripMenuItem").Enabled);
+        }
+
+        /// <summary>Clicks File > open file, and accepts the file dialog with the given name.</summary>
+        static void OpenFile(ImageBox box, string path)
+        {
+            OpenFileDialog dialog = (OpenFileDialog)typeof(ImageBox).GetField("openFileDialog2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            // Alone in its folder, and accepted a second after the dialog opens: Mono's dialog
+            // deadlocks when closed while it is still making the folder's thumbnails.
+            dialog.FileName = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, Path.GetFileName(path));
+            File.Move(path, dialog.FileName);
+            Timer timer = new Timer { Interval = 1000 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                Application.OpenForms.Cast<Form>().Last(f => f.Modal).AcceptButton.PerformClick();
+            };
+            timer.Start();
+            Item(box, "setupImageOperationsTSMItem").PerformClick();
+            timer.Dispose();
+        }
+
+        [Fact]
+        public void OpenFileShowsTheFileThroughTheVisionImage()
+        {
+            ImageBox box = NewBox();
+            box.Size = new Size(417, 317);
+            VisionImage image = box.VisionImage;
+            OpenFile(box, WritePng(10, 7));
+            Assert.Same(image, box.VisionImage);
+            Assert.Equal(new Size(10, 7), ((PictureBox)box).Image.Size);
+            Assert.Same(image.Image, box.Image);
+            Assert.Equal(200, image.GetPixel(2, 1).Grayscale);
+        }
+
+        [Fact]
+        public void VisionImageChangeRefitsAndRaisesImageChangeOnce()
+        {
+            ImageBox box = Box(800, 600);
+            box.ZoomToFit = true;
+            int changes = 0;
+            box.ImageChange += (s, e) => changes++;
+            box.VisionImage.Image = new Image<Bgr, byte>(WritePng(100, 50));
+            Assert.Equal(1, changes);
+            Assert.Equal(new Size(100, 50), ((PictureBox)box).Image.Size);
+            Assert.Equal(Math.Min(417 / 100.0, 317 / 50.0), box.ZoomScale, 6);
+            Assert.True(box.ZoomToFit);
         }
 
         [Fact]
@@ -98,9 +139,10 @@ namespace Tests
         }
 
         [Fact]
-        public void WheelZoomsAboutTheCursorAndNotBelowFit()
+        public void WheelZoomsAboutTheCursorAndNotBelowFitWhileLimitMinZoom()
         {
             ImageBox box = Box(800, 600);
+            box.LimitMinZoom = true;
             List<double> zooms = new List<double>();
             box.ImageZoomed += (s, z) => zooms.Add(z);
 
@@ -114,6 +156,10 @@ namespace Tests
             Assert.Equal(box.ZoomToFitZoom, box.ZoomScale, 6);
             Assert.Equal(Math.Min(417 / 800.0, 317 / 600.0), box.ZoomToFitZoom, 6);
             Assert.Equal(new[] { 1.2, 1.0, 0.8333, 0.6944, 0.5787, Math.Round(box.ZoomToFitZoom, 4) }, zooms.Select(z => Math.Round(z, 4)));
+
+            box.LimitMinZoom = false;
+            Mouse(box, "MouseWheel", MouseButtons.None, 130, 70, 0, -120);
+            Assert.Equal(box.ZoomToFitZoom * 0.83333, box.ZoomScale, 6);
         }
 
         [Fact]
@@ -126,6 +172,15 @@ namespace Tests
             // A 100x75 box fills the 400-pixel view: zoom 4, its corner at the top left.
             Assert.Equal(4, box.ZoomScale, 6);
             Assert.Equal((100, 50), Scroll(box));
+
+            // A box reaching past a small centred image scrolls no further than the new ranges.
+            box = Box(40, 30);
+            Mouse(box, "MouseDown", MouseButtons.Right, 190, 150);
+            Mouse(box, "MouseMove", MouseButtons.Right, 200, 160);
+            Mouse(box, "MouseUp", MouseButtons.Right, 225, 170);
+            // The 35x20 box takes the image's 4:3 shape, 26 wide, and fills the 40-pixel image.
+            Assert.Equal(40 / 26.0, box.ZoomScale, 6);
+            Assert.Equal((box.HorizontalScrollBar.Maximum, box.VerticalScrollBar.Maximum), Scroll(box));
         }
 
         [Fact]
