@@ -157,6 +157,10 @@ namespace Tests
             Assert.Contains("Convert(Gray, Byte)", form.Canvas().InfoText);
             box.SetZoomScale(2, System.Drawing.Point.Empty);
             Assert.Equal(2 * ViewerControls.ImageCanvas.Magnification, form.Canvas().Zoom);
+            // Fit mode takes its zoom at the box's paint, and raises no ImageZoomed.
+            box.ZoomToFit = true;
+            box.DrawToBitmap(new System.Drawing.Bitmap(200, 200), new System.Drawing.Rectangle(0, 0, 200, 200));
+            Assert.Equal(box.ZoomToFitZoom * ViewerControls.ImageCanvas.Magnification, form.Canvas().Zoom, 6);
 
             loupe.PerformClick();
             Assert.Same(form, Application.OpenForms.OfType<ImageViewerForm>().Single());

@@ -32,7 +32,11 @@ namespace ViewerControls
 			BackColor = Color.Black;
 		}
 
-		public double Zoom { get; private set; } = Magnification;
+		/// <summary>
+		/// Taken from the box's zoom when read, so the loupe stays Magnification times the box
+		/// whatever changed the box's zoom.
+		/// </summary>
+		public double Zoom => (imageBox == null ? 1 : imageBox.ZoomScale) * Magnification;
 
 		public void SetImageBox(ImageBox box)
 		{
@@ -41,11 +45,10 @@ namespace ViewerControls
 		}
 
 		/// <summary>
-		/// Follows the box's zoom: the loupe shows the image Magnification times larger than the box.
+		/// Repaints the loupe at the box's new zoom.
 		/// </summary>
 		public void OnBoxImageZoom()
 		{
-			Zoom = (imageBox == null ? 1 : imageBox.ZoomScale) * Magnification;
 			Invalidate();
 		}
 
