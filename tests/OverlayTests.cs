@@ -267,6 +267,22 @@ namespace Tests
             Assert.Equal(1, copy.Overlays.Default.Count);
             Assert.True(Near(Color.Red, 50, 10));
             Assert.True(Near(Color.Blue, 40, 20));
+
+            // The copy's named overlays are its own: adding to one tells the copy only.
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 100)
+                Application.DoEvents();
+            int raised = 0, raisedOnSource = 0;
+            copy.Overlays.OverlaysChanged += o => raised++;
+            image.Overlays.OverlaysChanged += o => raisedOnSource++;
+            copy.Overlays["marks"].AddLine(new LineContour(10, 70, 90, 70), Rgb32Value.GreenColor);
+            watch.Restart();
+            while (watch.ElapsedMilliseconds < 100)
+                Application.DoEvents();
+            Assert.Equal((1, 0), (raised, raisedOnSource));
+            Assert.Equal(1, image.Overlays["marks"].Count);
+            Paint();
+            Assert.True(Near(Color.Lime, 50, 70));
         }
 
         // Polyline: open, closed, filled. Polygon: closed, filled, open (any other mode). Curve:
@@ -282,6 +298,7 @@ namespace Tests
         [InlineData("Curve", Overlay.DrawingMode.ClosedDraw, true, false)]
         [InlineData("Curve", Overlay.DrawingMode.PaintValue, true, true)]
         [InlineData("Arc", Overlay.DrawingMode.PaintValue, true, true)]
+        [InlineData("RotatedRectangle", Overlay.DrawingMode.PaintValue, true, true)]
         public void DrawingModesCloseAndFill(string kind, Overlay.DrawingMode mode, bool closed, bool filled)
         {
             Overlay o = image.Overlays.Default;
@@ -291,12 +308,19 @@ namespace Tests
                 case "Polyline": o.AddPolyline(new PolylineContour(points), Rgb32Value.RedColor, mode); break;
                 case "Polygon": o.AddPolygon(new PolygonContour(points), Rgb32Value.RedColor, mode); break;
                 case "Curve": o.AddCurve(new CurveContour(points), Rgb32Value.RedColor, mode); break;
+                case "RotatedRectangle": o.AddRotatedRectangle(new RotatedRectangleContour(P(40, 40), 40, 40, 45), Rgb32Value.RedColor, mode); break;
                 default: o.AddArc(new ArcContour(P(20, 40), 40, -90, 180), Rgb32Value.RedColor, mode); break;
             }
             Paint();
 
             Assert.Equal(closed, Count(Color.Red, 10, 38, 12, 4) > 0);
             Assert.Equal(filled, Near(Color.Red, 40, 40));
+            // The square turned 45° is filled solid within, and not past its top corner (40, 11.7).
+            if (kind == "RotatedRectangle")
+            {
+                Assert.Equal(400, Count(Color.Red, 30, 30, 20, 20));
+                Assert.Equal(0, Count(Color.Red, 0, 0, 100, 10));
+            }
         }
     
         /// <summary>Attaches a 100 x 80 image of three upright bands, grey 30, 100 and 220.</summary>

@@ -1783,7 +1783,7 @@ namespace Emgu.CV.UI.Overlay
                     case DrawingMode.PaintValue:
                         using (SolidBrush brush = new SolidBrush(os.color.Color))
                         {
-                            imageBox.currentGraphics.FillPolygon(brush, Plist.ToArray());
+                            imageBox.currentGraphics.FillPolygon(brush, Plist.GetRange(0, 4).ToArray());
                         }
                         break;
                     default:

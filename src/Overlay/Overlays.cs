@@ -77,7 +77,7 @@ namespace Emgu.CV.UI.Overlay
 
         /// <summary>
         /// The destination's overlays are emptied first, then refilled with the same item
-        /// references, so both images share the overlay objects afterwards.
+        /// references, each in a destination overlay of the same name.
         /// </summary>
         public void CopyTo(VisionImage destination)
         {
@@ -88,8 +88,8 @@ namespace Emgu.CV.UI.Overlay
             if (DefaultOverlay.Items.Count > 0)
                 destination.Overlays.DefaultOverlay.Items.AddRange(DefaultOverlay.Items.ToArray());
 
-            if (OverlayItems.Count > 0)
-                destination.Overlays.OverlayItems.AddRange(OverlayItems.ToArray());
+            foreach (Overlay overlay in OverlayItems)
+                destination.Overlays[overlay.Name].Items.AddRange(overlay.Items.ToArray());
         }
 
         public event OverlaysChangedEventHandler OverlaysChanged
