@@ -504,11 +504,11 @@ namespace Emgu.CV.UI
 						}
 						else
 						{
-							for (int l = 1; l < polygonContour.Points.Count; l++)
+							for (int l = 1; l <= polygonContour.Points.Count; l++)
 							{
-								float num4 = (float)Conversion.Int(Main.GetDistance(polygonContour.Points[l - 1], polygonContour.Points[l]));
-								float num7 = (polygonContour.Points[l].X - polygonContour.Points[l - 1].X) / (float)Convert.ToInt32(num4);
-								float num8 = (polygonContour.Points[l].Y - polygonContour.Points[l - 1].Y) / (float)Convert.ToInt32(num4);
+								float num4 = (float)Conversion.Int(Main.GetDistance(polygonContour.Points[l - 1], polygonContour.Points[l % polygonContour.Points.Count]));
+								float num7 = (polygonContour.Points[l % polygonContour.Points.Count].X - polygonContour.Points[l - 1].X) / (float)Convert.ToInt32(num4);
+								float num8 = (polygonContour.Points[l % polygonContour.Points.Count].Y - polygonContour.Points[l - 1].Y) / (float)Convert.ToInt32(num4);
 								for (int m = 0; (float)m < num4; m++)
 								{
 									PixelValue pixel = GetPixel(new PointContour(polygonContour.Points[l - 1].X + num7 * (float)m, polygonContour.Points[l - 1].Y + num8 * (float)m, PointContour.PointSymbolType.Cross));
@@ -798,13 +798,13 @@ namespace Emgu.CV.UI
 				if (roi.obj is FreehandRegionContour)
 				{
 					FreehandRegionContour freehandRegionContour = (FreehandRegionContour)roi.obj;
-					// The freehand region is walked point to point only. No segment is added back
-					// to the first point, so the shape is not closed here.
-					for (int num42 = 1; num42 < freehandRegionContour.Points.Count; num42++)
+					// The walk ends with the side from the last point back to the first, as the
+					// region is closed.
+					for (int num42 = 1; num42 <= freehandRegionContour.Points.Count; num42++)
 					{
-						int num43 = (int)Conversion.Int(Main.GetDistance(freehandRegionContour.Points[num42 - 1], freehandRegionContour.Points[num42]));
-						float num44 = (freehandRegionContour.Points[num42].X - freehandRegionContour.Points[num42 - 1].X) / (float)Convert.ToInt32(num43);
-						float num45 = (freehandRegionContour.Points[num42].Y - freehandRegionContour.Points[num42 - 1].Y) / (float)Convert.ToInt32(num43);
+						int num43 = (int)Conversion.Int(Main.GetDistance(freehandRegionContour.Points[num42 - 1], freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count]));
+						float num44 = (freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count].X - freehandRegionContour.Points[num42 - 1].X) / (float)Convert.ToInt32(num43);
+						float num45 = (freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count].Y - freehandRegionContour.Points[num42 - 1].Y) / (float)Convert.ToInt32(num43);
 						for (int num46 = 0; num46 < num43; num46++)
 						{
 							PixelValue pixel = GetPixel(new PointContour(freehandRegionContour.Points[num42 - 1].X + num44 * (float)num46, freehandRegionContour.Points[num42 - 1].Y + num45 * (float)num46, PointContour.PointSymbolType.Cross));

@@ -263,6 +263,33 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Arc1InfoSweepsFromTheStartThroughTheMiddlePastHalfATurn(bool reverse)
+        {
+            PointContour a = P(0, -10), b = P(10, 0), c = P(-7.0710678f, -7.0710678f);
+            if (reverse)
+                (a, c) = (c, a);
+            Arc1Contour.ArcInfo info = new Arc1Contour(a, b, c, Arc1Contour.ArcType.Three).Info;
+            ArcPass arc = new ArcPass();
+            Assert.True(Main.GetCenter(a, b, c, ref arc));
+            Assert.Equal(315, info.sweepAngle, 2);
+            Assert.Equal(arc.CenterAngle, info.sweepAngle, 2);
+            Assert.Equal(54.978, info.arcLength, 2);
+            Assert.Equal(!reverse, info.IsClockwise);
+            Assert.Equal(270, info.startAng, 2);
+        }
+
+        [Theory]
+        [InlineData(20, 10, 48.442)]
+        [InlineData(100, 2, 200.2)]
+        [InlineData(10, 10, 31.416)]
+        public void OvalLengthIsItsPerimeter(float width, float height, float perimeter)
+        {
+            Assert.Equal(perimeter, new OvalContour(0, 0, width, height).Length, 1);
+        }
+
+        [Theory]
         [InlineData(2.1f, 0, false)]
         [InlineData(2.1f, 1, true)]    // the cross product 0.1 is under the tolerance
         [InlineData(2.0f, 0, true)]

@@ -440,13 +440,14 @@ public sealed class Arc1Contour : Shape
     {
         if (GetCenterOfCircle(A, B, C, out radius, out center))
         {
-            var AngleSpanBA = AngleBetweenVectors(A - center, B - center);
-            var AngleSpanCB = AngleBetweenVectors(B - center, C - center);
-            // Example: 90° plus 90° gives π rad, which converts to a 180° sweep, and with radius
-            // 10 the arc length is about 31.4.
-            sweepAngle = (AngleSpanBA + AngleSpanCB) * (float)(180 / Math.PI);
-            arcLength = (AngleSpanBA + AngleSpanCB) * radius;
             IsClockwise = IsPointsArcDirectionClockwise(A, B, C);
+            // The sweep runs along the arc from A through B to C: with growing angle when
+            // clockwise, else with falling angle. Example: A at 270° and C at 225° clockwise give
+            // 315°, and with radius 10 the arc length is about 55.0.
+            sweepAngle = (CalculateAngle(C - center) - CalculateAngle(A - center)) * (IsClockwise ? 1 : -1);
+            if (sweepAngle < 0)
+                sweepAngle += 360;
+            arcLength = sweepAngle * (float)(Math.PI / 180) * radius;
             startAng = CalculateAngle((IsClockwise ? A : C) - center);
             return true;
         }

@@ -107,7 +107,7 @@ namespace Emgu.CV.UI.Overlay
             {
                 // For a circle
                 if (this.Width == this.Height ) return (float)(( this.Width + this.Height ) / 2  * Math.PI);
-                // Unequal axes use the series approximation below.
+                // Unequal axes use Ramanujan's approximation below.
                 return (float)PerimeterApproximation(this.Width, this.Height);              
             }
         }
@@ -387,7 +387,7 @@ namespace Emgu.CV.UI.Overlay
 
             var h = Math.Pow((a - b), 2) / Math.Pow((a + b), 2);
             
-            return (Math.PI * (a + b) * (1 + 15 * Math.Pow(h, 2) / (16 * (1 - h))));
+            return (Math.PI * (a + b) * (1 + 3 * h / (10 + Math.Sqrt(4 - 3 * h))));
 
         }
     }
