@@ -89,8 +89,10 @@ namespace Tests
             Timer timer = new Timer { Interval = 1000 };
             timer.Tick += (s, e) =>
             {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (form == null) return;
                 timer.Stop();
-                Application.OpenForms.Cast<Form>().Last(f => f.Modal).AcceptButton.PerformClick();
+                form.AcceptButton.PerformClick();
             };
             timer.Start();
             Item(box, "setupImageOperationsTSMItem").PerformClick();
