@@ -506,9 +506,10 @@ namespace Emgu.CV.UI
 						{
 							for (int l = 1; l <= polygonContour.Points.Count; l++)
 							{
-								float num4 = (float)Conversion.Int(Main.GetDistance(polygonContour.Points[l - 1], polygonContour.Points[l % polygonContour.Points.Count]));
-								float num7 = (polygonContour.Points[l % polygonContour.Points.Count].X - polygonContour.Points[l - 1].X) / (float)Convert.ToInt32(num4);
-								float num8 = (polygonContour.Points[l % polygonContour.Points.Count].Y - polygonContour.Points[l - 1].Y) / (float)Convert.ToInt32(num4);
+								PointContour next = polygonContour.Points[l % polygonContour.Points.Count];
+								float num4 = (float)Conversion.Int(Main.GetDistance(polygonContour.Points[l - 1], next));
+								float num7 = (next.X - polygonContour.Points[l - 1].X) / (float)Convert.ToInt32(num4);
+								float num8 = (next.Y - polygonContour.Points[l - 1].Y) / (float)Convert.ToInt32(num4);
 								for (int m = 0; (float)m < num4; m++)
 								{
 									PixelValue pixel = GetPixel(new PointContour(polygonContour.Points[l - 1].X + num7 * (float)m, polygonContour.Points[l - 1].Y + num8 * (float)m, PointContour.PointSymbolType.Cross));
@@ -802,9 +803,10 @@ namespace Emgu.CV.UI
 					// region is closed.
 					for (int num42 = 1; num42 <= freehandRegionContour.Points.Count; num42++)
 					{
-						int num43 = (int)Conversion.Int(Main.GetDistance(freehandRegionContour.Points[num42 - 1], freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count]));
-						float num44 = (freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count].X - freehandRegionContour.Points[num42 - 1].X) / (float)Convert.ToInt32(num43);
-						float num45 = (freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count].Y - freehandRegionContour.Points[num42 - 1].Y) / (float)Convert.ToInt32(num43);
+						PointContour next = freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count];
+						int num43 = (int)Conversion.Int(Main.GetDistance(freehandRegionContour.Points[num42 - 1], next));
+						float num44 = (next.X - freehandRegionContour.Points[num42 - 1].X) / (float)Convert.ToInt32(num43);
+						float num45 = (next.Y - freehandRegionContour.Points[num42 - 1].Y) / (float)Convert.ToInt32(num43);
 						for (int num46 = 0; num46 < num43; num46++)
 						{
 							PixelValue pixel = GetPixel(new PointContour(freehandRegionContour.Points[num42 - 1].X + num44 * (float)num46, freehandRegionContour.Points[num42 - 1].Y + num45 * (float)num46, PointContour.PointSymbolType.Cross));

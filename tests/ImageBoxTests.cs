@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Emgu.CV.UI;
 using Xunit;
@@ -16,6 +17,13 @@ namespace Tests
             ImageBox box = new ImageBox();
             box.Initialize();
             return box;
+        }
+
+        /// <summary>The context menu item of that name, at the top or one level down.</summary>
+        internal static ToolStripMenuItem Item(ImageBox box, string name)
+        {
+            return box.ContextMenuStrip.Items.OfType<ToolStripMenuItem>()
+                .SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>().Prepend(i)).First(i => i.Name == name);
         }
 
         /// <summary>Writes a PNG of the given size, grey 50, with one grey 200 pixel at (2, 1).</summary>

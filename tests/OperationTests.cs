@@ -68,8 +68,6 @@ namespace Tests
                 return ia.GetMat().GetRawData(0, 0)[0];
         }
 
-        private static ToolStripMenuItem Item(ImageBox box, string name) => (ToolStripMenuItem)box.ContextMenuStrip.Items[name];
-
         private static string Tree(ToolStripItemCollection items) =>
             string.Join(", ", items.Cast<ToolStripMenuItem>().Select(i => i.DropDownItems.Count == 0 ? i.Text : i.Text + " [" + Tree(i.DropDownItems) + "]"));
 
@@ -79,7 +77,7 @@ namespace Tests
             ImageBox box = ImageBoxTests.NewBox();
             Image<Bgr, byte> source = Source();
             box.Image = source;
-            Assert.Equal("Conversion [Convert<TOtherColor,TOtherDepth> ()], Set [SetValue (value)]", Tree(Item(box, "imageOperationsToolStripMenuItem").DropDownItems));
+            Assert.Equal("Conversion [Convert<TOtherColor,TOtherDepth> ()], Set [SetValue (value)]", Tree(ImageBoxTests.Item(box, "imageOperationsToolStripMenuItem").DropDownItems));
 
             box.PushOperation(SetTo(10, 20, 30));
             Assert.Equal(10, Pixel(box.DisplayedImage));
@@ -98,7 +96,7 @@ namespace Tests
         {
             ImageBox box = ImageBoxTests.NewBox();
             box.Image = new KeyedImage();
-            Assert.Equal("Filter [Smooth [Pick<T> (), Blur (size)], Sharpen ()], Invert ()", Tree(Item(box, "imageOperationsToolStripMenuItem").DropDownItems));
+            Assert.Equal("Filter [Smooth [Pick<T> (), Blur (size)], Sharpen ()], Invert ()", Tree(ImageBoxTests.Item(box, "imageOperationsToolStripMenuItem").DropDownItems));
         }
 
         [Fact]
@@ -149,7 +147,7 @@ namespace Tests
             box.Size = new System.Drawing.Size(200, 200);
             box.Image = Source();
             box.PushOperation(ToGray());
-            ToolStripMenuItem loupe = Item(box, "brightnessToolStripMenuItem");
+            ToolStripMenuItem loupe = ImageBoxTests.Item(box, "brightnessToolStripMenuItem");
             loupe.PerformClick();
             ImageViewerForm form = Application.OpenForms.OfType<ImageViewerForm>().Single();
             Assert.True(form.Visible);

@@ -33,12 +33,6 @@ namespace Tests
                 .Invoke(box, new object[] { new MouseEventArgs(button, clicks, x, y, delta) });
         }
 
-        static ToolStripMenuItem Item(ImageBox box, string name)
-        {
-            return box.ContextMenuStrip.Items.OfType<ToolStripMenuItem>()
-                .SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>().Prepend(i)).First(i => i.Name == name);
-        }
-
         static Bitmap Draw(ImageBox box)
         {
             Bitmap bitmap = new Bitmap(box.Width, box.Height);
