@@ -827,6 +827,9 @@ namespace Emgu.CV.UI
                 // disabled again when it is cleared.
                 bool imageWasNull = (prevImage == null);
                 bool newImageIsNull = (value == null);
+                // An image shown that is not the source was made by the operations, and belongs
+                // to the box, which releases it once this run has replaced it.
+                IInputArray ownImage = currentImageDisplayed != prevImage ? currentImageDisplayed : null;
                 IInputArray img = prevImage = value;
                 if (!newImageIsNull)
                 {
@@ -907,7 +910,10 @@ namespace Emgu.CV.UI
                 }
 
                 DisplayedImage = img;
-
+                if (ownImage != null && ownImage != img)
+                {
+                    ownImage.Dispose();
+                }
             }
         }
 
@@ -1028,9 +1034,10 @@ namespace Emgu.CV.UI
 
         void Overlays_OverlaysChanged(Overlay.Overlay c)
         {
-            // Invoke runs Refresh on the UI thread and waits for it. Windows Forms throws
-            // InvalidOperationException if the control's handle has not been created yet.
-            this.Invoke(new Action(Refresh));
+            // Invoke runs Refresh on the UI thread and waits for it. Before the control's handle
+            // is created there is nothing to refresh, and its first paint draws the overlays.
+            if (this.IsHandleCreated)
+                this.Invoke(new Action(Refresh));
         }
 
         void NewVisionImage_ImageChanged(object sender)

@@ -303,7 +303,8 @@ namespace Emgu.CV.UI
             else if (e.Delta < 0)
             {
                 // 0.83333 is about 1/1.2, so a wheel step in followed by one out returns close to
-                // the starting zoom. While LimitMinZoom is set, zooming out stops at the fit zoom.
+                // the starting zoom. While LimitMinZoom is set, zooming out stops at the fit zoom,
+                // or stays where it is when already below it.
                 double zoomScale = this.ZoomScale * 0.83333;
 
                 // 缩放等级低于最小值
@@ -313,7 +314,7 @@ namespace Emgu.CV.UI
                 }
                 else
                 {
-                    SetZoomScale(this.ZoomToFitZoom, e.Location);   // 自动缩放
+                    SetZoomScale(Math.Min(this.ZoomScale, this.ZoomToFitZoom), e.Location);   // 自动缩放
                 }
             }
             if (this.Image != null)
@@ -793,11 +794,12 @@ namespace Emgu.CV.UI
                 if (this.Image != null)
                 {
                     double wr, hr;
-                    // Uses the full control size, scroll bars included, and the smaller ratio so
-                    // the whole image fits. For example, an 800×600 control and a 1600×1000 image
-                    // give 0.5. Without an image the result is 1.0.
-                    wr = this.Width / (double)this.Image.Width;
-                    hr = this.Height / (double)this.Image.Height;
+                    // Uses the client area beside the scroll bars when they are shown, as
+                    // setScrollBars does, and the smaller ratio so the whole image fits. For
+                    // example, an 800×600 view and a 1600×1000 image give 0.5. Without an image
+                    // the result is 1.0.
+                    wr = (this.ClientSize.Width - (this.ScrollBar ? this.verticalScroll.Width : 0)) / (double)this.Image.Width;
+                    hr = (this.ClientSize.Height - (this.ScrollBar ? this.horizontalScroll.Height : 0)) / (double)this.Image.Height;
                     if (wr > hr)
                     {
                         return hr;

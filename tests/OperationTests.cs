@@ -89,6 +89,15 @@ namespace Tests
             box.ClearOperation();
             Assert.Equal(50, Pixel(box.DisplayedImage));
             Assert.Same(source, box.Image);
+
+            // A new frame is shown processed; the box releases its own image of the frame before
+            // and leaves the frames as they were.
+            box.PushOperation(SetTo(10, 20, 30));
+            Image<Bgr, byte> shown = (Image<Bgr, byte>)box.DisplayedImage;
+            box.Image = Source();
+            Assert.Equal(10, Pixel(box.DisplayedImage));
+            Assert.Equal(0, shown.Width);
+            Assert.Equal(50, Pixel(source));
         }
 
         [Fact]

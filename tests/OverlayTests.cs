@@ -232,6 +232,12 @@ namespace Tests
             Assert.True(paints > 0);
             Paint();
             Assert.False(Near(Color.Red, 50, 10));
+
+            // A box not shown yet has no window to refresh.
+            VisionImage other = new VisionImage();
+            other.ReadFile(ImageBoxTests.WritePng(10, 10));
+            ImageBoxTests.NewBox().Attach(other);
+            other.Overlays.Default.Clear();
         }
 
         [Fact]

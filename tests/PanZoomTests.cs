@@ -194,6 +194,10 @@ namespace Tests
             Assert.Equal(1, changes);
             Draw(box).Dispose();
             Assert.Equal(box.ZoomToFitZoom, box.ZoomScale, 6);
+
+            // With the scroll bars shown, the image fits in the 400x300 view beside them.
+            box.ScrollBar = true;
+            Assert.Equal(0.5, box.ZoomToFitZoom, 6);
         }
 
         [Theory]

@@ -108,6 +108,7 @@ namespace Tests
                 case "Line": roi.Add(new LineContour(60, 100, 140, 100)); break;
                 case "Polyline": roi.Add(new PolylineContour(Pts(60, 80, 100, 120, 140, 80))); break;
                 case "Polygon": roi.Add(new PolygonContour(Pts(60, 80, 100, 120, 140, 80))); break;
+                case "EmptyPolygon": roi.Add(new PolygonContour()); break;
                 case "Curve": roi.Add(new CurveContour(Pts(60, 80, 100, 120, 140, 80))); break;
                 case "Rectangle": roi.Add(new RectangleContour(80, 80, 40, 40)); break;
                 case "RotatedRectangle": roi.Add(new RotatedRectangleContour(new PointContour(100, 100), 60, 40, 0)); break;
@@ -278,6 +279,7 @@ namespace Tests
         [InlineData("Polyline", 100, 80, 0)]
         [InlineData("Polygon", 100, 80, 1)]
         [InlineData("Polygon", 140, 80, 4)]
+        [InlineData("EmptyPolygon", 100, 100, 0)]
         [InlineData("Curve", 120, 100, 1)]
         [InlineData("Rectangle", 80, 80, 1)]
         [InlineData("Rectangle", 100, 80, 6)]

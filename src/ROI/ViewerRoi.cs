@@ -499,9 +499,8 @@ namespace Emgu.CV.UI.ROI
             else if (base.Items[shapeIndex].Shape is PointContour)
             {
                 PointContour pointContour = (PointContour)base.Items[shapeIndex].Shape;
-                // A point contour uses a fixed 10 image pixels. Unlike the other shapes, it is not
-                // divided by ZoomScale.
-                if (Main.GetDistance(pointContour, xy) <= 10.0)
+                // A point contour is picked within 10 screen pixels, as the other shapes are.
+                if (Main.GetDistance(pointContour, xy) <= 10.0 / viewer.ZoomScale)
                 {
                     return 1;
                 }
@@ -596,9 +595,9 @@ namespace Emgu.CV.UI.ROI
                     PolygonContour polygonContour = (PolygonContour)base.Items[shapeIndex].Shape;
                     List<PointContour> list = new List<PointContour>();
                     list.AddRange(polygonContour.Points.ToArray());
-                    // Reading list[0] on an empty polygon throws before the Count checks below are
-                    // reached, so a polygon needs at least one point here.
-                    list.Add(list[0]);
+                    // An empty polygon has no closing edge to add.
+                    if (list.Count > 0)
+                        list.Add(list[0]);
                     if (list.Count > 0)
                     {
                         int num4 = checked(list.Count - 1);

@@ -89,10 +89,12 @@ namespace Emgu.CV
             return Mat.ToImage<TOtherColor, TOtherDepth>();
         }
 
+        /// <summary>Releases the pixels: a disposed image is left 0 x 0.</summary>
         public void Dispose()
         {
             if (handle.IsAllocated)
                 handle.Free();
+            Mat.Assign(new Mat(0, 0, Mat.NumberOfChannels));
         }
     }
 }
