@@ -222,6 +222,7 @@ namespace Tests
 
             clone.Move(3, 4);
             Near(4, 6, Anchor(clone));
+            Near(1, 2, Anchor(shape));
             clone.MoveTo(20, 30);
             Near(20, 30, Anchor(clone));
             clone.MoveTo(1, 2);
@@ -312,6 +313,7 @@ namespace Tests
             LineContour top = rect.Line(RotatedRectangleContour.PosType.TopEdge);
             Near(115, 80, top.Start);
             Near(115, 120, top.End);
+            Assert.Equal(2.5 * Math.PI, top.Angle_A, 4);
             LineContour height = rect.Line(RotatedRectangleContour.PosType.HeightEdge);
             Near(70, 100, height.Start);
             Near(145, 100, height.End);

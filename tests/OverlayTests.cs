@@ -291,15 +291,16 @@ namespace Tests
             Assert.True(Near(Color.Lime, 50, 70));
         }
 
-        // Polyline: open, closed, filled. Polygon: closed, filled, open (any other mode). Curve:
-        // closed and filled through four points. Arc and oval: filled.
+        // Polyline: open, closed, filled. Polygon: closed in either draw mode, filled in either
+        // paint mode. Curve: closed and filled through four points. Arc and oval: filled.
         [Theory]
         [InlineData("Polyline", Overlay.DrawingMode.DrawValue, false, false)]
         [InlineData("Polyline", Overlay.DrawingMode.ClosedDraw, true, false)]
         [InlineData("Polyline", Overlay.DrawingMode.ClosedPaint, true, true)]
         [InlineData("Polygon", Overlay.DrawingMode.DrawValue, true, false)]
         [InlineData("Polygon", Overlay.DrawingMode.PaintValue, true, true)]
-        [InlineData("Polygon", Overlay.DrawingMode.ClosedDraw, false, false)]
+        [InlineData("Polygon", Overlay.DrawingMode.ClosedDraw, true, false)]
+        [InlineData("Polygon", Overlay.DrawingMode.ClosedPaint, true, true)]
         [InlineData("Curve", Overlay.DrawingMode.DrawValue, false, false)]
         [InlineData("Curve", Overlay.DrawingMode.ClosedDraw, true, false)]
         [InlineData("Curve", Overlay.DrawingMode.PaintValue, true, true)]
@@ -353,6 +354,7 @@ namespace Tests
         [InlineData("Line", 50, 40, "White", 50, 44)]
         [InlineData("Line", 80, 40, "Black", 80, 44)]
         [InlineData("Arc", 50, 60, "White", 50, 20)]
+        [InlineData("ArcBack", 50, 60, "White", 50, 20)]
         [InlineData("Arc1", 50, 60, "White", 50, 20)]
         [InlineData("Oval", 50, 20, "White", 40, 30)]
         public void ContrastItemsTakeColoursFromTheImage(string kind, float x, float y, string colour, float missX, float missY)
@@ -363,6 +365,7 @@ namespace Tests
             {
                 case "Line": o.AddLine(new LineContour(5, 40, 95, 40)); break;
                 case "Arc": o.AddArc(new ArcContour(P(50, 40), 20, 0, 180)); break;
+                case "ArcBack": o.AddArc(new ArcContour(P(50, 40), 20, 180, -180)); break;
                 case "Arc1": o.AddArc(new Arc1Contour(P(30, 40), P(50, 60), P(70, 40), Arc1Contour.ArcType.Three)); break;
                 default: o.AddOval(new OvalContour(50, 40, 40, 40)); break;
             }

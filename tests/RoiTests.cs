@@ -229,6 +229,24 @@ namespace Tests
             Assert.Equal(Action.Change, box.Changes.Last());
         }
 
+        // A corner dragged past the fixed sides becomes the corner it now is and resizes against
+        // the same sides: the lower right past both, the lower left past the top alone.
+        [Theory]
+        [InlineData(130, 120, 60, 70, 50, 60, "60,70 20x20 0")]
+        [InlineData(70, 120, 80, 70, 90, 60, "110,70 40x20 0")]
+        public void RotatedRectangleCornerDraggedPastTheFixedSidesTurnsIntoTheUpperLeft(float x, float y, float x1, float y1, float x2, float y2, string geometry)
+        {
+            MouseBox box = new MouseBox();
+            AddShape(box.Roi, "RotatedRectangle");
+            box.ActiveTool = Tool.Selection;
+            box.Down(x, y);
+            box.Move(x1, y1, MouseButtons.Left);
+            box.Move(x2, y2, MouseButtons.Left);
+
+            Assert.Equal((int)RotatedRectangleContour.PosType.LeftUp, box.Roi[0].EditObj.Index);
+            Assert.Equal(geometry, Describe(box.Roi[0].Shape));
+        }
+
         [Fact]
         public void ArcStartHandleDraggedAcrossZeroDegreesKeepsTheEndInPlace()
         {

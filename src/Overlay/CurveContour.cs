@@ -38,13 +38,12 @@ namespace Emgu.CV.UI.Overlay
 		}
 
 		/// <summary>
-		/// AddRange copies the references to the PointContour objects, so the copy and the source
-		/// share point instances. Moving a point in one also moves it in the other.
+		/// The copy holds copies of the source's points, so moving one leaves the other in place.
 		/// </summary>
 		public CurveContour(CurveContour Curve)
 		{
 			this.Points.Clear();
-			this.Points.AddRange(Curve.Points);
+			this.Points.AddRange(Curve.Points.ConvertAll(p => new PointContour(p)));
 		}
 
 		#endregion
@@ -256,7 +255,7 @@ namespace Emgu.CV.UI.Overlay
 		public FreehandLineContour(FreehandLineContour FreehandLine)
 		{
 			this.Points.Clear();
-			this.Points.AddRange(FreehandLine.Points);
+			this.Points.AddRange(FreehandLine.Points.ConvertAll(p => new PointContour(p)));
 		}
 
 
@@ -472,7 +471,7 @@ namespace Emgu.CV.UI.Overlay
 		public FreehandRegionContour(FreehandRegionContour FreehandRegion)
 		{
 			this.Points.Clear();
-			this.Points.AddRange(FreehandRegion.Points);
+			this.Points.AddRange(FreehandRegion.Points.ConvertAll(p => new PointContour(p)));
 		}
 
 		#endregion
@@ -774,7 +773,7 @@ namespace Emgu.CV.UI.Overlay
 
 		public double Angle_A
 		{
-			get { return Angle * 180.0D / Math.PI; }
+			get { return Angle * Math.PI / 180.0D; }
 		}
 		#endregion
 
@@ -826,10 +825,11 @@ namespace Emgu.CV.UI.Overlay
 		{
 			// Let d be the distance from p1 to p2. u = 1 + mDistance/d places the result mDistance
 			// beyond p2 along the p1→p2 direction, or before p2 if mDistance is negative. Example:
-			// p1 (0,0), p2 (100,0), mDistance -20 gives d = 100, u = 0.8, result (80,0).
+			// p1 (0,0), p2 (100,0), mDistance -20 gives d = 100, u = 0.8, result (80,0). With p1 on
+			// p2 there is no direction, and p2 is returned.
 			double d = Main.GetDistance(p1, p2);
 			double d2 = mDistance;
-			double u = 1 + (d2 / d);
+			double u = d == 0 ? 1 : 1 + (d2 / d);
 
 			float x = (float)(p1.X + u * (p2.X - p1.X));
 			float y = (float)(p1.Y + u * (p2.Y - p1.Y));

@@ -1558,6 +1558,7 @@ namespace Emgu.CV.UI.Overlay
                     switch (os.Mode)
                     {
                         case DrawingMode.DrawValue:
+                        case DrawingMode.ClosedDraw:
                             Pen px = new Pen(os.color.Color);
                             px.Width = (float)(1 / imageBox.ZoomScale);
                             using (px)
@@ -1566,6 +1567,7 @@ namespace Emgu.CV.UI.Overlay
                             }
                             break;
                         case DrawingMode.PaintValue:
+                        case DrawingMode.ClosedPaint:
                             SolidBrush ps = new SolidBrush(os.color.Color);
                             using (ps)
                             {
@@ -2523,6 +2525,7 @@ namespace Emgu.CV.UI.Overlay
                     imageBox.currentGraphics.DrawString(os.Text, font, brush, p, strFormat);
                     imageBox.currentGraphics.Restore(state);
                 }
+                font.Dispose();
             }
         }
 
@@ -2637,12 +2640,11 @@ namespace Emgu.CV.UI.Overlay
 
         static Color[] AnalysisScanProfileArc(ImageBox imageBox, ArcContour arc)
         {
-            float AngleLength = (float)(arc.Length * imageBox.ZoomScale);
-            // dAngle takes the sign of SweepAngle. The loop below only runs for a non-negative
-            // sweep, because it counts upward with <=.
+            float AngleLength = Math.Abs((float)(arc.Length * imageBox.ZoomScale));
+            // dAngle takes the sign of SweepAngle, and the loop below walks the sweep either way.
             float dAngle = arc.SweepAngle / AngleLength;
             List<Color> cs = new List<Color>();
-            for (float r = arc.StartAngle; r <= arc.StartAngle + arc.SweepAngle; r += dAngle)
+            for (float r = arc.StartAngle; Math.Abs(r - arc.StartAngle) <= Math.Abs(arc.SweepAngle); r += dAngle)
             {
                 float x1 = arc.Center.X + (float)(arc.Radius * Math.Cos(r / 57.29577951308232));
                 float y1 = arc.Center.Y + (float)(arc.Radius * Math.Sin(r / 57.29577951308232));
@@ -2653,9 +2655,9 @@ namespace Emgu.CV.UI.Overlay
 
         static void DrawScanProfileArc(ImageBox imageBox, ArcContour arc, Color[] cs)
         {
-            float AngleLength = (float)(arc.Length * imageBox.ZoomScale);
+            float AngleLength = Math.Abs((float)(arc.Length * imageBox.ZoomScale));
             float dAngle = arc.SweepAngle / AngleLength;
-            for (float r = arc.StartAngle; r <= arc.StartAngle + arc.SweepAngle; r += dAngle)
+            for (float r = arc.StartAngle; Math.Abs(r - arc.StartAngle) <= Math.Abs(arc.SweepAngle); r += dAngle)
             {
                 float i = 1 / (float)imageBox.ZoomScale;
                 float x1 = arc.Center.X + (float)(arc.Radius * Math.Cos(r / 57.29577951308232)) - i / 2;

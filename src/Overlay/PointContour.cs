@@ -59,11 +59,11 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// The copy keeps position and weight but resets the symbol to Cross.
+        /// The copy keeps position, weight and symbol.
         /// </summary>
         public PointContour(PointContour Point)
         {
-            symbol = PointSymbolType.Cross;
+            symbol = Point.symbol;
             X = Point.X;
             Y = Point.Y;
             Weight = Point.Weight;

@@ -46,9 +46,8 @@ namespace Emgu.CV.UI.Overlay
         public PolygonContour(PolygonContour Polygon): base()
         {
             Points.Clear();
-            // The copy shares the source's PointContour objects, so moving one polygon also moves
-            // the other.
-            Points.AddRange(Polygon.Points);
+            // The copy holds copies of the source's points, so moving one polygon leaves the other.
+            Points.AddRange(Polygon.Points.ConvertAll(p => new PointContour(p)));
         }
 
         public override void Move(float dx, float dy)

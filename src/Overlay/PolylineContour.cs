@@ -39,8 +39,8 @@ namespace Emgu.CV.UI.Overlay
         public PolylineContour(PolylineContour Polyline): base()
         {
             Points.Clear();
-            // The copy shares the source's point objects rather than duplicating them.
-            Points.AddRange(Polyline.Points);
+            // The copy duplicates the source's points rather than sharing them.
+            Points.AddRange(Polyline.Points.ConvertAll(p => new PointContour(p)));
         }
 
         public override void Move(float dx, float dy)

@@ -676,7 +676,7 @@ namespace Emgu.CV.UI.Overlay
                             Left = true;
                         if (Right && Left)
                         {
-                            c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.RightUp;
+                            c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.LeftUp;
                             return;
                         }
                         if (Right)
@@ -726,7 +726,7 @@ namespace Emgu.CV.UI.Overlay
                         }
                         if (Left)
                         {
-                            c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.RightUp;
+                            c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.LeftUp;
                             return;
                         }
                         PointF ptInit = new PointF();
