@@ -355,10 +355,12 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
-				// This resizes in place to the requested size with bilinear interpolation. Earlier
-				// pixel coordinates no longer line up.
-				CvInvoke.Resize(pImage, pImage, new Size(width, height), 0.0, 0.0, Inter.Linear);
-				OnImageChanged();
+				// This resizes to the requested size with bilinear interpolation, into a new image
+				// of that size, which an image cannot be in place; the setter then tells the viewers
+				// and releases the old one. Earlier pixel coordinates no longer line up.
+				Image<Bgr, byte> resized = new Image<Bgr, byte>(width, height);
+				CvInvoke.Resize(pImage, resized, new Size(width, height), 0.0, 0.0, Inter.Linear);
+				Image = resized;
 			}
 		}
 
@@ -920,9 +922,10 @@ namespace Emgu.CV.UI
 		/// </summary>
 		public void ReadFile(string fileName, ImreadModes loadType = ImreadModes.Grayscale)
 		{
-			Mat mat = CvInvoke.Imread(fileName, loadType);
-			// Through the setter, so viewers are notified and the previous image is disposed.
-			Image = mat.ToImage<Bgr, byte>();
+			// Through the setter, so viewers are notified and the previous image is disposed. The
+			// read matrix is released once converted.
+			using (Mat mat = CvInvoke.Imread(fileName, loadType))
+				Image = mat.ToImage<Bgr, byte>();
 		}
 
 		public void WriteFile(string fileName)
