@@ -323,6 +323,8 @@ namespace Tests
             Near(0, 100, annulus.StartLine.End);
             Near(-50, 0, annulus.EndLine.Start);
             Near(-100, 0, annulus.EndLine.End);
+            annulus.IntervalAngle = 30;
+            Assert.Equal(30, ((AnnulusContour)annulus.Clone()).IntervalAngle);
 
             PositioningContour pos = new PositioningContour(10, 10, 90, 5, 50);
             Assert.Equal(12, pos.Radius);

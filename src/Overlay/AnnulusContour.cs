@@ -196,7 +196,7 @@ namespace Emgu.CV.UI.Overlay
             : base()
         {
             _endAngle = 360;
-            _IntervalAngle = 10;
+            _IntervalAngle = Annulus.IntervalAngle;
             // Center is rebuilt from the source, so the copy and the original do not move
             // together.
             Center = new PointContour(Annulus.Center);
