@@ -355,9 +355,9 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
-				// This resizes to the requested size with bilinear interpolation, into a new image
-				// of that size, which an image cannot be in place; the setter then tells the viewers
-				// and releases the old one. Earlier pixel coordinates no longer line up.
+				// This resizes with bilinear interpolation into a new image of the requested size,
+				// as an image cannot change size in place; the setter then tells the viewers and
+				// releases the old one. Earlier pixel coordinates no longer line up.
 				Image<Bgr, byte> resized = new Image<Bgr, byte>(width, height);
 				CvInvoke.Resize(pImage, resized, new Size(width, height), 0.0, 0.0, Inter.Linear);
 				Image = resized;
