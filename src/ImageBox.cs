@@ -89,32 +89,32 @@ namespace Emgu.CV.UI
                     if (ShowCameraInfo && myCamera != null)
                     {
                         SizeF totalSize = new SizeF(0, 0);
-                        using (Font serialNumberFont2 = new Font("Arial", (float)(30 / ZoomScale), FontStyle.Bold))
+                        using (Font cameraNameFont = new Font("Arial", (float)(30 / ZoomScale), FontStyle.Bold))
                         {
-                            string serialNumberText = myCamera.Name;
-                            SizeF serialNumberSize = this.currentGraphics.MeasureString(serialNumberText, serialNumberFont2);
-                            serialNumberSize.Height += pixel;
-                            if (totalSize.Width < serialNumberSize.Width)
-                                totalSize.Width = serialNumberSize.Width;
-                            totalSize.Height += serialNumberSize.Height;
-                            using (Font serialnummberFont = new Font("Arial", (float)(12 / ZoomScale)))
+                            string cameraNameText = myCamera.Name;
+                            SizeF cameraNameSize = this.currentGraphics.MeasureString(cameraNameText, cameraNameFont);
+                            cameraNameSize.Height += pixel;
+                            if (totalSize.Width < cameraNameSize.Width)
+                                totalSize.Width = cameraNameSize.Width;
+                            totalSize.Height += cameraNameSize.Height;
+                            using (Font detailFont = new Font("Arial", (float)(12 / ZoomScale)))
                             {
                                 string modelNameText = "型号：" + myCamera.ModelName;
-                                SizeF modelNameSize = this.currentGraphics.MeasureString(modelNameText, serialnummberFont);
+                                SizeF modelNameSize = this.currentGraphics.MeasureString(modelNameText, detailFont);
                                 modelNameSize.Height += pixel;
                                 if (totalSize.Width < modelNameSize.Width)
                                     totalSize.Width = modelNameSize.Width;
                                 totalSize.Height += modelNameSize.Height;
 
-                                string serialNumberText2 = "序列号：" + myCamera.SerialNumber;
-                                SizeF serialNumberSize2 = this.currentGraphics.MeasureString(serialNumberText2, serialnummberFont);
-                                serialNumberSize2.Height += pixel;
-                                if (totalSize.Width < serialNumberSize2.Width)
-                                    totalSize.Width = serialNumberSize2.Width;
-                                totalSize.Height += serialNumberSize2.Height;
+                                string serialNumberText = "序列号：" + myCamera.SerialNumber;
+                                SizeF serialNumberSize = this.currentGraphics.MeasureString(serialNumberText, detailFont);
+                                serialNumberSize.Height += pixel;
+                                if (totalSize.Width < serialNumberSize.Width)
+                                    totalSize.Width = serialNumberSize.Width;
+                                totalSize.Height += serialNumberSize.Height;
 
                                 string frameRateText = string.Format("FPS：{0:F1}", myCamera.FrameRate);
-                                SizeF frameRateSize = this.currentGraphics.MeasureString(frameRateText, serialnummberFont);
+                                SizeF frameRateSize = this.currentGraphics.MeasureString(frameRateText, detailFont);
                                 frameRateSize.Height += pixel;
                                 if (totalSize.Width < frameRateSize.Width)
                                     totalSize.Width = frameRateSize.Width;
@@ -123,7 +123,7 @@ namespace Emgu.CV.UI
                                 // Only the last six digits are kept, so the panel width stays
                                 // bounded. For example, frame 12345678 shows as 345678.
                                 string frameNumberText = string.Format("FrameNum：{0}", myCamera.nFrameNum % 1000000);
-                                SizeF frameNumberSize = this.currentGraphics.MeasureString(frameNumberText, serialnummberFont);
+                                SizeF frameNumberSize = this.currentGraphics.MeasureString(frameNumberText, detailFont);
                                 frameNumberSize.Height += pixel;
                                 if (totalSize.Width < frameNumberSize.Width)
                                     totalSize.Width = frameNumberSize.Width;
@@ -135,12 +135,12 @@ namespace Emgu.CV.UI
                                     // the panel stays in the corner while the image pans. Each
                                     // text line is placed below the sum of the padded heights of
                                     // the lines above it.
-                                    this.currentGraphics.FillRectangle(solidBrush, (float)horizontalScroll.Value, (float)verticalScroll.Value, totalSize.Width, totalSize.Height);
-                                    this.currentGraphics.DrawString(serialNumberText, serialNumberFont2, Brushes.DeepSkyBlue, (float)horizontalScroll.Value, verticalScroll.Value + pixel);
-                                    this.currentGraphics.DrawString(modelNameText, serialnummberFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + serialNumberSize.Height);
-                                    this.currentGraphics.DrawString(serialNumberText2, serialnummberFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + serialNumberSize.Height + modelNameSize.Height);
-                                    this.currentGraphics.DrawString(frameRateText, serialnummberFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + serialNumberSize.Height + modelNameSize.Height + serialNumberSize2.Height);
-                                    this.currentGraphics.DrawString(frameNumberText, serialnummberFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + serialNumberSize.Height + modelNameSize.Height + serialNumberSize2.Height + frameRateSize.Height);
+                                    this.currentGraphics.FillRectangle(solidBrush, horizontalScroll.Value, verticalScroll.Value, totalSize.Width, totalSize.Height);
+                                    this.currentGraphics.DrawString(cameraNameText, cameraNameFont, Brushes.DeepSkyBlue, horizontalScroll.Value, verticalScroll.Value + pixel);
+                                    this.currentGraphics.DrawString(modelNameText, detailFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + cameraNameSize.Height);
+                                    this.currentGraphics.DrawString(serialNumberText, detailFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + cameraNameSize.Height + modelNameSize.Height);
+                                    this.currentGraphics.DrawString(frameRateText, detailFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + cameraNameSize.Height + modelNameSize.Height + serialNumberSize.Height);
+                                    this.currentGraphics.DrawString(frameNumberText, detailFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel + cameraNameSize.Height + modelNameSize.Height + serialNumberSize.Height + frameRateSize.Height);
                                 }
                             }
                         }
@@ -181,7 +181,7 @@ namespace Emgu.CV.UI
                                 // puts the panel at the bottom edge. For example, Height 600 at
                                 // ZoomScale 2 places its bottom 300 units below
                                 // verticalScroll.Value.
-                                this.currentGraphics.FillRectangle(solidBrush, (float)horizontalScroll.Value, verticalScroll.Value - size.Height + (float)(Height / ZoomScale), size.Width, size.Height);
+                                this.currentGraphics.FillRectangle(solidBrush, horizontalScroll.Value, verticalScroll.Value - size.Height + (float)(Height / ZoomScale), size.Width, size.Height);
                                 this.currentGraphics.DrawString(imageInfo, imageInfoFont, Brushes.Red, horizontalScroll.Value + pixel, verticalScroll.Value + pixel - size.Height + (float)(Height / ZoomScale));
                             }
                         }
@@ -806,7 +806,7 @@ namespace Emgu.CV.UI
         {
             get
             {
-                return prevImage;
+                return sourceImage;
             }
             set
             {
@@ -825,12 +825,12 @@ namespace Emgu.CV.UI
 
                 // The menu items are enabled only when the image goes from null to non-null, and
                 // disabled again when it is cleared.
-                bool imageWasNull = (prevImage == null);
+                bool imageWasNull = (sourceImage == null);
                 bool newImageIsNull = (value == null);
                 // An image shown that is not the source was made by the operations, and belongs
                 // to the box, which releases it once this run has replaced it.
-                IInputArray ownImage = currentImageDisplayed != prevImage ? currentImageDisplayed : null;
-                IInputArray img = prevImage = value;
+                IInputArray ownImage = currentImageDisplayed != sourceImage ? currentImageDisplayed : null;
+                IInputArray img = sourceImage = value;
                 if (!newImageIsNull)
                 {
                     if (imageWasNull)
@@ -838,7 +838,7 @@ namespace Emgu.CV.UI
                         imageOperationsToolStripMenuItem.Enabled = true;
                         setRoiFunctionsToolStripMenuItem.Enabled = true;
                         saveImageToolStripMenuItem.Enabled = true;
-                        brightnessToolStripMenuItem.Enabled = true;
+                        loupeToolStripMenuItem.Enabled = true;
 
                     }
                     // Operations run in push order, each on the result of the one before. One
@@ -906,7 +906,7 @@ namespace Emgu.CV.UI
                     imageOperationsToolStripMenuItem.Enabled = false;
                     setRoiFunctionsToolStripMenuItem.Enabled = false;
                     saveImageToolStripMenuItem.Enabled = false;
-                    brightnessToolStripMenuItem.Enabled = false;
+                    loupeToolStripMenuItem.Enabled = false;
                 }
 
                 DisplayedImage = img;
@@ -947,7 +947,7 @@ namespace Emgu.CV.UI
                         CreateImageOperationsMenuItem(currentImageDisplayed);
                     }
 
-                    using (InputArray iaImage = (currentImageDisplayed as IInputArray).GetInputArray())
+                    using (InputArray iaImage = currentImageDisplayed.GetInputArray())
                         using (Mat matImage = iaImage.GetMat())
                         {
                             base.Image = matImage.ToBitmap(false);
@@ -960,10 +960,10 @@ namespace Emgu.CV.UI
                         // than a second has passed, the count is reported and restarted. The frame
                         // that triggers the report is not counted, so 25 frames in just over a
                         // second report 24.
-                        TimeSpan nStart = DateTime.Now.Subtract(fetchStartTime);
-                        if (nStart.TotalSeconds > 1)
+                        TimeSpan elapsed = DateTime.Now.Subtract(fetchStartTime);
+                        if (elapsed.TotalSeconds > 1)
                         {
-                            getLoupeControl().UpdateFrameInfo((int)(numImageDisplayed));
+                            getLoupeControl().UpdateFrameInfo(numImageDisplayed);
                             fetchStartTime = DateTime.Now;
                             numImageDisplayed = 0;
                         }
@@ -1264,7 +1264,7 @@ namespace Emgu.CV.UI
                     // This saves the displayed image, after the operations have been applied, not
                     // the source. The file format follows the extension chosen in the dialog.
                     if (this.InvokeRequired)
-                        this.Invoke(new Action(SaveDialogInvokeRequired));
+                        this.Invoke(new Action(SaveDisplayedImage));
                     else
                         using (InputArray ia = DisplayedImage.GetInputArray())
                             using (Mat mat = ia.GetMat())
@@ -1279,9 +1279,9 @@ namespace Emgu.CV.UI
 
         private ContextMenuStrip _popupMenu;
         private IContainer components;
-        private IInputArray prevImage;
+        private IInputArray sourceImage;
         private Dictionary<Type, ToolStripMenuItem[]> _imgOperationItemCache = new Dictionary<Type, ToolStripMenuItem[]>();
-        private ToolStripMenuItem brightnessToolStripMenuItem;
+        private ToolStripMenuItem loupeToolStripMenuItem;
 
         private void CreateImageOperationsMenuItem(IInputArray img)
         {
@@ -1327,14 +1327,14 @@ namespace Emgu.CV.UI
             this.components = new System.ComponentModel.Container();
             _popupMenu = new System.Windows.Forms.ContextMenuStrip(components);
             fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            setupImageOperationsTSMItem = new System.Windows.Forms.ToolStripMenuItem();
+            openFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             saveImageToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             imageOperationsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             setRoiFunctionsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             zoomInToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             zoomOutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             zoom100ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            brightnessToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            loupeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             openFileDialog2 = new System.Windows.Forms.OpenFileDialog();
             _saveFileDialog = new System.Windows.Forms.SaveFileDialog();
             _popupMenu.SuspendLayout();
@@ -1348,7 +1348,7 @@ namespace Emgu.CV.UI
                 fileToolStripMenuItem,
                 imageOperationsToolStripMenuItem,
                 setRoiFunctionsToolStripMenuItem,
-                brightnessToolStripMenuItem
+                loupeToolStripMenuItem
             });
             _popupMenu.Name = "_popupMenu";
             _popupMenu.Size = new System.Drawing.Size(117, 92);
@@ -1357,19 +1357,19 @@ namespace Emgu.CV.UI
             // 
             fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[]
               {
-                   setupImageOperationsTSMItem,
+                   openFileToolStripMenuItem,
                    saveImageToolStripMenuItem
               });
             fileToolStripMenuItem.Name = "fileToolStripMenuItem";
             fileToolStripMenuItem.Size = new System.Drawing.Size(116, 22);
             fileToolStripMenuItem.Text = "文件";
             // 
-            // setupImageOperationsTSMItem
+            // openFileToolStripMenuItem
             //
-            setupImageOperationsTSMItem.Name = "setupImageOperationsTSMItem";
-            setupImageOperationsTSMItem.Size = new System.Drawing.Size(145, 22);
-            setupImageOperationsTSMItem.Text = "打开文件";
-            setupImageOperationsTSMItem.Click += new EventHandler(openFile_Click);
+            openFileToolStripMenuItem.Name = "setupImageOperationsTSMItem";
+            openFileToolStripMenuItem.Size = new System.Drawing.Size(145, 22);
+            openFileToolStripMenuItem.Text = "打开文件";
+            openFileToolStripMenuItem.Click += new EventHandler(openFile_Click);
             // 
             // saveImageToolStripMenuItem
             //
@@ -1422,12 +1422,12 @@ namespace Emgu.CV.UI
             this.zoom100ToolStripMenuItem.Click += new System.EventHandler(this.zoom100ToolStripMenuItem_Click);
 
             // 
-            // brightnessToolStripMenuItem
+            // loupeToolStripMenuItem
             //
-            brightnessToolStripMenuItem.Name = "brightnessToolStripMenuItem";
-            brightnessToolStripMenuItem.Size = new System.Drawing.Size(116, 22);
-            brightnessToolStripMenuItem.Text = "放大镜";
-            brightnessToolStripMenuItem.Click += new System.EventHandler(SetLoupe);
+            loupeToolStripMenuItem.Name = "brightnessToolStripMenuItem";
+            loupeToolStripMenuItem.Size = new System.Drawing.Size(116, 22);
+            loupeToolStripMenuItem.Text = "放大镜";
+            loupeToolStripMenuItem.Click += new System.EventHandler(SetLoupe);
 
             // 
             // openFileDialog2
@@ -1451,10 +1451,9 @@ namespace Emgu.CV.UI
             ((System.ComponentModel.ISupportInitialize)this).EndInit();
             ResumeLayout(false);
         }
-        #region add Zone
         private System.Windows.Forms.ToolStripMenuItem zoom100ToolStripMenuItem;
         private ToolStripMenuItem imageOperationsToolStripMenuItem;
-        private ToolStripMenuItem setupImageOperationsTSMItem;
+        private ToolStripMenuItem openFileToolStripMenuItem;
         private ToolStripMenuItem saveImageToolStripMenuItem;
         private ToolStripMenuItem setRoiFunctionsToolStripMenuItem;
         private OpenFileDialog openFileDialog2;
@@ -1479,7 +1478,6 @@ namespace Emgu.CV.UI
                 this.SetZoomScale(1d, new Point());
             }
         }
-        #endregion
 
         private void LoupeForm_Closed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
@@ -1487,7 +1485,7 @@ namespace Emgu.CV.UI
             // using a closed one.
             loupeForm = null;
         }
-        private void SaveDialogInvokeRequired()
+        private void SaveDisplayedImage()
         {
             using (InputArray ia = DisplayedImage.GetInputArray())
             using (Mat mat = ia.GetMat())

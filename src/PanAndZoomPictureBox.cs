@@ -757,14 +757,14 @@ namespace Emgu.CV.UI
                 // clamped to the new ranges, as ScrollBar.Value throws outside them.
                 if (rect.Width / zoomFactor > 2 && rect.Height / zoomFactor > 2)
                 {
-                    int value1 = horizontalScroll.Value + (int)(rect.Location.X / zoomFactor);
-                    int value2 = verticalScroll.Value + (int)(rect.Location.Y / zoomFactor);
+                    int valueX = horizontalScroll.Value + (int)(rect.Location.X / zoomFactor);
+                    int valueY = verticalScroll.Value + (int)(rect.Location.Y / zoomFactor);
                     // The new zoom makes the box width fill the view width. For example, a
                     // 200-pixel box in an 800-pixel view at zoom 1 gives zoom 4.
                     this.zoomFactor *= ((double)viewSize.Width) / rect.Width;
                     setScrollBars();
-                    horizontalScroll.Value = Math.Min(Math.Max(horizontalScroll.Minimum, value1), horizontalScroll.Maximum);
-                    verticalScroll.Value = Math.Min(Math.Max(verticalScroll.Minimum, value2), verticalScroll.Maximum);
+                    horizontalScroll.Value = Math.Min(Math.Max(horizontalScroll.Minimum, valueX), horizontalScroll.Maximum);
+                    verticalScroll.Value = Math.Min(Math.Max(verticalScroll.Minimum, valueY), verticalScroll.Maximum);
                     // Sets the field directly, so neither ZoomToFitChange nor the setter's
                     // invalidate fires here.
                     zoomToFit = false;
