@@ -50,9 +50,9 @@ namespace Emgu.CV.UI
             PointContour C1 = new PointContour();
             PointContour C2 = new PointContour();
             float A1, A2;  //取得2条相交线的斜率
-            float R3;
+            float chordLength;
 
-            R3 = (float)GetDistance(p1, p3);
+            chordLength = (float)GetDistance(p1, p3);
             // Out.Center is allocated before any check. On a false return it may be a fresh point
             // or still hold earlier values; only a true return means its fields were computed.
             if (Out.Center == null) Out.Center = new PointContour();
@@ -79,7 +79,7 @@ namespace Emgu.CV.UI
                 // [0, 360).
                 Out.StartAngle = (float)((Angle(Out.Center, p1)) * 180 / Math.PI);
                 Out.EndAngle = (float)((Angle(Out.Center, p3)) * 180 / Math.PI);
-                Out.CenterAngle = (float)((Math.Asin(R3 / 2 / Out.R)) * 2 * 180 / Math.PI);
+                Out.CenterAngle = (float)((Math.Asin(chordLength / 2 / Out.R)) * 2 * 180 / Math.PI);
                 // This is the sweep in degrees from StartAngle to EndAngle. For 顺时针 it runs toward
                 // increasing angle: Start 350 and End 10 give 10 - 350 + 360 = 20. For 逆时针 it runs
                 // toward decreasing angle: Start 10 and End 350 give 10 - 350 + 360 = 20. Equal
@@ -120,7 +120,7 @@ namespace Emgu.CV.UI
                     Out.R = (float)Math.Sqrt(Math.Pow(p1.X - Out.Center.X, 2) + Math.Pow(p1.Y - Out.Center.Y, 2));
                     Out.StartAngle = (float)((Angle(Out.Center, p1)) * 180 / Math.PI);
                     Out.EndAngle = (float)((Angle(Out.Center, p3)) * 180 / Math.PI);
-                    Out.CenterAngle = (float)((Math.Asin(R3 / 2 / Out.R)) * 2 * 180 / Math.PI);
+                    Out.CenterAngle = (float)((Math.Asin(chordLength / 2 / Out.R)) * 2 * 180 / Math.PI);
                     if (Out.Arc_Dir == Arc_Dir.顺时针)
                     {
                         if (Out.StartAngle > Out.EndAngle)
@@ -157,7 +157,7 @@ namespace Emgu.CV.UI
                 Out.R = (float)Math.Sqrt(Math.Pow(p1.X - Out.Center.X, 2) + Math.Pow(p1.Y - Out.Center.Y, 2));
                 Out.StartAngle = (float)((Angle(Out.Center, p1)) * 180 / Math.PI);
                 Out.EndAngle = (float)((Angle(Out.Center, p3)) * 180 / Math.PI);
-                Out.CenterAngle = (float)((Math.Asin(R3 / 2 / Out.R)) * 2 * 180 / Math.PI);
+                Out.CenterAngle = (float)((Math.Asin(chordLength / 2 / Out.R)) * 2 * 180 / Math.PI);
                 if (Out.Arc_Dir == Arc_Dir.顺时针)
                 {
                     if (Out.StartAngle > Out.EndAngle)
@@ -265,15 +265,15 @@ namespace Emgu.CV.UI
             if (p.X == 0 && p.Y == 0)
                 return 0;
 
-            double An;
+            double angle;
             // Atan2 returns values in (-π, π], and negative results are shifted up by 2π so the
             // result lies in [0, 2π). Example: (0, -1) gives -π/2, which is returned as 3π/2.
-            An = Math.Atan2(p.Y, p.X);//[-Math.PI,Math.PI]
-            if (An > Math.PI * 2)
-                An -= (Math.PI * 2);
-            else if (An < 0)
-                An += (Math.PI * 2);
-            return An;
+            angle = Math.Atan2(p.Y, p.X);//[-Math.PI,Math.PI]
+            if (angle > Math.PI * 2)
+                angle -= (Math.PI * 2);
+            else if (angle < 0)
+                angle += (Math.PI * 2);
+            return angle;
         }
 
 
@@ -346,7 +346,7 @@ namespace Emgu.CV.UI
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static PointContour GetArcPoint(RectangleContour lpRect, double angle)
         {
-            PointContour PS = new PointContour();
+            PointContour point = new PointContour();
             double radiusX = lpRect.Width / 2f;//半径
             double radiusY = lpRect.Height / 2f;//半径
 
@@ -367,11 +367,11 @@ namespace Emgu.CV.UI
             double y = radius * sinRadian;
             // X = radius(半径) * cos(radian)(弧度) + XPos
             // Y = radius(半径) * sin(radian)(弧度) + YPos
-            PS.X = Convert.ToInt32(lpRect.Left + radiusX + x);
+            point.X = Convert.ToInt32(lpRect.Left + radiusX + x);
             // Convert.ToInt32 rounds halves to the nearest even integer, so a result of 2.5
             // becomes 2 and 3.5 becomes 4.
-            PS.Y = Convert.ToInt32(lpRect.Top + radiusY + y);
-            return PS;
+            point.Y = Convert.ToInt32(lpRect.Top + radiusY + y);
+            return point;
         }
 
         #endregion

@@ -76,12 +76,12 @@ namespace Emgu.CV.UI
 			{
 				// The event fires while the old image is still alive, and the old image is
 				// disposed afterwards. Handlers must not keep a reference to the replaced image.
-				Image<Bgr, byte> image = pImage;
+				Image<Bgr, byte> previous = pImage;
 				pImage = value;
 				OnImageChanged();
-				if (image != null)
+				if (previous != null)
 				{
-					image.Dispose();
+					previous.Dispose();
 				}
 			}
 		}
@@ -167,9 +167,9 @@ namespace Emgu.CV.UI
 				}
 				// Only the middle row and the middle column are sampled. For a 640x480 image that
 				// is 640 + 480 pixels. Color that lies only outside that cross is not detected.
-				for (int num = 0; num < Width; num++)
+				for (int x = 0; x < Width; x++)
 				{
-					Bgr pixel = Image[Height / 2, num];
+					Bgr pixel = Image[Height / 2, x];
 					// A pixel whose three channels differ means color. Grayscale data stored as
 					// Bgr has equal channels everywhere.
 					if (pixel.Blue != pixel.Green || pixel.Green != pixel.Red)
@@ -177,10 +177,10 @@ namespace Emgu.CV.UI
 						return true;
 					}
 				}
-				for (int num2 = 0; num2 < Height; num2++)
+				for (int y = 0; y < Height; y++)
 				{
-					Bgr pixel2 = Image[num2, Width / 2];
-					if (pixel2.Blue != pixel2.Green || pixel2.Green != pixel2.Red)
+					Bgr pixel = Image[y, Width / 2];
+					if (pixel.Blue != pixel.Green || pixel.Green != pixel.Red)
 					{
 						return true;
 					}
@@ -266,7 +266,7 @@ namespace Emgu.CV.UI
 			// The bounds test rounds with Convert.ToInt32, while the write truncates with a cast.
 			// For example, x = 639.6 on a 640-wide image rounds to 640 and is rejected, and x =
 			// -0.4 rounds to 0 and is written at column 0.
-			if (Image != null && Convert.ToInt32(point.X) >= 0 && (int)Convert.ToInt32(point.X) < Image.Width && Convert.ToInt32(point.Y) >= 0 && (int)Convert.ToInt32(point.Y) < Image.Height)
+			if (Image != null && Convert.ToInt32(point.X) >= 0 && Convert.ToInt32(point.X) < Image.Width && Convert.ToInt32(point.Y) >= 0 && Convert.ToInt32(point.Y) < Image.Height)
 			{
 				CvInvoke.cvSet2D(Image.Ptr, (int)point.Y, (int)point.X, value.Color.Scalar);
 				OnImageChanged();
@@ -277,15 +277,15 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
-				Image<Gray, byte> image = new Image<Gray, byte>(Image.Width, Image.Height);
+				Image<Gray, byte> mask = new Image<Gray, byte>(Image.Width, Image.Height);
 				// This draws only a 2-pixel outline into a zeroed mask of the same size as the
 				// image. SetValue then changes just the pixels under that outline, not the
 				// interior.
-				CvInvoke.Rectangle(image, Rectangle.ToRectangle, new MCvScalar(255.0), 2, LineType.EightConnected, 0);
+				CvInvoke.Rectangle(mask, Rectangle.ToRectangle, new MCvScalar(255.0), 2, LineType.EightConnected, 0);
 				// Pixels where the mask is nonzero take the value; all other pixels keep their
 				// current value.
-				Image.SetValue(value.Color.Scalar, image);
-				image.Dispose();
+				Image.SetValue(value.Color.Scalar, mask);
+				mask.Dispose();
 				OnImageChanged();
 			}
 		}
@@ -310,13 +310,13 @@ namespace Emgu.CV.UI
 			{
 				// The write side of GetLinePixels: the same samples, sample i taking pixels[i].
 				// Samples off the image, and samples past the end of pixels, are not written.
-				int num = (int)Main.GetDistance(line.Start, line.End);
-				float num2 = (line.End.X - line.Start.X) / (float)num;
-				float num3 = (line.End.Y - line.Start.Y) / (float)num;
-				for (int i = 0; i < num && i < pixels.Color.Length; i++)
+				int sampleCount = (int)Main.GetDistance(line.Start, line.End);
+				float stepX = (line.End.X - line.Start.X) / (float)sampleCount;
+				float stepY = (line.End.Y - line.Start.Y) / (float)sampleCount;
+				for (int i = 0; i < sampleCount && i < pixels.Color.Length; i++)
 				{
-					float x = line.Start.X + num2 * (float)i;
-					float y = line.Start.Y + num3 * (float)i;
+					float x = line.Start.X + stepX * (float)i;
+					float y = line.Start.Y + stepY * (float)i;
 					if (Convert.ToInt32(x) >= 0 && Convert.ToInt32(x) < Image.Width && Convert.ToInt32(y) >= 0 && Convert.ToInt32(y) < Image.Height)
 					{
 						CvInvoke.cvSet2D(Image.Ptr, (int)y, (int)x, pixels.Color[i].Scalar);
@@ -413,16 +413,16 @@ namespace Emgu.CV.UI
 				// The sample count is the truncated length. From (0,0) to (3,4) the length is 5,
 				// the steps are (0.6, 0.8), and samples run for i = 0..4, so the end point itself
 				// is not read.
-				int num = (int)Main.GetDistance(line.Start, line.End);
-				float num2 = (line.End.X - line.Start.X) / (float)Convert.ToInt32(num);
-				float num3 = (line.End.Y - line.Start.Y) / (float)Convert.ToInt32(num);
-				Rgb32Value[] array = new Rgb32Value[num];
+				int sampleCount = (int)Main.GetDistance(line.Start, line.End);
+				float stepX = (line.End.X - line.Start.X) / (float)sampleCount;
+				float stepY = (line.End.Y - line.Start.Y) / (float)sampleCount;
+				Rgb32Value[] array = new Rgb32Value[sampleCount];
 				for (int i = 0; i < array.Length; i++)
 				{
 					PixelValue pixel;
-					if (Convert.ToInt32(line.Start.X + num2 * (float)i) >= 0 && (int)Convert.ToInt32(line.Start.X + num2 * (float)i) < Image.Width && Convert.ToInt32(line.Start.Y + num3 * (float)i) >= 0 && (int)Convert.ToInt32(line.Start.Y + num3 * (float)i) < Image.Height)
+					if (Convert.ToInt32(line.Start.X + stepX * (float)i) >= 0 && Convert.ToInt32(line.Start.X + stepX * (float)i) < Image.Width && Convert.ToInt32(line.Start.Y + stepY * (float)i) >= 0 && Convert.ToInt32(line.Start.Y + stepY * (float)i) < Image.Height)
 					{
-						pixel = GetPixel(new PointContour(line.Start.X + num2 * (float)i, line.Start.Y + num3 * (float)i, PointContour.PointSymbolType.Cross));
+						pixel = GetPixel(new PointContour(line.Start.X + stepX * (float)i, line.Start.Y + stepY * (float)i, PointContour.PointSymbolType.Cross));
 					}
 					else
 					{
@@ -454,12 +454,12 @@ namespace Emgu.CV.UI
 					LineContour line = (LineContour)roi.obj;
 					// The distance is never negative, so Conversion.Int gives the same truncation
 					// as the cast in GetLinePixels.
-					int num = (int)Conversion.Int(Main.GetDistance(line.Start, line.End));
-					float num2 = (line.End.X - line.Start.X) / (float)Convert.ToInt32(num);
-					float num3 = (line.End.Y - line.Start.Y) / (float)Convert.ToInt32(num);
-					for (int i = 0; i < num; i++)
+					int sampleCount = (int)Conversion.Int(Main.GetDistance(line.Start, line.End));
+					float stepX = (line.End.X - line.Start.X) / (float)sampleCount;
+					float stepY = (line.End.Y - line.Start.Y) / (float)sampleCount;
+					for (int i = 0; i < sampleCount; i++)
 					{
-						PixelValue pixel = GetPixel(new PointContour(line.Start.X + num2 * (float)i, line.Start.Y + num3 * (float)i, PointContour.PointSymbolType.Cross));
+						PixelValue pixel = GetPixel(new PointContour(line.Start.X + stepX * (float)i, line.Start.Y + stepY * (float)i, PointContour.PointSymbolType.Cross));
 						list.Add(pixel.Color);
 					}
 					return new PixelValue1D(list.ToArray());
@@ -481,12 +481,12 @@ namespace Emgu.CV.UI
 						{
 							for (int j = 1; j < polylineContour.Points.Count; j++)
 							{
-								float num4 = (float)Conversion.Int(Main.GetDistance(polylineContour.Points[j - 1], polylineContour.Points[j]));
-								float num5 = (polylineContour.Points[j].X - polylineContour.Points[j - 1].X) / (float)Convert.ToInt32(num4);
-								float num6 = (polylineContour.Points[j].Y - polylineContour.Points[j - 1].Y) / (float)Convert.ToInt32(num4);
-								for (int k = 0; (float)k < num4; k++)
+								float segmentLength = (float)Conversion.Int(Main.GetDistance(polylineContour.Points[j - 1], polylineContour.Points[j]));
+								float stepX = (polylineContour.Points[j].X - polylineContour.Points[j - 1].X) / (float)Convert.ToInt32(segmentLength);
+								float stepY = (polylineContour.Points[j].Y - polylineContour.Points[j - 1].Y) / (float)Convert.ToInt32(segmentLength);
+								for (int k = 0; (float)k < segmentLength; k++)
 								{
-									PixelValue pixel = GetPixel(new PointContour(polylineContour.Points[j - 1].X + num5 * (float)k, polylineContour.Points[j - 1].Y + num6 * (float)k, PointContour.PointSymbolType.Cross));
+									PixelValue pixel = GetPixel(new PointContour(polylineContour.Points[j - 1].X + stepX * (float)k, polylineContour.Points[j - 1].Y + stepY * (float)k, PointContour.PointSymbolType.Cross));
 									list.Add(pixel.Color);
 								}
 							}
@@ -509,12 +509,12 @@ namespace Emgu.CV.UI
 							for (int l = 1; l <= polygonContour.Points.Count; l++)
 							{
 								PointContour next = polygonContour.Points[l % polygonContour.Points.Count];
-								float num4 = (float)Conversion.Int(Main.GetDistance(polygonContour.Points[l - 1], next));
-								float num7 = (next.X - polygonContour.Points[l - 1].X) / (float)Convert.ToInt32(num4);
-								float num8 = (next.Y - polygonContour.Points[l - 1].Y) / (float)Convert.ToInt32(num4);
-								for (int m = 0; (float)m < num4; m++)
+								float segmentLength = (float)Conversion.Int(Main.GetDistance(polygonContour.Points[l - 1], next));
+								float stepX = (next.X - polygonContour.Points[l - 1].X) / (float)Convert.ToInt32(segmentLength);
+								float stepY = (next.Y - polygonContour.Points[l - 1].Y) / (float)Convert.ToInt32(segmentLength);
+								for (int m = 0; (float)m < segmentLength; m++)
 								{
-									PixelValue pixel = GetPixel(new PointContour(polygonContour.Points[l - 1].X + num7 * (float)m, polygonContour.Points[l - 1].Y + num8 * (float)m, PointContour.PointSymbolType.Cross));
+									PixelValue pixel = GetPixel(new PointContour(polygonContour.Points[l - 1].X + stepX * (float)m, polygonContour.Points[l - 1].Y + stepY * (float)m, PointContour.PointSymbolType.Cross));
 									list.Add(pixel.Color);
 								}
 							}
@@ -527,7 +527,7 @@ namespace Emgu.CV.UI
 					RectangleContour rectangleContour = (RectangleContour)roi.obj;
 					// Corners in drawing order, with the first corner repeated, so the four
 					// segments walk the closed outline.
-					List<PointContour> list2 = new List<PointContour>
+					List<PointContour> corners = new List<PointContour>
 					{
 						new PointContour(rectangleContour.Left, rectangleContour.Top, PointContour.PointSymbolType.Cross),
 						new PointContour(rectangleContour.Left + rectangleContour.Width, rectangleContour.Top, PointContour.PointSymbolType.Cross),
@@ -535,14 +535,14 @@ namespace Emgu.CV.UI
 						new PointContour(rectangleContour.Left, rectangleContour.Top + rectangleContour.Height, PointContour.PointSymbolType.Cross),
 						new PointContour(rectangleContour.Left, rectangleContour.Top, PointContour.PointSymbolType.Cross)
 					};
-					for (int num9 = 1; num9 < list2.Count; num9++)
+					for (int side = 1; side < corners.Count; side++)
 					{
-						float num4 = (float)Conversion.Int(Main.GetDistance(list2[num9 - 1], list2[num9]));
-						float num10 = (list2[num9].X - list2[num9 - 1].X) / (float)Convert.ToInt32(num4);
-						float num11 = (list2[num9].Y - list2[num9 - 1].Y) / (float)Convert.ToInt32(num4);
-						for (int num12 = 0; (float)num12 < num4; num12++)
+						float segmentLength = (float)Conversion.Int(Main.GetDistance(corners[side - 1], corners[side]));
+						float stepX = (corners[side].X - corners[side - 1].X) / (float)Convert.ToInt32(segmentLength);
+						float stepY = (corners[side].Y - corners[side - 1].Y) / (float)Convert.ToInt32(segmentLength);
+						for (int k = 0; (float)k < segmentLength; k++)
 						{
-							PixelValue pixel = GetPixel(new PointContour(list2[num9 - 1].X + num10 * (float)num12, list2[num9 - 1].Y + num11 * (float)num12, PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(corners[side - 1].X + stepX * (float)k, corners[side - 1].Y + stepY * (float)k, PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -552,7 +552,7 @@ namespace Emgu.CV.UI
 				{
 					RotatedRectangleContour rotatedRectangleContour = (RotatedRectangleContour)roi.obj;
 					// The same closed walk over the four rotated corners, taken with factor 1.
-					List<PointContour> list3 = new List<PointContour>
+					List<PointContour> corners = new List<PointContour>
 					{
 						rotatedRectangleContour.Point(RotatedRectangleContour.PosType.LeftUp, 1f),
 						rotatedRectangleContour.Point(RotatedRectangleContour.PosType.RightUp, 1f),
@@ -560,14 +560,14 @@ namespace Emgu.CV.UI
 						rotatedRectangleContour.Point(RotatedRectangleContour.PosType.LeftDown, 1f),
 						rotatedRectangleContour.Point(RotatedRectangleContour.PosType.LeftUp, 1f)
 					};
-					for (int num13 = 1; num13 < list3.Count; num13++)
+					for (int side = 1; side < corners.Count; side++)
 					{
-						float num4 = (float)Conversion.Int(Main.GetDistance(list3[num13 - 1], list3[num13]));
-						float num14 = (list3[num13].X - list3[num13 - 1].X) / (float)Convert.ToInt32(num4);
-						float num15 = (list3[num13].Y - list3[num13 - 1].Y) / (float)Convert.ToInt32(num4);
-						for (int num16 = 0; (float)num16 < num4; num16++)
+						float segmentLength = (float)Conversion.Int(Main.GetDistance(corners[side - 1], corners[side]));
+						float stepX = (corners[side].X - corners[side - 1].X) / (float)Convert.ToInt32(segmentLength);
+						float stepY = (corners[side].Y - corners[side - 1].Y) / (float)Convert.ToInt32(segmentLength);
+						for (int k = 0; (float)k < segmentLength; k++)
 						{
-							PixelValue pixel = GetPixel(new PointContour(list3[num13 - 1].X + num14 * (float)num16, list3[num13 - 1].Y + num15 * (float)num16, PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(corners[side - 1].X + stepX * (float)k, corners[side - 1].Y + stepY * (float)k, PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -582,17 +582,17 @@ namespace Emgu.CV.UI
 					{
 						if (arcContour.SweepAngle >= 0f)
 						{
-							for (float num17 = arcContour.StartAngle; num17 < arcContour.StartAngle + arcContour.SweepAngle; num17 += 1f)
+							for (float angle = arcContour.StartAngle; angle < arcContour.StartAngle + arcContour.SweepAngle; angle += 1f)
 							{
-								PixelValue pixel = GetPixel(new PointContour(arcContour.Center.X + arcContour.Radius * (float)Math.Cos((double)num17 / 180.0 * Math.PI), arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)num17 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+								PixelValue pixel = GetPixel(new PointContour(arcContour.Center.X + arcContour.Radius * (float)Math.Cos((double)angle / 180.0 * Math.PI), arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 								list.Add(pixel.Color);
 							}
 						}
 						else
 						{
-							for (float num18 = arcContour.StartAngle + arcContour.SweepAngle; num18 < arcContour.StartAngle; num18 += 1f)
+							for (float angle = arcContour.StartAngle + arcContour.SweepAngle; angle < arcContour.StartAngle; angle += 1f)
 							{
-								PixelValue pixel = GetPixel(new PointContour(arcContour.Center.X + arcContour.Radius * (float)Math.Cos((double)num18 / 180.0 * Math.PI), arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)num18 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+								PixelValue pixel = GetPixel(new PointContour(arcContour.Center.X + arcContour.Radius * (float)Math.Cos((double)angle / 180.0 * Math.PI), arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 								list.Add(pixel.Color);
 							}
 						}
@@ -609,48 +609,48 @@ namespace Emgu.CV.UI
 					Arc1Contour arc1Contour = (Arc1Contour)roi.obj;
 					if (arc1Contour.Type == Arc1Contour.ArcType.Center)
 					{
-						float num21 = 0f;
-						float num19 = 0f;
-						float num22 = (float)Main.GetDistance(arc1Contour.StartPoint, arc1Contour.MidPoint);
-						float num23 = (float)Main.GetDistance(arc1Contour.EndPoint, arc1Contour.MidPoint);
+						float sweep = 0f;
+						float angleStep = 0f;
+						float startRadius = (float)Main.GetDistance(arc1Contour.StartPoint, arc1Contour.MidPoint);
+						float endRadius = (float)Main.GetDistance(arc1Contour.EndPoint, arc1Contour.MidPoint);
 						// Main.Angle gives radians; this turns them into degrees, so that all the
 						// loops below step in degrees.
-						float num24 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.StartPoint) * 180.0 / Math.PI);
-						float num25 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.EndPoint) * 180.0 / Math.PI);
+						float startAngle = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.StartPoint) * 180.0 / Math.PI);
+						float endAngle = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.EndPoint) * 180.0 / Math.PI);
 						// 顺时针 sweeps with increasing angle and the else branch with decreasing
 						// angle, so the sweep is measured the other way round. A result below zero
 						// is wrapped by adding 360.
 						if (arc1Contour.ArcDir == Arc_Dir.顺时针)
 						{
-							if (num25 >= num24)
+							if (endAngle >= startAngle)
 							{
-								num21 = num25 - num24;
+								sweep = endAngle - startAngle;
 							}
 							else
 							{
-								num21 = num25 - num24 + 360f;
+								sweep = endAngle - startAngle + 360f;
 							}
 							// Radius grows linearly per step: start distance 10, end distance 20
 							// and a 90 degree sweep add about 0.111 per step.
-							float num26 = (num23 - num22) / Conversion.Int(num21);
-							num19 = num21 / Conversion.Int(num21);
+							float radiusStep = (endRadius - startRadius) / Conversion.Int(sweep);
+							angleStep = sweep / Conversion.Int(sweep);
 							// The spiral runs from the start radius to the end radius over the
 							// sweep, then adds Circle extra full turns at the end radius. The step
 							// is sweep divided by its whole part, a little over one degree, so a
 							// whole number of steps spans the sweep exactly: a 90.5 degree sweep
 							// gives 90 steps of about 1.0056 degrees.
-							for (float num27 = num24; num27 <= num24 + num21 + (float)arc1Contour.Circle * 360f; num27 += num19)
+							for (float angle = startAngle; angle <= startAngle + sweep + (float)arc1Contour.Circle * 360f; angle += angleStep)
 							{
 								PointContour point = new PointContour();
-								if (num27 >= num24 + num21)
+								if (angle >= startAngle + sweep)
 								{
-									point.X = arc1Contour.MidPoint.X + num23 * (float)Math.Cos((double)num27 / 180.0 * Math.PI);
-									point.Y = arc1Contour.MidPoint.Y + num23 * (float)Math.Sin((double)num27 / 180.0 * Math.PI);
+									point.X = arc1Contour.MidPoint.X + endRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI);
+									point.Y = arc1Contour.MidPoint.Y + endRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI);
 								}
 								else
 								{
-									point.X = arc1Contour.MidPoint.X + (num22 + num26 * ((num27 - num24) / num19)) * (float)Math.Cos((double)num27 / 180.0 * Math.PI);
-									point.Y = arc1Contour.MidPoint.Y + (num22 + num26 * ((num27 - num24) / num19)) * (float)Math.Sin((double)num27 / 180.0 * Math.PI);
+									point.X = arc1Contour.MidPoint.X + (startRadius + radiusStep * ((angle - startAngle) / angleStep)) * (float)Math.Cos((double)angle / 180.0 * Math.PI);
+									point.Y = arc1Contour.MidPoint.Y + (startRadius + radiusStep * ((angle - startAngle) / angleStep)) * (float)Math.Sin((double)angle / 180.0 * Math.PI);
 								}
 								// A sweep under one degree has a zero whole part, so the step
 								// divisions above give NaN or infinite values. Points with NaN
@@ -664,28 +664,28 @@ namespace Emgu.CV.UI
 						}
 						else
 						{
-							if (num25 >= num24)
+							if (endAngle >= startAngle)
 							{
-								num21 = num24 - num25 + 360f;
+								sweep = startAngle - endAngle + 360f;
 							}
 							else
 							{
-								num21 = num24 - num25;
+								sweep = startAngle - endAngle;
 							}
-							float num28 = (num23 - num22) / Conversion.Int(num21);
-							num19 = (0f - num21) / Conversion.Int(num21);
-							for (float num29 = num24; num29 >= num24 - num21 - (float)arc1Contour.Circle * 360f; num29 += num19)
+							float radiusStep = (endRadius - startRadius) / Conversion.Int(sweep);
+							angleStep = (0f - sweep) / Conversion.Int(sweep);
+							for (float angle = startAngle; angle >= startAngle - sweep - (float)arc1Contour.Circle * 360f; angle += angleStep)
 							{
 								PointContour point2 = new PointContour();
-								if (num29 <= num24 - num21)
+								if (angle <= startAngle - sweep)
 								{
-									point2.X = arc1Contour.MidPoint.X + num23 * (float)Math.Cos((double)num29 / 180.0 * Math.PI);
-									point2.Y = arc1Contour.MidPoint.Y + num23 * (float)Math.Sin((double)num29 / 180.0 * Math.PI);
+									point2.X = arc1Contour.MidPoint.X + endRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI);
+									point2.Y = arc1Contour.MidPoint.Y + endRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI);
 								}
 								else
 								{
-									point2.X = arc1Contour.MidPoint.X + (num22 + num28 * (float)Math.Abs((num29 - num24) / num19)) * (float)Math.Cos((double)num29 / 180.0 * Math.PI);
-									point2.Y = arc1Contour.MidPoint.Y + (num22 + num28 * (float)Math.Abs((num29 - num24) / num19)) * (float)Math.Sin((double)num29 / 180.0 * Math.PI);
+									point2.X = arc1Contour.MidPoint.X + (startRadius + radiusStep * Math.Abs((angle - startAngle) / angleStep)) * (float)Math.Cos((double)angle / 180.0 * Math.PI);
+									point2.Y = arc1Contour.MidPoint.Y + (startRadius + radiusStep * Math.Abs((angle - startAngle) / angleStep)) * (float)Math.Sin((double)angle / 180.0 * Math.PI);
 								}
 								if (!float.IsNaN(point2.X) && !float.IsNaN(point2.Y))
 								{
@@ -703,19 +703,19 @@ namespace Emgu.CV.UI
 						// empty.
 						if (Main.GetCenter(arc1Contour.StartPoint, arc1Contour.MidPoint, arc1Contour.EndPoint, ref result))
 						{
-							float num30 = (float)(Main.Angle(result.Center, arc1Contour.StartPoint) * 180.0 / Math.PI);
+							float startAngle = (float)(Main.Angle(result.Center, arc1Contour.StartPoint) * 180.0 / Math.PI);
 							float centerAngle = result.CenterAngle;
 							if (result.Arc_Dir == Arc_Dir.顺时针)
 							{
 								// Same whole-step rule as the spiral, but at a fixed radius
 								// result.R.
-								float num35 = centerAngle / Conversion.Int(centerAngle);
-								for (float num36 = num30; num36 <= num30 + centerAngle + (float)arc1Contour.Circle * 360f; num36 += num35)
+								float angleStep = centerAngle / Conversion.Int(centerAngle);
+								for (float angle = startAngle; angle <= startAngle + centerAngle + (float)arc1Contour.Circle * 360f; angle += angleStep)
 								{
 									PointContour point3 = new PointContour
 									{
-										X = result.Center.X + result.R * (float)Math.Cos((double)num36 / 180.0 * Math.PI),
-										Y = result.Center.Y + result.R * (float)Math.Sin((double)num36 / 180.0 * Math.PI)
+										X = result.Center.X + result.R * (float)Math.Cos((double)angle / 180.0 * Math.PI),
+										Y = result.Center.Y + result.R * (float)Math.Sin((double)angle / 180.0 * Math.PI)
 									};
 									if (!float.IsNaN(point3.X) && !float.IsNaN(point3.Y))
 									{
@@ -726,13 +726,13 @@ namespace Emgu.CV.UI
 							}
 							else
 							{
-								float num36 = (0f - centerAngle) / Conversion.Int(centerAngle);
-								for (float num37 = num30; num37 >= num30 - centerAngle - (float)arc1Contour.Circle * 360f; num37 += num36)
+								float angleStep = (0f - centerAngle) / Conversion.Int(centerAngle);
+								for (float angle = startAngle; angle >= startAngle - centerAngle - (float)arc1Contour.Circle * 360f; angle += angleStep)
 								{
 									PointContour point4 = new PointContour
 									{
-										X = result.Center.X + result.R * (float)Math.Cos((double)num37 / 180.0 * Math.PI),
-										Y = result.Center.Y + result.R * (float)Math.Sin((double)num37 / 180.0 * Math.PI)
+										X = result.Center.X + result.R * (float)Math.Cos((double)angle / 180.0 * Math.PI),
+										Y = result.Center.Y + result.R * (float)Math.Sin((double)angle / 180.0 * Math.PI)
 									};
 									if (!float.IsNaN(point4.X) && !float.IsNaN(point4.Y))
 									{
@@ -749,9 +749,9 @@ namespace Emgu.CV.UI
 				{
 					// One sample per whole degree around the ellipse inscribed in the rectangle,
 					// always 360 entries.
-					for (int num38 = 0; num38 < 360; num38++)
+					for (int degree = 0; degree < 360; degree++)
 					{
-						PointContour arcPoint = Main.GetArcPoint(((OvalContour)roi.obj).Rectangle, num38);
+						PointContour arcPoint = Main.GetArcPoint(((OvalContour)roi.obj).Rectangle, degree);
 						PixelValue pixel = GetPixel(arcPoint);
 						list.Add(pixel.Color);
 					}
@@ -764,11 +764,11 @@ namespace Emgu.CV.UI
 					{
 						// Each angle adds an inner-radius sample and then an outer-radius sample,
 						// so the result alternates inner and outer, two entries per degree.
-						for (float num39 = annulusContour.StartAngle; num39 <= annulusContour.EndAngle; num39 += 1f)
+						for (float angle = annulusContour.StartAngle; angle <= annulusContour.EndAngle; angle += 1f)
 						{
-							PixelValue pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)num39 / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)num39 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
-							pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)num39 / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)num39 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+							pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -776,11 +776,11 @@ namespace Emgu.CV.UI
 					{
 						// Wrapped range: the bound reduces to EndAngle + 360, so a start of 300
 						// and an end of 30 sample 300 through 389 degrees, 90 angles.
-						for (float num40 = annulusContour.StartAngle; num40 < annulusContour.StartAngle + annulusContour.EndAngle - annulusContour.StartAngle + 360f; num40 += 1f)
+						for (float angle = annulusContour.StartAngle; angle < annulusContour.StartAngle + annulusContour.EndAngle - annulusContour.StartAngle + 360f; angle += 1f)
 						{
-							PixelValue pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)num40 / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)num40 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
-							pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)num40 / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)num40 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+							pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -788,11 +788,11 @@ namespace Emgu.CV.UI
 					{
 						// Equal start and end angles are taken as a full ring of 360 one-degree
 						// samples.
-						for (float num41 = annulusContour.StartAngle; num41 < annulusContour.StartAngle + 360f; num41 += 1f)
+						for (float angle = annulusContour.StartAngle; angle < annulusContour.StartAngle + 360f; angle += 1f)
 						{
-							PixelValue pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)num41 / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)num41 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
-							pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)num41 / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)num41 / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
+							pixel = GetPixel(new PointContour(annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)angle / 180.0 * Math.PI), annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)angle / 180.0 * Math.PI), PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -803,15 +803,15 @@ namespace Emgu.CV.UI
 					FreehandRegionContour freehandRegionContour = (FreehandRegionContour)roi.obj;
 					// The walk ends with the side from the last point back to the first, as the
 					// region is closed.
-					for (int num42 = 1; num42 <= freehandRegionContour.Points.Count; num42++)
+					for (int i = 1; i <= freehandRegionContour.Points.Count; i++)
 					{
-						PointContour next = freehandRegionContour.Points[num42 % freehandRegionContour.Points.Count];
-						int num43 = (int)Conversion.Int(Main.GetDistance(freehandRegionContour.Points[num42 - 1], next));
-						float num44 = (next.X - freehandRegionContour.Points[num42 - 1].X) / (float)Convert.ToInt32(num43);
-						float num45 = (next.Y - freehandRegionContour.Points[num42 - 1].Y) / (float)Convert.ToInt32(num43);
-						for (int num46 = 0; num46 < num43; num46++)
+						PointContour next = freehandRegionContour.Points[i % freehandRegionContour.Points.Count];
+						int sampleCount = (int)Conversion.Int(Main.GetDistance(freehandRegionContour.Points[i - 1], next));
+						float stepX = (next.X - freehandRegionContour.Points[i - 1].X) / (float)sampleCount;
+						float stepY = (next.Y - freehandRegionContour.Points[i - 1].Y) / (float)sampleCount;
+						for (int k = 0; k < sampleCount; k++)
 						{
-							PixelValue pixel = GetPixel(new PointContour(freehandRegionContour.Points[num42 - 1].X + num44 * (float)num46, freehandRegionContour.Points[num42 - 1].Y + num45 * (float)num46, PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(freehandRegionContour.Points[i - 1].X + stepX * (float)k, freehandRegionContour.Points[i - 1].Y + stepY * (float)k, PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -820,14 +820,14 @@ namespace Emgu.CV.UI
 				if (roi.obj is FreehandLineContour)
 				{
 					FreehandLineContour freehandLineContour = (FreehandLineContour)roi.obj;
-					for (int num47 = 1; num47 < freehandLineContour.Points.Count; num47++)
+					for (int i = 1; i < freehandLineContour.Points.Count; i++)
 					{
-						int num48 = (int)Conversion.Int(Main.GetDistance(freehandLineContour.Points[num47 - 1], freehandLineContour.Points[num47]));
-						float num49 = (freehandLineContour.Points[num47].X - freehandLineContour.Points[num47 - 1].X) / (float)Convert.ToInt32(num48);
-						float num50 = (freehandLineContour.Points[num47].Y - freehandLineContour.Points[num47 - 1].Y) / (float)Convert.ToInt32(num48);
-						for (int num51 = 0; num51 < num48; num51++)
+						int sampleCount = (int)Conversion.Int(Main.GetDistance(freehandLineContour.Points[i - 1], freehandLineContour.Points[i]));
+						float stepX = (freehandLineContour.Points[i].X - freehandLineContour.Points[i - 1].X) / (float)sampleCount;
+						float stepY = (freehandLineContour.Points[i].Y - freehandLineContour.Points[i - 1].Y) / (float)sampleCount;
+						for (int k = 0; k < sampleCount; k++)
 						{
-							PixelValue pixel = GetPixel(new PointContour(freehandLineContour.Points[num47 - 1].X + num49 * (float)num51, freehandLineContour.Points[num47 - 1].Y + num50 * (float)num51, PointContour.PointSymbolType.Cross));
+							PixelValue pixel = GetPixel(new PointContour(freehandLineContour.Points[i - 1].X + stepX * (float)k, freehandLineContour.Points[i - 1].Y + stepY * (float)k, PointContour.PointSymbolType.Cross));
 							list.Add(pixel.Color);
 						}
 					}
@@ -844,10 +844,9 @@ namespace Emgu.CV.UI
 			{
 				// Coordinates are rounded for the bounds test and truncated for the read, the same
 				// rule as SetPixel.
-				if (Convert.ToInt32(point.X) >= 0 && (int)Convert.ToInt32(point.X) < Image.Width && Convert.ToInt32(point.Y) >= 0 && (int)Convert.ToInt32(point.Y) < Image.Height)
+				if (Convert.ToInt32(point.X) >= 0 && Convert.ToInt32(point.X) < Image.Width && Convert.ToInt32(point.Y) >= 0 && Convert.ToInt32(point.Y) < Image.Height)
 				{
-					MCvScalar mCvScalar = CvInvoke.cvGet2D(Image.Ptr, (int)point.Y, (int)point.X);
-					return new PixelValue(new Rgb32Value(mCvScalar));
+					return new PixelValue(new Rgb32Value(CvInvoke.cvGet2D(Image.Ptr, (int)point.Y, (int)point.X)));
 				}
 				// Inside an image but off its area reads black. With no image, the result is
 				// default(PixelValue).
@@ -860,10 +859,9 @@ namespace Emgu.CV.UI
 		{
 			if (Image != null)
 			{
-				if (Convert.ToInt32(x) >= 0 && (int)Convert.ToInt32(x) < Image.Width && Convert.ToInt32(y) >= 0 && (int)Convert.ToInt32(y) < Image.Height)
+				if (Convert.ToInt32(x) >= 0 && Convert.ToInt32(x) < Image.Width && Convert.ToInt32(y) >= 0 && Convert.ToInt32(y) < Image.Height)
 				{
-					MCvScalar mCvScalar = CvInvoke.cvGet2D(Image.Ptr, (int)y, (int)x);
-					return new PixelValue(new Rgb32Value(mCvScalar));
+					return new PixelValue(new Rgb32Value(CvInvoke.cvGet2D(Image.Ptr, (int)y, (int)x)));
 				}
 				return new PixelValue(Rgb32Value.BlackColor);
 			}
@@ -907,12 +905,12 @@ namespace Emgu.CV.UI
 		public void UpdateImage(Bitmap CamImage)
 		{
 			// Same order as the Image setter: swap first, notify, then dispose the previous image.
-			Image<Bgr, byte> image = pImage;
+			Image<Bgr, byte> previous = pImage;
 			pImage = CamImage.ToImage<Bgr, byte>();
 			OnImageChanged();
-			if (image != null)
+			if (previous != null)
 			{
-				image.Dispose();
+				previous.Dispose();
 			}
 		}
 
