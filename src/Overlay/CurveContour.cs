@@ -110,8 +110,7 @@ namespace Emgu.CV.UI.Overlay
 
 		public override Object Clone()
 		{
-			CurveContour objClone = new CurveContour(this);
-			return objClone;
+			return new CurveContour(this);
 		}
 
 		#endregion
@@ -184,9 +183,9 @@ namespace Emgu.CV.UI.Overlay
 		internal static void MoveCurveEditPoint(ImageBox picMain, int iIdx)
 		{
 			System.Drawing.PointF p = picMain.ImagePosition;
-			// A posType equal to the whole-curve value moves the whole shape. Larger values select
-			// single points: posType 2 is point 0, 3 is point 1, and so on. That is why the index
-			// is posType - 2.
+			// An EditObj.Index equal to the whole-curve value moves the whole shape. Larger values select
+			// single points: EditObj.Index 2 is point 0, 3 is point 1, and so on. That is why the index
+			// is EditObj.Index - 2.
 			if (picMain.Roi.Items[iIdx].EditObj.Index == (int)CurveContour.PosType.Curve)
 			{
 				picMain.Roi.Items[iIdx].Shape.MoveTo(p.X, p.Y);
@@ -317,8 +316,7 @@ namespace Emgu.CV.UI.Overlay
 
 		public override Object Clone()
 		{
-			FreehandLineContour objClone = new FreehandLineContour(this);
-			return objClone;
+			return new FreehandLineContour(this);
 		}
 
 		#endregion
@@ -413,7 +411,7 @@ namespace Emgu.CV.UI.Overlay
 			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)FreehandLineContour.PosType.FreehandLine)
 			{
 				FreehandLineContour fl = (FreehandLineContour)picMain.Roi.Items[iIdx].EditObj.obj;
-				// posType - 2 maps the hit code to a point index, as for the curve. The dragged
+				// EditObj.Index - 2 maps the hit code to a point index, as for the curve. The dragged
 				// point is replaced with a new PointContour at the cursor.
 				fl.Points[picMain.Roi.Items[iIdx].EditObj.Index - 2] = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
 				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
@@ -532,8 +530,7 @@ namespace Emgu.CV.UI.Overlay
 
 		public override Object Clone()
 		{
-			FreehandRegionContour objClone = new FreehandRegionContour(this);
-			return objClone;
+			return new FreehandRegionContour(this);
 		}
 
 		#endregion
@@ -619,7 +616,7 @@ namespace Emgu.CV.UI.Overlay
 			else if (picMain.Roi.Items[iIdx].EditObj.Index > (int)FreehandRegionContour.PosType.FreehandRegion)
 			{
 				FreehandRegionContour FreehandRegion = (FreehandRegionContour)picMain.Roi.Items[iIdx].EditObj.obj;
-				// posType 2 selects point 0. Values above the whole-region code index single
+				// EditObj.Index 2 selects point 0. Values above the whole-region code index single
 				// points.
 				FreehandRegion.Points[picMain.Roi.Items[iIdx].EditObj.Index - 2] = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
 				picMain.RaiseRoiChanged(picMain.Roi.Items[iIdx], Emgu.CV.UI.ROI.Contour.ContoursChangedAction.Change);
@@ -805,8 +802,7 @@ namespace Emgu.CV.UI.Overlay
 
 		public override Object Clone()
 		{
-			LineContour objClone = new LineContour(this);
-			return objClone;
+			return new LineContour(this);
 		}
 
 		#endregion
@@ -828,8 +824,7 @@ namespace Emgu.CV.UI.Overlay
 			// p1 (0,0), p2 (100,0), mDistance -20 gives d = 100, u = 0.8, result (80,0). With p1 on
 			// p2 there is no direction, and p2 is returned.
 			double d = Main.GetDistance(p1, p2);
-			double d2 = mDistance;
-			double u = d == 0 ? 1 : 1 + (d2 / d);
+			double u = d == 0 ? 1 : 1 + (mDistance / d);
 
 			float x = (float)(p1.X + u * (p2.X - p1.X));
 			float y = (float)(p1.Y + u * (p2.Y - p1.Y));
@@ -897,7 +892,7 @@ namespace Emgu.CV.UI.Overlay
 		{
 			System.Drawing.PointF p = picMain.ImagePosition;
 			System.Drawing.PointF p1 = picMain.panStartPosition;
-			// Start and End move a single endpoint. Line moves both. Any other posType does
+			// Start and End move a single endpoint. Line moves both. Any other EditObj.Index does
 			// nothing.
 			switch (picMain.Roi.Items[iIdx].EditObj.Index)
 			{

@@ -280,10 +280,10 @@ namespace Emgu.CV.UI.Overlay
         public RectangleF GetBoundingRectangle()
         {
             RectangleF rF = new RectangleF();
-            rF.X = (float)(Center.X - Width / 2);
-            rF.Y = (float)(Center.Y - Height / 2);
-            rF.Width = (float)Width;
-            rF.Height = (float)Height;
+            rF.X = Center.X - Width / 2;
+            rF.Y = Center.Y - Height / 2;
+            rF.Width = Width;
+            rF.Height = Height;
 
             return rF;
         }
@@ -327,8 +327,7 @@ namespace Emgu.CV.UI.Overlay
         internal static void SyncRoiPointToEdit(ImageBox c, int n)
         {
             RectangleContour a = (RectangleContour)c.Roi.Items[n].EditObj.obj;
-            RectangleContour.PosType pos = (RectangleContour.PosType)c.Roi.Items[n].EditObj.Index;
-            switch (pos)
+            switch ((RectangleContour.PosType)c.Roi.Items[n].EditObj.Index)
             {
                 case RectangleContour.PosType.LeftUp: //Operational area LeftUp
                     c.Roi.pointBuffer.X = a.Right;
@@ -453,8 +452,7 @@ namespace Emgu.CV.UI.Overlay
             float w = 0, h = 0;
             bool isleft = false, istop = false;
 
-            RectangleContour.PosType pos = (RectangleContour.PosType)c.Roi.Items[n].EditObj.Index;
-            switch (pos)
+            switch ((RectangleContour.PosType)c.Roi.Items[n].EditObj.Index)
             {
                 case RectangleContour.PosType.LeftUp: //Operational area LeftUp
                     if (p1.X > c.Roi.pointBuffer.X) { isleft = true; }//Avoid negative definitions
@@ -643,7 +641,7 @@ namespace Emgu.CV.UI.Overlay
         /// </summary>
         /// <param name="n">Element Index</param>
         /// <param name="p">Mouse Point </param>
-        internal static bool UpdateRectangleCursor(ImageBox c, int n, PointF p, ref Boolean Is)
+        internal static bool UpdateRectangleCursor(ImageBox c, int n, PointF p, ref Boolean isChanged)
         {
 
             c.Roi.Items[n].EditObj.Index = c.Roi.HitTestContour(n, p);
@@ -651,39 +649,39 @@ namespace Emgu.CV.UI.Overlay
             {
                 case RectangleContour.PosType.LeftUp: //Operational area LeftUp
                     c.Cursor = Cursors.Cross;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.RightUp: //Operational area RightUp
                     c.Cursor = Cursors.Cross;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.RightDown: //Operational area RightDown
                     c.Cursor = Cursors.Cross;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.LeftDown: //Operational area LeftDown
                     c.Cursor = Cursors.Cross;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.Center:   //Operational area Center
                     c.Cursor = Cursors.SizeAll;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.TopEdge: //Operational area Top
                     c.Cursor = Cursors.HSplit;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.RightEdge: //Operational area Right
                     c.Cursor = Cursors.VSplit;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.BottomEdge: //Operational area Bottom
                     c.Cursor = Cursors.HSplit;
-                    Is = true;
+                    isChanged = true;
                     break;
                 case RectangleContour.PosType.LeftEdge: //Operational area Left
                     c.Cursor = Cursors.VSplit;
-                    Is = true;
+                    isChanged = true;
                     break;
                 default:
 

@@ -354,19 +354,19 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// Starts a new drawing at the cursor with a zero-size shape. EnableDraw blocks a second
-        /// start until EndDrawing runs. FirstPos becomes the fixed anchor that ResizeWhileDrawing
+        /// Starts a new drawing at the cursor with a zero-size shape. Roi.isDirty blocks a second
+        /// start until EndDrawing runs. Roi.pointBuffer becomes the fixed anchor that ResizeWhileDrawing
         /// measures from.
         /// </summary>
         internal static void BeginDrawing(ImageBox c)
         {
             if ((c.VisionImage != null) && (c.Roi.isDirty == false))
             {
-                PointF UnkonwPos = c.ImagePosition;
-                c.Roi.pointBuffer.X = UnkonwPos.X;
-                c.Roi.pointBuffer.Y = UnkonwPos.Y;
+                PointF cursorPos = c.ImagePosition;
+                c.Roi.pointBuffer.X = cursorPos.X;
+                c.Roi.pointBuffer.Y = cursorPos.Y;
 
-                // The constructor copies FirstPos, so later changes to FirstPos leave this shape's
+                // The constructor copies Roi.pointBuffer, so later changes to Roi.pointBuffer leave this shape's
                 // center alone.
                 RotatedRectangleContour Temp = new RotatedRectangleContour(c.Roi.pointBuffer, 0, 0, 0);
                 c.Roi.Add(Temp);
@@ -398,8 +398,8 @@ namespace Emgu.CV.UI.Overlay
         }
         /// <summary>
         /// Runs when a drag starts. It records what must stay fixed while the handle moves. For a
-        /// corner: the opposite corner goes in FirstPos, and the two sides that do not touch the
-        /// dragged corner go in MovePos1/MovePos2. For a side: the opposite side goes in MovePos1.
+        /// corner: the opposite corner goes in Roi.pointBuffer, and the two sides that do not touch the
+        /// dragged corner go in Roi.lineBufferA/Roi.lineBufferB. For a side: the opposite side goes in Roi.lineBufferA.
         /// For the move and rotation handles: a reference point. DragHandle relies on these exact
         /// pairings.
         /// </summary>
@@ -411,7 +411,7 @@ namespace Emgu.CV.UI.Overlay
             {
                 case RotatedRectangleContour.PosType.WidthEdge:
                 case RotatedRectangleContour.PosType.HeightEdge:
-                    // For a move, FirstPos starts at the center. DragHandle, however, reads
+                    // For a move, Roi.pointBuffer starts at the center. DragHandle, however, reads
                     // c.panStartPosition rather than c.Roi.pointBuffer.
                     c.Roi.pointBuffer.X = Temp.Center.X;
                     c.Roi.pointBuffer.Y = Temp.Center.Y;
@@ -419,7 +419,7 @@ namespace Emgu.CV.UI.Overlay
                     break;
                 case RotatedRectangleContour.PosType.LeftUp:
                     {
-                        // MovePos1 is the side the width is measured to and MovePos2 the side the
+                        // Roi.lineBufferA is the side the width is measured to and Roi.lineBufferB the side the
                         // height is measured to. Both are cloned so that resizing Temp does not
                         // change them.
                         c.Roi.lineBufferA = (LineContour)Temp.Line(RotatedRectangleContour.PosType.RightEdge).Clone();
@@ -507,32 +507,32 @@ namespace Emgu.CV.UI.Overlay
             }
         }
         /// <summary>
-        /// Stretches the shape being drawn from FirstPos to the cursor. Only the first dirty
+        /// Stretches the shape being drawn from Roi.pointBuffer to the cursor. Only the first dirty
         /// rotated rectangle is updated. A new shape has Angle 0, so the cosine is 1. For example,
-        /// FirstPos (10,10) and cursor (50,40) give Width 40, Height 30 and center (30,25).
+        /// Roi.pointBuffer (10,10) and cursor (50,40) give Width 40, Height 30 and center (30,25).
         /// Dragging up or left uses the cursor as the low corner instead, so the size never goes
         /// negative.
         /// </summary>
         internal static void ResizeWhileDrawing(ImageBox c)
         {
-            PointF UnkonwPos = c.ImagePosition;
+            PointF cursorPos = c.ImagePosition;
             for (int i = 0; i < c.Roi.Count; i++)
             {
                 if ((c.Roi.Items[i].isDirty == true) && (c.Roi.Items[i].Type == ROI.Contour.ContourType.RotatedRectangle))
                 {
                     RotatedRectangleContour Temp = (RotatedRectangleContour)c.Roi.Items[i].EditObj.obj;
 
-                    Temp.Width = (float)(Math.Abs(UnkonwPos.X - c.Roi.pointBuffer.X) * Math.Cos(Temp.Angle / (180 / Math.PI)));
-                    if (UnkonwPos.X >= c.Roi.pointBuffer.X)
+                    Temp.Width = (float)(Math.Abs(cursorPos.X - c.Roi.pointBuffer.X) * Math.Cos(Temp.Angle / (180 / Math.PI)));
+                    if (cursorPos.X >= c.Roi.pointBuffer.X)
                         Temp.Center.X = c.Roi.pointBuffer.X + Temp.Width / 2;
                     else
-                        Temp.Center.X = UnkonwPos.X + Temp.Width / 2;
+                        Temp.Center.X = cursorPos.X + Temp.Width / 2;
 
-                    Temp.Height = (float)(Math.Abs(UnkonwPos.Y - c.Roi.pointBuffer.Y) * Math.Cos(Temp.Angle / (180 / Math.PI)));
-                    if (UnkonwPos.Y >= c.Roi.pointBuffer.Y)
+                    Temp.Height = (float)(Math.Abs(cursorPos.Y - c.Roi.pointBuffer.Y) * Math.Cos(Temp.Angle / (180 / Math.PI)));
+                    if (cursorPos.Y >= c.Roi.pointBuffer.Y)
                         Temp.Center.Y = c.Roi.pointBuffer.Y + Temp.Height / 2;
                     else
-                        Temp.Center.Y = UnkonwPos.Y + Temp.Height / 2;
+                        Temp.Center.Y = cursorPos.Y + Temp.Height / 2;
 
                     c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                     break;
@@ -548,12 +548,12 @@ namespace Emgu.CV.UI.Overlay
         {
             RotatedRectangleContour Temp1 = (RotatedRectangleContour)c.Roi.Items[i].EditObj.obj;
 
-            PointF UnkonwPos = c.ImagePosition;
-            // This is the control's FirstPos, not Roi.pointBuffer. It is updated on every step, so
+            PointF cursorPos = c.ImagePosition;
+            // This is the control's panStartPosition, not Roi.pointBuffer. It is updated on every step, so
             // each Move applies only the offset since the previous event.
             PointF FirstPos = c.panStartPosition;
 
-            PointContour UnknowPoint = new PointContour(UnkonwPos.X, UnkonwPos.Y, PointContour.PointSymbolType.Cross);
+            PointContour cursorPoint = new PointContour(cursorPos.X, cursorPos.Y, PointContour.PointSymbolType.Cross);
 
 
             bool Right = false;
@@ -563,9 +563,9 @@ namespace Emgu.CV.UI.Overlay
                 case RotatedRectangleContour.PosType.WidthEdge:
                 case RotatedRectangleContour.PosType.HeightEdge:
                     {
-                        c.Roi.Items[i].Shape.Move(UnkonwPos.X - FirstPos.X, UnkonwPos.Y - FirstPos.Y);
-                        FirstPos.X = UnkonwPos.X;
-                        FirstPos.Y = UnkonwPos.Y;
+                        c.Roi.Items[i].Shape.Move(cursorPos.X - FirstPos.X, cursorPos.Y - FirstPos.Y);
+                        FirstPos.X = cursorPos.X;
+                        FirstPos.Y = cursorPos.Y;
                         c.panStartPosition = FirstPos;
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
@@ -574,17 +574,17 @@ namespace Emgu.CV.UI.Overlay
                     {
                         // The new size is the cursor's perpendicular distance to the two fixed
                         // sides, so it stays correct at any Angle.
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
+                        double Width = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferB);
+                        double sideA = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA);
+                        double sideB = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferB);
                         // If the cursor has crossed a fixed side, the handle is switched to the
                         // corner it now acts as, and the step returns without resizing. The next
                         // move event then resizes using the new index. The sign that counts as
                         // crossed differs for each corner because of the direction of each side.
-                        if (BalanceX >= 0)
+                        if (sideA >= 0)
                             Right = true;
-                        if (Balanceang <= 0)
+                        if (sideB <= 0)
                             Left = true;
                         if (Right && Left)
                         {
@@ -603,7 +603,7 @@ namespace Emgu.CV.UI.Overlay
                         }
 
 
-                        PointF ptInit = new PointF();
+                        PointF newCenter = new PointF();
                         Temp1.Width = (float)Width;
                         Temp1.Height = (float)Height;
                         // The center is the anchor corner moved by half the diagonal along it. l2
@@ -615,24 +615,24 @@ namespace Emgu.CV.UI.Overlay
                         double l2 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                         double angaf = Math.Asin((l1) / (l2));
                         double ang = (Math.PI) + angaf;
-                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        newCenter.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        newCenter.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
 
 
                         // MoveTo receives the absolute center found above.
-                        c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                        c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.RightUp:
                     {
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
-                        if (BalanceX <= 0)
+                        double Width = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferB);
+                        double sideA = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA);
+                        double sideB = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferB);
+                        if (sideA <= 0)
                             Right = true;
-                        if (Balanceang <= 0)
+                        if (sideB <= 0)
                             Left = true;
                         if (Right && Left)
                         {
@@ -649,7 +649,7 @@ namespace Emgu.CV.UI.Overlay
                             c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.RightDown;
                             return;
                         }
-                        PointF ptInit = new PointF();
+                        PointF newCenter = new PointF();
                         Temp1.Width = (float)Width;
                         Temp1.Height = (float)Height;
                         double l1 = Temp1.Height / 2;
@@ -658,21 +658,21 @@ namespace Emgu.CV.UI.Overlay
                         // angle is 2π minus the diagonal angle.
                         double angaf = (Math.PI * 2) - Math.Asin((l1) / (l2));
                         double ang = (angaf);
-                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                        c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                        newCenter.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        newCenter.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.RightDown:
                     {
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
-                        if (BalanceX <= 0)
+                        double Width = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferB);
+                        double sideA = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA);
+                        double sideB = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferB);
+                        if (sideA <= 0)
                             Right = true;
-                        if (Balanceang >= 0)
+                        if (sideB >= 0)
                             Left = true;
                         if (Right && Left)
                         {
@@ -689,7 +689,7 @@ namespace Emgu.CV.UI.Overlay
                             c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.RightUp;
                             return;
                         }
-                        PointF ptInit = new PointF();
+                        PointF newCenter = new PointF();
                         Temp1.Width = (float)Width;
                         Temp1.Height = (float)Height;
                         double l1 = Temp1.Height / 2;
@@ -698,21 +698,21 @@ namespace Emgu.CV.UI.Overlay
                         // diagonal angle is used as it is.
                         double angaf = Math.Asin((l1) / (l2));
                         double ang = (angaf);
-                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                        c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                        newCenter.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        newCenter.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
                 case RotatedRectangleContour.PosType.LeftDown:
                     {
-                        double Width = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        double Height = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferB);
-                        double BalanceX = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA);
-                        double Balanceang = Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferB);
-                        if (BalanceX > 0)
+                        double Width = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        double Height = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferB);
+                        double sideA = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA);
+                        double sideB = Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferB);
+                        if (sideA > 0)
                             Right = true;
-                        if (Balanceang > 0)
+                        if (sideB > 0)
                             Left = true;
                         if (Right && Left)
                         {
@@ -729,7 +729,7 @@ namespace Emgu.CV.UI.Overlay
                             c.Roi.Items[i].EditObj.Index = (int)RotatedRectangleContour.PosType.LeftUp;
                             return;
                         }
-                        PointF ptInit = new PointF();
+                        PointF newCenter = new PointF();
                         Temp1.Width = (float)Width;
                         Temp1.Height = (float)Height;
                         double l1 = Temp1.Height / 2;
@@ -738,9 +738,9 @@ namespace Emgu.CV.UI.Overlay
                         // angle is π minus the diagonal angle.
                         double angaf = (Math.PI) - Math.Asin((l1) / (l2));
                         double ang = (angaf);
-                        ptInit.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                        ptInit.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                        c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                        newCenter.X = (float)(c.Roi.pointBuffer.X + l2 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                        newCenter.Y = (float)(c.Roi.pointBuffer.Y + l2 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                        c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
                     }
@@ -752,8 +752,8 @@ namespace Emgu.CV.UI.Overlay
                 case RotatedRectangleContour.PosType.WidthLeft:
                     {
                         PointContour LastPos = new PointContour();
-                        LastPos.X = UnknowPoint.X - Temp1.Center.X;
-                        LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
+                        LastPos.X = cursorPoint.X - Temp1.Center.X;
+                        LastPos.Y = cursorPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI) + 180)) % 360;
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
@@ -761,8 +761,8 @@ namespace Emgu.CV.UI.Overlay
                 case RotatedRectangleContour.PosType.WidthRight:
                     {
                         PointContour LastPos = new PointContour();
-                        LastPos.X = UnknowPoint.X - Temp1.Center.X;
-                        LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
+                        LastPos.X = cursorPoint.X - Temp1.Center.X;
+                        LastPos.Y = cursorPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI))) % 360;
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
@@ -770,8 +770,8 @@ namespace Emgu.CV.UI.Overlay
                 case RotatedRectangleContour.PosType.HeightUp:
                     {
                         PointContour LastPos = new PointContour();
-                        LastPos.X = UnknowPoint.X - Temp1.Center.X;
-                        LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
+                        LastPos.X = cursorPoint.X - Temp1.Center.X;
+                        LastPos.Y = cursorPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI) + 90)) % 360;
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
@@ -779,8 +779,8 @@ namespace Emgu.CV.UI.Overlay
                 case RotatedRectangleContour.PosType.HeightDown:
                     {
                         PointContour LastPos = new PointContour();
-                        LastPos.X = UnknowPoint.X - Temp1.Center.X;
-                        LastPos.Y = UnknowPoint.Y - Temp1.Center.Y;
+                        LastPos.X = cursorPoint.X - Temp1.Center.X;
+                        LastPos.Y = cursorPoint.Y - Temp1.Center.Y;
                         Temp1.Angle = ((float)(Main.Angle(LastPos) * (180 / Math.PI) + 270)) % 360;
                         c.RaiseRoiChanged(c.Roi.Items[i], ROI.Contour.ContoursChangedAction.Change);
                         break;
@@ -792,22 +792,22 @@ namespace Emgu.CV.UI.Overlay
                 // Angle 0.
                 case RotatedRectangleContour.PosType.TopEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
+                        double Distance = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
                         // On the crossed side, nothing is resized; only the handle index changes,
                         // below.
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) <= 0)
+                        if (Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA) <= 0)
                             Right = true;
                         else
                         {
                             Temp1.Height = (float)Distance;
-                            PointF ptInit = new PointF();
+                            PointF newCenter = new PointF();
                             double l11 = Temp1.Width / 2;
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             double angaf = ((Math.PI) * 2) - Math.Acos((l11) / (l21));
                             double ang = (angaf);
-                            ptInit.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                            c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                            newCenter.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            newCenter.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         }
                                       
                         if (Right)
@@ -821,22 +821,22 @@ namespace Emgu.CV.UI.Overlay
                     }
                 case RotatedRectangleContour.PosType.BottomEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) >= 0)
+                        double Distance = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        if (Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA) >= 0)
                             Right = true;
                         else
                         {
                             Temp1.Height = (float)Distance;
-                            PointF ptInit = new PointF();
+                            PointF newCenter = new PointF();
                             double l11 = Temp1.Width / 2;
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             // From the top side's Start corner (LeftUp), the center lies down and
                             // to the right, so no 2π offset is needed.
                             double angaf = Math.Acos((l11) / (l21));
                             double ang = (angaf);
-                            ptInit.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                            c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                            newCenter.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            newCenter.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         }
 
                         if (Right)
@@ -853,20 +853,20 @@ namespace Emgu.CV.UI.Overlay
                 // the left by π plus the diagonal angle.
                 case RotatedRectangleContour.PosType.LeftEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) >= 0)
+                        double Distance = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        if (Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA) >= 0)
                             Left = true;
                         else
                         {
                             Temp1.Width = (float)Distance;
-                            PointF ptInit = new PointF();
+                            PointF newCenter = new PointF();
                             double l11 = Temp1.Height / 2;
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             double angaf = Math.Asin((l11) / (l21));
                             double ang = (Math.PI) + angaf;
-                            ptInit.X = (float)(c.Roi.lineBufferA.End.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.lineBufferA.End.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                            c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                            newCenter.X = (float)(c.Roi.lineBufferA.End.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            newCenter.Y = (float)(c.Roi.lineBufferA.End.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         }
                         
                         if (Left)
@@ -879,8 +879,8 @@ namespace Emgu.CV.UI.Overlay
                     }
                 case RotatedRectangleContour.PosType.RightEdge:
                     {
-                        double Distance = Main.GetVerticalDistance(UnknowPoint, c.Roi.lineBufferA);
-                        if (Main.SideForPointToLine(UnknowPoint, c.Roi.lineBufferA) <= 0)
+                        double Distance = Main.GetVerticalDistance(cursorPoint, c.Roi.lineBufferA);
+                        if (Main.SideForPointToLine(cursorPoint, c.Roi.lineBufferA) <= 0)
                             Left = true;
                         else
                         {
@@ -888,14 +888,14 @@ namespace Emgu.CV.UI.Overlay
                             // built from its Start corner (LeftUp), pointing down and to the
                             // right.
                             Temp1.Width = (float)Distance;
-                            PointF ptInit = new PointF();
+                            PointF newCenter = new PointF();
                             double l11 = Temp1.Height / 2;
                             double l21 = Math.Sqrt(Math.Pow(Temp1.Width, 2) + Math.Pow(Temp1.Height, 2)) / 2;
                             double angaf = Math.Asin((l11) / (l21));
                             double ang = (angaf);
-                            ptInit.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
-                            ptInit.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
-                            c.Roi.Items[i].Shape.MoveTo(ptInit.X, ptInit.Y);
+                            newCenter.X = (float)(c.Roi.lineBufferA.Start.X + l21 * Math.Cos(ang + Temp1.Angle / (180 / Math.PI)));
+                            newCenter.Y = (float)(c.Roi.lineBufferA.Start.Y + l21 * Math.Sin(ang + Temp1.Angle / (180 / Math.PI)));
+                            c.Roi.Items[i].Shape.MoveTo(newCenter.X, newCenter.Y);
                         }
 
                         if (Left)
@@ -910,37 +910,37 @@ namespace Emgu.CV.UI.Overlay
         }
         /// <summary>
         /// Called on hover. It stores the handle under the cursor in EditObj.Index, chooses a
-        /// cursor, and sets Temp when any handle is hit. The return value is whether the item may
+        /// cursor, and sets isChanged when any handle is hit. The return value is whether the item may
         /// be edited at all.
         /// </summary>
-        internal static bool UpdateHoverCursor(ImageBox c, int Escape, PointF Mold, ref bool Temp)
+        internal static bool UpdateHoverCursor(ImageBox c, int index, PointF point, ref bool isChanged)
         {
-            RotatedRectangleContour Temp1 = (RotatedRectangleContour)c.Roi.Items[Escape].Shape;
+            RotatedRectangleContour Temp1 = (RotatedRectangleContour)c.Roi.Items[index].Shape;
 
 
-            // InImage returns a PosType value as int. Whatever the switch below decides depends on
+            // HitTestContour returns a PosType value as int. Whatever the switch below decides depends on
             // that mapping.
-            c.Roi.Items[Escape].EditObj.Index = c.Roi.HitTestContour(Escape, Mold);
+            c.Roi.Items[index].EditObj.Index = c.Roi.HitTestContour(index, point);
             float t = 0.0f;
-            switch ((RotatedRectangleContour.PosType)(c.Roi.Items[Escape].EditObj.Index))
+            switch ((RotatedRectangleContour.PosType)(c.Roi.Items[index].EditObj.Index))
             {
                 // Corners use a plain cross cursor, because their resize direction is diagonal to
                 // the rotated sides.
                 case RotatedRectangleContour.PosType.LeftUp:
                     c.Cursor = Cursors.Cross;
-                    Temp = true;
+                    isChanged = true;
                     break;
                 case RotatedRectangleContour.PosType.RightUp:
                     c.Cursor = Cursors.Cross;
-                    Temp = true;
+                    isChanged = true;
                     break;
                 case RotatedRectangleContour.PosType.RightDown:
                     c.Cursor = Cursors.Cross;
-                    Temp = true;
+                    isChanged = true;
                     break;
                 case RotatedRectangleContour.PosType.LeftDown:
                     c.Cursor = Cursors.Cross;
-                    Temp = true;
+                    isChanged = true;
                     break; 
                 case RotatedRectangleContour.PosType.WidthLeft:
                 case RotatedRectangleContour.PosType.WidthRight:            
@@ -958,7 +958,7 @@ namespace Emgu.CV.UI.Overlay
                         c.Cursor = Cursors.SizeWE;
                     else  if (((t >= (112.5)) && (t <= (157.5))) || ((t >= (292.5)) && (t <= (337.5))))
                         c.Cursor = Cursors.SizeNWSE;
-                    Temp = true;
+                    isChanged = true;
                     break;
                 case RotatedRectangleContour.PosType.HeightUp:
                 case RotatedRectangleContour.PosType.HeightDown:
@@ -975,16 +975,16 @@ namespace Emgu.CV.UI.Overlay
                         c.Cursor = Cursors.SizeWE;
                     else if (((t >= (112.5)) && (t <= (157.5))) || ((t >= (292.5)) && (t <= (337.5))))
                         c.Cursor = Cursors.SizeNWSE;
-                    Temp = true;
+                    isChanged = true;
                     break;
                 // Both center lines move the whole shape, so they show the four-way cursor.
                 case RotatedRectangleContour.PosType.WidthEdge:
                 case RotatedRectangleContour.PosType.HeightEdge:
                     c.Cursor = Cursors.SizeAll;
-                    Temp = true;
+                    isChanged = true;
                     break;
             }
-            return c.Roi.Items[Escape].IsEditable();
+            return c.Roi.Items[index].IsEditable();
         }
     }
 }
