@@ -166,7 +166,7 @@ namespace Emgu.CV.UI.Overlay
             }
             // Listeners are notified after the lock is released, so their handlers do not run
             // while holding the image lock.
-            doOverLayChange();
+            doOverLayNow();
         }
         /// <summary>
         /// This only schedules a repaint when an image is present.
@@ -175,7 +175,7 @@ namespace Emgu.CV.UI.Overlay
         {
             if (owner.Image != null)
             {
-                doOverLayDirect();
+                doOverLayDeferred();
             }
         }
 
@@ -185,7 +185,7 @@ namespace Emgu.CV.UI.Overlay
         /// The repaint goes through the owner's timer, so a burst of Add calls yields one redraw
         /// rather than one per shape.
         /// </summary>
-        void doOverLayDirect()
+        void doOverLayDeferred()
         {
             OverlayChanged?.Invoke(this);
             owner.ChangedOverlay = this;
@@ -195,7 +195,7 @@ namespace Emgu.CV.UI.Overlay
         /// <summary>
         /// Clear reports at once through the owner instead of waiting for the timer.
         /// </summary>
-        void doOverLayChange()
+        void doOverLayNow()
         {
             OverlayChanged?.Invoke(this);
             owner.ChangedOverlay = this;
@@ -211,7 +211,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = point;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPoint(PointContour point, PointContour.PointSymbolType symbol)
@@ -226,7 +226,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = point;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
         public void AddPoint(PointContour point, Rgb32Value color)
         {
@@ -238,7 +238,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = point;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPoint(PointContour point, Rgb32Value color, PointContour.PointSymbolType symbol)
@@ -252,7 +252,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = point;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPositioningContour(PositioningContour Positioning)
@@ -265,7 +265,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = Positioning;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPositioningContour(PositioningContour Positioning, Rgb32Value color)
@@ -278,7 +278,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = Positioning;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPoints(PointContour[] points)
@@ -293,7 +293,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = points.ToArray();
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPoints(PointContour[] points, Rgb32Value color)
@@ -306,7 +306,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = points.ToArray();
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPoints(PointContour[] points, Rgb32Value color, PointContour.PointSymbolType symbol)
@@ -324,7 +324,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = points.ToArray();
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddLine(LineContour line)
@@ -337,7 +337,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = line;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddLine(LineContour line, Rgb32Value color)
@@ -350,7 +350,7 @@ namespace Emgu.CV.UI.Overlay
                 s.obj = line;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPolyline(PolylineContour Polyline)
@@ -364,7 +364,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPolyline(PolylineContour Polyline, Rgb32Value color)
@@ -378,7 +378,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPolyline(PolylineContour Polyline, Rgb32Value color, DrawingMode drawMode)
@@ -392,7 +392,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddCurve(CurveContour Curve)
@@ -406,7 +406,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddCurve(CurveContour Curve, Rgb32Value color)
@@ -420,7 +420,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddCurve(CurveContour Curve, Rgb32Value color, DrawingMode drawMode)
@@ -434,7 +434,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPolygon(PolygonContour Polygon)
@@ -448,7 +448,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPolygon(PolygonContour Polygon, Rgb32Value color)
@@ -462,7 +462,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddPolygon(PolygonContour Polygon, Rgb32Value color, DrawingMode drawMode)
@@ -476,7 +476,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddText(string text, PointContour origin)
@@ -493,7 +493,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Text = text;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddText(string text, PointContour origin, Rgb32Value color)
@@ -509,7 +509,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Text = text;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
                        
         public void AddText(string text, PointContour origin, Rgb32Value color, OverlayTextOptions options)
@@ -524,7 +524,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Text = text;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddArc(ArcContour arc)
@@ -538,7 +538,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddArc(ArcContour arc, Rgb32Value color)
@@ -552,7 +552,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddArc(ArcContour arc,Rgb32Value color, DrawingMode drawMode)
@@ -566,7 +566,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddArc(Arc1Contour arc)
@@ -580,7 +580,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddArc(Arc1Contour arc, Rgb32Value color)
@@ -594,7 +594,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddArc(Arc1Contour arc, Rgb32Value color, DrawingMode drawMode)
@@ -608,7 +608,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddRectangle(RectangleContour rect)
@@ -622,7 +622,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddRectangle(RectangleContour rect, Rgb32Value color)
@@ -636,7 +636,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddRectangle(RectangleContour rect, Rgb32Value color, DrawingMode drawMode)
@@ -650,7 +650,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddRotatedRectangle(RotatedRectangleContour rect)
@@ -664,7 +664,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddRotatedRectangle(RotatedRectangleContour rect, Rgb32Value color)
@@ -678,7 +678,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddRotatedRectangle(RotatedRectangleContour rect, Rgb32Value color, DrawingMode drawMode)
@@ -692,7 +692,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddOval(OvalContour oval)
@@ -706,7 +706,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddOval(OvalContour oval, Rgb32Value color)
@@ -720,7 +720,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = DrawingMode.DrawValue;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         public void AddOval(OvalContour oval, Rgb32Value color, DrawingMode drawMode)
@@ -734,7 +734,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Mode = drawMode;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
                          
         public void AddBitmap(Bitmap bitmap, PointF origin)
@@ -748,7 +748,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Bitmap = bitmap;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
         
         public void AddBitmap(Bitmap bitmap, RectangleF rect)
@@ -761,7 +761,7 @@ namespace Emgu.CV.UI.Overlay
                 s.Bitmap = bitmap;
                 Items.Add(s);
             }
-            doOverLayDirect();
+            doOverLayDeferred();
         }
 
         internal void DrawAllItems(ImageBox imageBox)
@@ -842,12 +842,11 @@ namespace Emgu.CV.UI.Overlay
 
         internal static PointContour RotatePoint(PointContour pointP, PointContour pointC, double angle)
         {
-            double a = angle;
             PointContour pr = new PointContour();
             // This is the standard 2D rotation about pointC. The angle is in radians. For example,
             // (1,0) about (0,0) by PI/2 gives (0,1).
-            pr.X = (float)((pointP.X - pointC.X) * Math.Cos(a) - (pointP.Y - pointC.Y) * Math.Sin(a) + pointC.X);
-            pr.Y = (float)((pointP.X - pointC.X) * Math.Sin(a) + (pointP.Y - pointC.Y) * Math.Cos(a) + pointC.Y);
+            pr.X = (float)((pointP.X - pointC.X) * Math.Cos(angle) - (pointP.Y - pointC.Y) * Math.Sin(angle) + pointC.X);
+            pr.Y = (float)((pointP.X - pointC.X) * Math.Sin(angle) + (pointP.Y - pointC.Y) * Math.Cos(angle) + pointC.Y);
             return pr;
         }
 
@@ -894,12 +893,9 @@ namespace Emgu.CV.UI.Overlay
             switch (point.symbol)
             {
                 case PointContour.PointSymbolType.Pixel:
-                    Rgb32Value color;
                     // The fill colour comes from the pixel under the point, inverted so it
                     // contrasts with its own background.
-                    PixelValue p = imageBox.VisionImage.GetPixel(point);
-                    color = p.Color;
-                    color = color.ReversibleColor;
+                    Rgb32Value color = imageBox.VisionImage.GetPixel(point).Color.ReversibleColor;
                     Brush brush = new SolidBrush(color.Color);
                     using (brush)
                     {
@@ -939,7 +935,7 @@ namespace Emgu.CV.UI.Overlay
             // contour with diameter 2 × Radius.
             if (PosiContour.Radius > 0)
             {
-                OvalContour oval = new OvalContour((PointContour)PosiContour, PosiContour.Radius * 2, PosiContour.Radius * 2);
+                OvalContour oval = new OvalContour(PosiContour, PosiContour.Radius * 2, PosiContour.Radius * 2);
                 DrawOvalOutline(imageBox, oval, color);
             }
             DrawPointSymbol(imageBox, PosiContour, color);
@@ -951,7 +947,7 @@ namespace Emgu.CV.UI.Overlay
             DrawLineContrast(imageBox, PosiContour.Line(PositioningContour.PosType.HeightEdge), true, LineContour.LineType.Arrow);
             if (PosiContour.Radius > 0)
             {
-                OvalContour oval = new OvalContour((PointContour)PosiContour, PosiContour.Radius * 2, PosiContour.Radius * 2);
+                OvalContour oval = new OvalContour(PosiContour, PosiContour.Radius * 2, PosiContour.Radius * 2);
                 Color[] cs = AnalysisScanProfileOval(imageBox, oval);
                 DrawScanProfileOval(imageBox, oval, cs);
             }
@@ -975,13 +971,6 @@ namespace Emgu.CV.UI.Overlay
         internal static void DrawLineItem(ImageBox imageBox, Overlay.OverlayStructure os, bool arrow = false, LineContour.LineType type = LineContour.LineType.None)
         {
             LineContour line = (LineContour)os.obj;
-            PointF startP = new PointF();
-            PointF endP = new PointF();
-
-            startP.X = line.Start.X;
-            startP.Y = line.Start.Y;
-            endP.X = line.End.X;
-            endP.Y = line.End.Y;
             if (os.IsReversibleColor == true)
                 DrawLineContrast(imageBox, line, arrow, type);
             else
@@ -1185,7 +1174,6 @@ namespace Emgu.CV.UI.Overlay
                 p.Width = (float)(1 / imageBox.ZoomScale);
                 using (p)
                 {
-                    double R = Overlay.Radius / imageBox.ZoomScale;
                     // FreehandLineContour is tested first. If it derives from PolylineContour, the
                     // order matters for which branch reads it.
                     FreehandLineContour fpoly = os.obj as FreehandLineContour;
@@ -1452,8 +1440,8 @@ namespace Emgu.CV.UI.Overlay
 
                     using (p4)
                     {
-                        imageBox.currentGraphics.DrawArc(p4, (float)(arc.Center.X - arc.Radius), (float)(arc.Center.Y - arc.Radius),
-                            (float)(arc.Radius * 2), (float)(arc.Radius * 2), (float)arc.StartAngle, (float)arc.SweepAngle);
+                        imageBox.currentGraphics.DrawArc(p4, arc.Center.X - arc.Radius, arc.Center.Y - arc.Radius,
+                            arc.Radius * 2, arc.Radius * 2, arc.StartAngle, arc.SweepAngle);
                     }
                 }
             }
@@ -1631,10 +1619,10 @@ namespace Emgu.CV.UI.Overlay
                 double R = Overlay.Radius / imageBox.ZoomScale;
 
                 RectangleContour rectangle = (RectangleContour)os.obj;
-                rect.X = (float)rectangle.Left;
-                rect.Y = (float)rectangle.Top;
-                rect.Width = (float)rectangle.Width;
-                rect.Height = (float)rectangle.Height;
+                rect.X = rectangle.Left;
+                rect.Y = rectangle.Top;
+                rect.Width = rectangle.Width;
+                rect.Height = rectangle.Height;
 
                 switch (os.Mode)
                 {
@@ -1696,14 +1684,9 @@ namespace Emgu.CV.UI.Overlay
             }
             else
             {
-                PointF cp = new PointF();
                 List<PointF> Plist = new List<PointF>();
                 double R = Overlay.Radius / imageBox.ZoomScale;
                 RotatedRectangleContour rect = (RotatedRectangleContour)os.obj;
-                cp.X = rect.Center.X;
-                cp.Y = rect.Center.Y;
-                float width = rect.Width;
-                float height = rect.Height;
                 // Point(PosType, 1) is read for PosType values 1 to 8. The first four are used as
                 // the corners, and 4 to 7 give the extra handle and axis points drawn below.
                 for (int i = 0; i < 8; i++)
@@ -1898,11 +1881,11 @@ namespace Emgu.CV.UI.Overlay
             {
                 List<PointF> pf = new List<PointF>();
                 float angle = 0;
-                float distance = 0;
-                float dis_Step = 0;
+                float startRadius = 0;
+                float angleStep = 0;
                 float dis = 0;
-                float dis_Step1 = 0;
-                bool check = false;
+                float radiusStep = 0;
+                bool hasArc = false;
                 PointF center = new PointF();
                 double R = Overlay.Radius / imageBox.ZoomScale;
                 switch (arcc.Type)
@@ -1912,7 +1895,7 @@ namespace Emgu.CV.UI.Overlay
 
                         if (Main.GetCenter(arcc.StartPoint, arcc.MidPoint, arcc.EndPoint, ref ap))
                         {
-                            check = true;
+                            hasArc = true;
                             ap.StartAngle = (float)(Main.Angle(ap.Center, arcc.StartPoint) * 57.29577951308232);
                             angle = ap.CenterAngle;
                             if (ap.Arc_Dir == Arc_Dir.顺时针)
@@ -1950,15 +1933,15 @@ namespace Emgu.CV.UI.Overlay
                                         pf.Add(tempP);
                                 }
                             }
-                            center.X = (float)ap.Center.X;
-                            center.Y = (float)ap.Center.Y;
+                            center.X = ap.Center.X;
+                            center.Y = ap.Center.Y;
                         }
                         break;
                     case Arc1Contour.ArcType.Center:
-                        check = true;
-                        distance = (float)Main.GetDistance(arcc.MidPoint, arcc.StartPoint);
+                        hasArc = true;
+                        startRadius = (float)Main.GetDistance(arcc.MidPoint, arcc.StartPoint);
                         dis = (float)Main.GetDistance(arcc.MidPoint, arcc.EndPoint);
-                        if (distance > 0 && dis > 0)
+                        if (startRadius > 0 && dis > 0)
                         {
                             float startAngle = (float)(Main.Angle(arcc.MidPoint, arcc.StartPoint) * 57.29577951308232);
                             float endAngle = (float)(Main.Angle(arcc.MidPoint, arcc.EndPoint) * 57.29577951308232);
@@ -1978,9 +1961,9 @@ namespace Emgu.CV.UI.Overlay
                                 // from the start distance to the end distance across one sweep.
                                 // For example, radii 10 and 20 over 90 degrees grow by about 0.111
                                 // per step.
-                                dis_Step1 = (dis - distance) / Microsoft.VisualBasic.Conversion.Int(angle);
-                                dis_Step = angle / Microsoft.VisualBasic.Conversion.Int(angle);
-                                for (float i = startAngle; i <= startAngle + angle + arcc.Circle * 360; i += dis_Step)
+                                radiusStep = (dis - startRadius) / Microsoft.VisualBasic.Conversion.Int(angle);
+                                angleStep = angle / Microsoft.VisualBasic.Conversion.Int(angle);
+                                for (float i = startAngle; i <= startAngle + angle + arcc.Circle * 360; i += angleStep)
                                 {
                                     PointF tempP = new PointF();
                                     // Once past the first sweep, any further turns keep the end
@@ -1992,8 +1975,8 @@ namespace Emgu.CV.UI.Overlay
                                     }
                                     else
                                     {
-                                        tempP.X = (float)(arcc.MidPoint.X + (distance + dis_Step1 * ((i - startAngle) / dis_Step)) * Math.Cos(i / 57.29577951308232));
-                                        tempP.Y = (float)(arcc.MidPoint.Y + (distance + dis_Step1 * ((i - startAngle) / dis_Step)) * Math.Sin(i / 57.29577951308232));
+                                        tempP.X = (float)(arcc.MidPoint.X + (startRadius + radiusStep * ((i - startAngle) / angleStep)) * Math.Cos(i / 57.29577951308232));
+                                        tempP.Y = (float)(arcc.MidPoint.Y + (startRadius + radiusStep * ((i - startAngle) / angleStep)) * Math.Sin(i / 57.29577951308232));
                                     }
                                     if (!(float.IsNaN(tempP.X) || float.IsNaN(tempP.Y)))
                                         pf.Add(tempP);
@@ -2011,12 +1994,12 @@ namespace Emgu.CV.UI.Overlay
                                 {
                                     angle = startAngle - endAngle;
                                 }
-                                dis_Step1 = (float)(dis - distance) / Microsoft.VisualBasic.Conversion.Int(angle);
+                                radiusStep = (float)(dis - startRadius) / Microsoft.VisualBasic.Conversion.Int(angle);
                                 // The step is negative, so the loop below counts down and its test
                                 // is >= rather than <=.
-                                dis_Step = -angle / Microsoft.VisualBasic.Conversion.Int(angle);
+                                angleStep = -angle / Microsoft.VisualBasic.Conversion.Int(angle);
 
-                                for (double i = startAngle; i >= startAngle - angle - arcc.Circle * 360; i += dis_Step)
+                                for (double i = startAngle; i >= startAngle - angle - arcc.Circle * 360; i += angleStep)
                                 {
                                     PointF tempP = new PointF();
                                     if (i <= startAngle - angle)
@@ -2026,26 +2009,26 @@ namespace Emgu.CV.UI.Overlay
                                     }
                                     else
                                     {
-                                        // Abs is needed because both (i - startAngle) and dis_Step
+                                        // Abs is needed because both (i - startAngle) and angleStep
                                         // are negative here, and the step count must stay
                                         // positive.
-                                        tempP.X = (float)(arcc.MidPoint.X + (distance + dis_Step1 * Math.Abs((i - startAngle) / dis_Step)) * Math.Cos(i / 57.29577951308232));
-                                        tempP.Y = (float)(arcc.MidPoint.Y + (distance + dis_Step1 * Math.Abs((i - startAngle) / dis_Step)) * Math.Sin(i / 57.29577951308232));
+                                        tempP.X = (float)(arcc.MidPoint.X + (startRadius + radiusStep * Math.Abs((i - startAngle) / angleStep)) * Math.Cos(i / 57.29577951308232));
+                                        tempP.Y = (float)(arcc.MidPoint.Y + (startRadius + radiusStep * Math.Abs((i - startAngle) / angleStep)) * Math.Sin(i / 57.29577951308232));
                                     }
                                     if (!(float.IsNaN(tempP.X) || float.IsNaN(tempP.Y)))
                                         pf.Add(tempP);
                                 }
                             }
-                            center.X = (float)arcc.MidPoint.X;
-                            center.Y = (float)arcc.MidPoint.Y;
+                            center.X = arcc.MidPoint.X;
+                            center.Y = arcc.MidPoint.Y;
                         }
                         break;
                     default:
                         break;
                 }
                 // This needs at least one point and a successful centre fit, because a collinear
-                // three-point arc leaves check false.
-                if (pf.Count > 0 & check)
+                // three-point arc leaves hasArc false.
+                if (pf.Count > 0 & hasArc)
                 {
                     switch (os.Mode)
                     {
@@ -2254,15 +2237,15 @@ namespace Emgu.CV.UI.Overlay
             AnnulusContour a = (AnnulusContour)os.obj;
             if (a.OuterRadius > 0)
             {
-                float AngleEnd;
+                float sweepAngle;
                 // The span is wrapped into [0, 360). For example, start 300 and end 30 give 90.
                 if (a.EndAngle >= a.StartAngle)
                 {
-                    AngleEnd = a.EndAngle - a.StartAngle;
+                    sweepAngle = a.EndAngle - a.StartAngle;
                 }
                 else
                 {
-                    AngleEnd = a.EndAngle - a.StartAngle + 360;
+                    sweepAngle = a.EndAngle - a.StartAngle + 360;
                 }
                 Rgb32Value color;
                 if (os.IsReversibleColor == true)
@@ -2281,7 +2264,7 @@ namespace Emgu.CV.UI.Overlay
                             rayLine = new LineContour();
                             // The inner rays skip the start angle, which is drawn separately below
                             // with arrows.
-                            for (double angle = a.StartAngle + a.IntervalAngle; angle < a.StartAngle + AngleEnd; angle += a.IntervalAngle)
+                            for (double angle = a.StartAngle + a.IntervalAngle; angle < a.StartAngle + sweepAngle; angle += a.IntervalAngle)
                             {
                                 rayLine.Start.X = (float)(a.Center.X + a.InnerRadius * Math.Cos(angle / 57.29577951308232));
                                 rayLine.Start.Y = (float)(a.Center.Y + a.InnerRadius * Math.Sin(angle / 57.29577951308232));
@@ -2294,11 +2277,11 @@ namespace Emgu.CV.UI.Overlay
                             if (a.InnerRadius > 0)
                             imageBox.currentGraphics.DrawArc(p,
                                 a.Center.X - a.InnerRadius, a.Center.Y - a.InnerRadius, a.InnerRadius * 2, a.InnerRadius * 2,
-                                a.StartAngle, AngleEnd);
+                                a.StartAngle, sweepAngle);
 
                             imageBox.currentGraphics.DrawArc(p,
                                a.Center.X - a.OuterRadius, a.Center.Y - a.OuterRadius, a.OuterRadius * 2, a.OuterRadius * 2,
-                               a.StartAngle, AngleEnd);
+                               a.StartAngle, sweepAngle);
 
                             rayLine.Start.X = (float)(a.Center.X + a.InnerRadius * Math.Cos(a.StartAngle / 57.29577951308232));
                             rayLine.Start.Y = (float)(a.Center.Y + a.InnerRadius * Math.Sin(a.StartAngle / 57.29577951308232));
@@ -2306,21 +2289,21 @@ namespace Emgu.CV.UI.Overlay
                             rayLine.End.Y = (float)(a.Center.Y + a.OuterRadius * Math.Sin(a.StartAngle / 57.29577951308232));
                             DrawLineWithColor(imageBox, rayLine, color, arrow: true, type: LineContour.LineType.DoubleArrow);
                             // Start and End are swapped, so the closing ray points inward.
-                            rayLine.End.X = (float)(a.Center.X + a.InnerRadius * Math.Cos((a.StartAngle + AngleEnd) / 57.29577951308232));
-                            rayLine.End.Y = (float)(a.Center.Y + a.InnerRadius * Math.Sin((a.StartAngle + AngleEnd) / 57.29577951308232));
-                            rayLine.Start.X = (float)(a.Center.X + a.OuterRadius * Math.Cos((a.StartAngle + AngleEnd) / 57.29577951308232));
-                            rayLine.Start.Y = (float)(a.Center.Y + a.OuterRadius * Math.Sin((a.StartAngle + AngleEnd) / 57.29577951308232));
+                            rayLine.End.X = (float)(a.Center.X + a.InnerRadius * Math.Cos((a.StartAngle + sweepAngle) / 57.29577951308232));
+                            rayLine.End.Y = (float)(a.Center.Y + a.InnerRadius * Math.Sin((a.StartAngle + sweepAngle) / 57.29577951308232));
+                            rayLine.Start.X = (float)(a.Center.X + a.OuterRadius * Math.Cos((a.StartAngle + sweepAngle) / 57.29577951308232));
+                            rayLine.Start.Y = (float)(a.Center.Y + a.OuterRadius * Math.Sin((a.StartAngle + sweepAngle) / 57.29577951308232));
                             DrawLineWithColor(imageBox, rayLine, color, arrow: true, type: LineContour.LineType.Arrow);
                             if (os.IsReversibleColor == true)
                             {
-                                float midAngle = a.StartAngle + AngleEnd / 2;
-                                PointContour p_ = new PointContour()
+                                float midAngle = a.StartAngle + sweepAngle / 2;
+                                PointContour midPoint = new PointContour()
                                 { 
                                     X = a.Center.X + (a.InnerRadius + a.OuterRadius) / 2 * (float)Math.Cos(midAngle / 57.29577951308232),
                                     Y = a.Center.Y + (a.InnerRadius + a.OuterRadius) / 2 * (float)Math.Sin(midAngle / 57.29577951308232)
                                 };
 
-                                DrawPointSymbol(imageBox, p_, os.color);
+                                DrawPointSymbol(imageBox, midPoint, os.color);
                                 DrawPointSymbol(imageBox, a.Center, os.color);
                             }
                             break;
@@ -2329,7 +2312,7 @@ namespace Emgu.CV.UI.Overlay
                             {
                                 imageBox.currentGraphics.FillPie(brush,
                                     a.Center.X - a.OuterRadius, a.Center.Y - a.OuterRadius, a.OuterRadius * 2, a.OuterRadius * 2,
-                                    a.StartAngle, AngleEnd);
+                                    a.StartAngle, sweepAngle);
                             }
                             break;
                         default:
@@ -2538,11 +2521,11 @@ namespace Emgu.CV.UI.Overlay
             }
             else
             {
-                RectangleContour image_ = (RectangleContour)os.obj;
-                rect.X = (float)image_.Left;
-                rect.Y = (float)image_.Top;
-                rect.Width = (float)image_.Width;
-                rect.Height = (float)image_.Height;
+                RectangleContour bounds = (RectangleContour)os.obj;
+                rect.X = bounds.Left;
+                rect.Y = bounds.Top;
+                rect.Width = bounds.Width;
+                rect.Height = bounds.Height;
             }
             // A zero width means that only the position was given, so the bitmap is drawn at its
             // own size.
@@ -2709,13 +2692,13 @@ namespace Emgu.CV.UI.Overlay
         internal static Point PosToScreen(ImageBox imageBox, PointF pos)
         {
             PointF p = imageBox.ImagePosition;
-            Point ImagePos = new Point();
+            Point screenPos = new Point();
             // This converts image coordinates to control pixels, offset by the visible image
             // origin and scaled by the zoom, and then to screen coordinates.
-            ImagePos.X = (int)((pos.X - p.X) * imageBox.ZoomScale);
-            ImagePos.Y = (int)((pos.Y - p.Y) * imageBox.ZoomScale);
-            ImagePos = imageBox.PointToScreen(ImagePos);
-            return ImagePos;
+            screenPos.X = (int)((pos.X - p.X) * imageBox.ZoomScale);
+            screenPos.Y = (int)((pos.Y - p.Y) * imageBox.ZoomScale);
+            screenPos = imageBox.PointToScreen(screenPos);
+            return screenPos;
         }
     }
 }

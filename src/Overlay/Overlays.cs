@@ -40,7 +40,7 @@ namespace Emgu.CV.UI.Overlay
             RefreshTimer.Tick += new EventHandler(tmRefresh);
         }
 
-        private void tmRefresh(object c, EventArgs e)
+        private void tmRefresh(object sender, EventArgs e)
         {
             // Stopped first so each Start produces exactly one notification.
             RefreshTimer.Stop();
@@ -63,15 +63,15 @@ namespace Emgu.CV.UI.Overlay
         {
             get
             {
-                Overlay _param = OverlayItems.Find(_anon => _anon.Name == name);
+                Overlay found = OverlayItems.Find(o => o.Name == name);
 
-                if (_param == null)
+                if (found == null)
                 {
                     OverlayItems.Add(new Overlay(name, this));
                     return OverlayItems[OverlayItems.Count - 1];
                 }
 
-                return _param;
+                return found;
             }
         }
 
@@ -107,9 +107,9 @@ namespace Emgu.CV.UI.Overlay
         /// <summary>
         /// Does nothing when no handler is attached.
         /// </summary>
-        internal void RaiseOverlaysChanged(Overlay c)
+        internal void RaiseOverlaysChanged(Overlay overlay)
         {
-            _OverlaysChanged?.Invoke(c);
+            _OverlaysChanged?.Invoke(overlay);
         }
     }
 }
