@@ -477,23 +477,23 @@ namespace Emgu.CV.UI.ROI
                 // handles when they overlap.
                 if (Main.GetDistance(positioningContour.Point(PositioningContour.PosType.Center), xy) <= (double)(positioningContour.Radius + 5f))
                 {
-                    return 1;
+                    return (int)PositioningContour.PosType.Center;
                 }
                 if (Main.GetDistance(positioningContour.Point(PositioningContour.PosType.WidthRight), xy) <= 10.0 / viewer.ZoomScale)
                 {
-                    return 3;
+                    return (int)PositioningContour.PosType.WidthRight;
                 }
                 if (Main.GetDistance(positioningContour.Point(PositioningContour.PosType.HeightUp), xy) <= 10.0 / viewer.ZoomScale)
                 {
-                    return 4;
+                    return (int)PositioningContour.PosType.HeightUp;
                 }
                 if (IsNearLine(positioningContour.Line(PositioningContour.PosType.WidthEdge), xy))
                 {
-                    return 6;
+                    return (int)PositioningContour.PosType.WidthEdge;
                 }
                 if (IsNearLine(positioningContour.Line(PositioningContour.PosType.HeightEdge), xy))
                 {
-                    return 7;
+                    return (int)PositioningContour.PosType.HeightEdge;
                 }
             }
             else if (base.Items[shapeIndex].Shape is PointContour)
@@ -513,31 +513,30 @@ namespace Emgu.CV.UI.ROI
                     // The length is rounded to an integer. Any line shorter than half a pixel
                     // counts as zero length and gets only its end handle, because IsNearLine would
                     // divide by that length.
-                    int num = Convert.ToInt32(Main.GetDistance(lineContour.Start, lineContour.End));
-                    if (num > 0)
+                    int lineLength = Convert.ToInt32(Main.GetDistance(lineContour.Start, lineContour.End));
+                    if (lineLength > 0)
                     {
                         // Code 1 is the start handle, 2 is the end handle and 3 is the body. The
                         // start is tested first, so it wins when both ends are within tolerance.
                         if (Main.GetDistance(lineContour.Start, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 1;
+                            return (int)LineContour.PosType.Start;
                         }
                         if (Main.GetDistance(lineContour.End, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 2;
+                            return (int)LineContour.PosType.End;
                         }
                         if (IsNearLine(lineContour, xy))
                         {
-                            return 3;
+                            return (int)LineContour.PosType.Line;
                         }
                         return 0;
                     }
                     // On a degenerate line only the end point can be picked. It returns 2, so a
                     // drag moves the end away from the start.
-                    PointContour pointContour2 = new PointContour(lineContour.End.X, lineContour.End.Y, PointContour.PointSymbolType.Cross);
-                    if (Main.GetDistance(pointContour2, xy) <= 10.0 / viewer.ZoomScale)
+                    if (Main.GetDistance(lineContour.End, xy) <= 10.0 / viewer.ZoomScale)
                     {
-                        return 2;
+                        return (int)LineContour.PosType.End;
                     }
                     return 0;
                 }
@@ -550,8 +549,8 @@ namespace Emgu.CV.UI.ROI
                         // most recently added one is picked. The return value is the vertex index
                         // plus 2. For example, vertex 0 gives 2 and vertex 3 gives 5, and code 1
                         // is left for a hit on a segment.
-                        int num2 = checked(polylineContour.Points.Count - 1);
-                        for (int i = 0; i <= num2; i = checked(i + 1))
+                        int lastIndex = checked(polylineContour.Points.Count - 1);
+                        for (int i = 0; i <= lastIndex; i = checked(i + 1))
                         {
                             if (Main.GetDistance(polylineContour.Points[checked(polylineContour.Points.Count - 1 - i)], xy) <= 10.0 / viewer.ZoomScale)
                             {
@@ -563,10 +562,10 @@ namespace Emgu.CV.UI.ROI
                     // from point j-1 to point j, and there is no closing segment.
                     if (polylineContour.Points.Count > 1)
                     {
-                        int num3 = checked(polylineContour.Points.Count - 1);
-                        for (int j = 1; j <= num3; j = checked(j + 1))
+                        int lastIndex = checked(polylineContour.Points.Count - 1);
+                        for (int j = 1; j <= lastIndex; j = checked(j + 1))
                         {
-                            LineContour line = new LineContour
+                            LineContour segment = new LineContour
                             {
                                 Start = 
                                 {
@@ -579,9 +578,9 @@ namespace Emgu.CV.UI.ROI
                                     Y = polylineContour.Points[j].Y
                                 }
                             };
-                            if (IsNearLine(line, xy))
+                            if (IsNearLine(segment, xy))
                             {
-                                return 1;
+                                return (int)PolylineContour.PosType.Polyline;
                             }
                         }
                     }
@@ -600,10 +599,10 @@ namespace Emgu.CV.UI.ROI
                         list.Add(list[0]);
                     if (list.Count > 0)
                     {
-                        int num4 = checked(list.Count - 1);
+                        int lastIndex = checked(list.Count - 1);
                         // Unlike the polyline case, vertices are scanned from first to last.
                         // Vertex k returns k+2.
-                        for (int k = 0; k <= num4; k = checked(k + 1))
+                        for (int k = 0; k <= lastIndex; k = checked(k + 1))
                         {
                             if (Main.GetDistance(list[k], xy) <= 10.0 / viewer.ZoomScale)
                             {
@@ -613,11 +612,11 @@ namespace Emgu.CV.UI.ROI
                     }
                     if (list.Count > 1)
                     {
-                        int num5 = checked(list.Count - 1);
+                        int lastIndex = checked(list.Count - 1);
                         // Any edge hit, including the closing edge, returns 1.
-                        for (int l = 1; l <= num5; l = checked(l + 1))
+                        for (int l = 1; l <= lastIndex; l = checked(l + 1))
                         {
-                            LineContour line2 = new LineContour
+                            LineContour segment = new LineContour
                             {
                                 Start = 
                                 {
@@ -630,9 +629,9 @@ namespace Emgu.CV.UI.ROI
                                     Y = list[l].Y
                                 }
                             };
-                            if (IsNearLine(line2, xy))
+                            if (IsNearLine(segment, xy))
                             {
-                                return 1;
+                                return (int)PolygonContour.PosType.Polygon;
                             }
                         }
                     }
@@ -645,8 +644,8 @@ namespace Emgu.CV.UI.ROI
                         // Curves are hit tested like a polyline. Vertices are scanned from last to
                         // first and return their index plus 2, and the straight chords between
                         // points count as the body. The drawn curve is not sampled.
-                        int num6 = checked(curveContour.Points.Count - 1);
-                        for (int m = 0; m <= num6; m = checked(m + 1))
+                        int lastIndex = checked(curveContour.Points.Count - 1);
+                        for (int m = 0; m <= lastIndex; m = checked(m + 1))
                         {
                             if (Main.GetDistance(curveContour.Points[checked(curveContour.Points.Count - 1 - m)], xy) <= 10.0 / viewer.ZoomScale)
                             {
@@ -656,10 +655,10 @@ namespace Emgu.CV.UI.ROI
                     }
                     if (curveContour.Points.Count > 1)
                     {
-                        int num7 = checked(curveContour.Points.Count - 1);
-                        for (int n = 1; n <= num7; n = checked(n + 1))
+                        int lastIndex = checked(curveContour.Points.Count - 1);
+                        for (int n = 1; n <= lastIndex; n = checked(n + 1))
                         {
-                            LineContour line3 = new LineContour
+                            LineContour segment = new LineContour
                             {
                                 Start = 
                                 {
@@ -672,9 +671,9 @@ namespace Emgu.CV.UI.ROI
                                     Y = curveContour.Points[n].Y
                                 }
                             };
-                            if (IsNearLine(line3, xy))
+                            if (IsNearLine(segment, xy))
                             {
-                                return 1;
+                                return (int)CurveContour.PosType.Curve;
                             }
                         }
                     }
@@ -691,7 +690,7 @@ namespace Emgu.CV.UI.ROI
                         PointContour pointContour3 = new PointContour(arcContour.Center.X, arcContour.Center.Y, PointContour.PointSymbolType.Cross);
                         if (Main.GetDistance(pointContour3, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 1;
+                            return (int)ArcContour.PosType.Center;
                         }
                         // The start handle sits at Center + Radius·(cos, sin) of StartAngle. For
                         // example, center (100,100), radius 50 and StartAngle 90 give (100,150),
@@ -700,7 +699,7 @@ namespace Emgu.CV.UI.ROI
                         pointContour3.Y = arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)arcContour.StartAngle / 57.29577951308232);
                         if (Main.GetDistance(pointContour3, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 2;
+                            return (int)ArcContour.PosType.Start;
                         }
                         // The end handle sits at StartAngle + SweepAngle. A negative sweep puts it
                         // clockwise of the start in the same formula.
@@ -708,7 +707,7 @@ namespace Emgu.CV.UI.ROI
                         pointContour3.Y = arcContour.Center.Y + arcContour.Radius * (float)Math.Sin(((double)arcContour.StartAngle + (double)arcContour.SweepAngle) / 57.29577951308232);
                         if (Main.GetDistance(pointContour3, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 3;
+                            return (int)ArcContour.PosType.End;
                         }
                         // The arc is sampled every whole degree from its lower angle to one degree
                         // short of its upper angle. A zero radius would put every sample on the
@@ -717,29 +716,29 @@ namespace Emgu.CV.UI.ROI
                         {
                             if (arcContour.SweepAngle >= 0f)
                             {
-                                float num8 = arcContour.StartAngle;
-                                while (num8 <= arcContour.StartAngle + arcContour.SweepAngle - 1f)
+                                float angle = arcContour.StartAngle;
+                                while (angle <= arcContour.StartAngle + arcContour.SweepAngle - 1f)
                                 {
-                                    pointContour3.X = arcContour.Center.X + arcContour.Radius * (float)Math.Cos((double)num8 / 57.29577951308232);
-                                    pointContour3.Y = arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)num8 / 57.29577951308232);
+                                    pointContour3.X = arcContour.Center.X + arcContour.Radius * (float)Math.Cos(angle / 57.29577951308232);
+                                    pointContour3.Y = arcContour.Center.Y + arcContour.Radius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(pointContour3, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 1;
+                                        return (int)ArcContour.PosType.Center;
                                     }
-                                    num8 += 1f;
+                                    angle += 1f;
                                 }
                             }
                             else
                             {
                                 // For a negative sweep the loop starts at Start+Sweep and runs up
                                 // to Start-1, covering the same span from the other end.
-                                for (float num9 = arcContour.StartAngle + arcContour.SweepAngle; num9 <= arcContour.StartAngle - 1f; num9 += 1f)
+                                for (float angle = arcContour.StartAngle + arcContour.SweepAngle; angle <= arcContour.StartAngle - 1f; angle += 1f)
                                 {
-                                    pointContour3.X = arcContour.Center.X + arcContour.Radius * (float)Math.Cos((double)num9 / 57.29577951308232);
-                                    pointContour3.Y = arcContour.Center.Y + arcContour.Radius * (float)Math.Sin((double)num9 / 57.29577951308232);
+                                    pointContour3.X = arcContour.Center.X + arcContour.Radius * (float)Math.Cos(angle / 57.29577951308232);
+                                    pointContour3.Y = arcContour.Center.Y + arcContour.Radius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(pointContour3, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 1;
+                                        return (int)ArcContour.PosType.Center;
                                     }
                                 }
                             }
@@ -753,15 +752,15 @@ namespace Emgu.CV.UI.ROI
                         Arc1Contour arc1Contour = (Arc1Contour)base.Items[shapeIndex].Shape;
                         if (Main.GetDistance(arc1Contour.StartPoint, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 1;
+                            return (int)Arc1Contour.PosType.Start;
                         }
                         if (Main.GetDistance(arc1Contour.MidPoint, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 2;
+                            return (int)Arc1Contour.PosType.Mid;
                         }
                         if (Main.GetDistance(arc1Contour.EndPoint, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 3;
+                            return (int)Arc1Contour.PosType.End;
                         }
                         ArcPass arcPass = default(ArcPass);
                         // GetCenter fails when no circle passes through the three points. In that
@@ -769,58 +768,58 @@ namespace Emgu.CV.UI.ROI
                         // the Center type.
                         if (Main.GetCenter(arc1Contour.StartPoint, arc1Contour.MidPoint, arc1Contour.EndPoint, ref arcPass) && Main.GetDistance(arcPass.Center, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 4;
+                            return (int)Arc1Contour.PosType.Center;
                         }
                         // For the Center type, MidPoint is the pivot, and the path spirals from
                         // the start radius to the end radius. After that it runs Circle extra full
                         // turns at the end radius.
                         if (arc1Contour.Type == Arc1Contour.ArcType.Center)
                         {
-                            float num10 = 0f;
-                            float num11 = (float)Main.GetDistance(arc1Contour.StartPoint, arc1Contour.MidPoint);
-                            float num12 = (float)Main.GetDistance(arc1Contour.EndPoint, arc1Contour.MidPoint);
+                            float sweep;
+                            float startRadius = (float)Main.GetDistance(arc1Contour.StartPoint, arc1Contour.MidPoint);
+                            float endRadius = (float)Main.GetDistance(arc1Contour.EndPoint, arc1Contour.MidPoint);
                             // Both angles are measured around MidPoint and converted to degrees.
-                            float num13 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.StartPoint) * 57.29577951308232);
-                            float num14 = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.EndPoint) * 57.29577951308232);
+                            float startAngle = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.StartPoint) * 57.29577951308232);
+                            float endAngle = (float)(Main.Angle(arc1Contour.MidPoint, arc1Contour.EndPoint) * 57.29577951308232);
                             if (arc1Contour.ArcDir == Arc_Dir.顺时针)
                             {
                                 // For a positive direction, the swept angle is end minus start,
                                 // plus 360 when the end angle is smaller. For example, start 300
                                 // and end 30 give a sweep of 90.
-                                num10 = ((!((double)num14 < (double)num13)) ? unchecked(num14 - num13) : checked(num14 - num13 + 360f));
+                                sweep = ((!(endAngle < startAngle)) ? endAngle - startAngle : endAngle - startAngle + 360f);
                                 // This is the radius change per step. Dividing by Int(sweep) makes
                                 // about one step per degree. For example, radii 40 to 60 over a
                                 // 90° sweep grow by about 0.22 per step.
-                                float num15 = (float)(((double)num12 - (double)num11) / (double)Conversion.Int(num10));
+                                float radiusStep = (float)(((double)endRadius - (double)startRadius) / (double)Conversion.Int(sweep));
                                 // The step is the sweep divided by its whole-degree count, so it
                                 // is close to 1° and the last step lands exactly on the end angle.
                                 // For example, a sweep of 90.5 gives 90 steps of about 1.0056°.
                                 // Conversion.Int truncates toward negative infinity, so the sweep
                                 // needs to be at least 1° for the step to be finite.
-                                float num16 = (float)((double)num10 / (double)Conversion.Int(num10));
-                                float num17 = num13;
-                                while ((double)num17 <= (double)num13 + (double)num10 + (double)(float)checked(arc1Contour.Circle * 360))
+                                float angleStep = (float)((double)sweep / (double)Conversion.Int(sweep));
+                                float angle = startAngle;
+                                while ((double)angle <= (double)startAngle + (double)sweep + (double)(float)checked(arc1Contour.Circle * 360))
                                 {
-                                    PointContour p = new PointContour();
+                                    PointContour sample = new PointContour();
                                     // Past the end angle, which happens only during the extra
                                     // Circle turns, the radius stays at the end radius.
-                                    if ((double)num17 >= (double)num13 + (double)num10)
+                                    if ((double)angle >= (double)startAngle + (double)sweep)
                                     {
-                                        p.X = arc1Contour.MidPoint.X + num12 * (float)Math.Cos((double)num17 / 57.29577951308232);
-                                        p.Y = arc1Contour.MidPoint.Y + num12 * (float)Math.Sin((double)num17 / 57.29577951308232);
+                                        sample.X = arc1Contour.MidPoint.X + endRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                        sample.Y = arc1Contour.MidPoint.Y + endRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     }
                                     else
                                     {
                                         // Before that, the radius grows linearly with the number
                                         // of steps taken from the start angle.
-                                        p.X = arc1Contour.MidPoint.X + (num11 + num15 * ((num17 - num13) / num16)) * (float)Math.Cos((double)num17 / 57.29577951308232);
-                                        p.Y = arc1Contour.MidPoint.Y + (num11 + num15 * ((num17 - num13) / num16)) * (float)Math.Sin((double)num17 / 57.29577951308232);
+                                        sample.X = arc1Contour.MidPoint.X + (startRadius + radiusStep * ((angle - startAngle) / angleStep)) * (float)Math.Cos(angle / 57.29577951308232);
+                                        sample.Y = arc1Contour.MidPoint.Y + (startRadius + radiusStep * ((angle - startAngle) / angleStep)) * (float)Math.Sin(angle / 57.29577951308232);
                                     }
-                                    if (Main.GetDistance(p, xy) <= 10.0 / viewer.ZoomScale)
+                                    if (Main.GetDistance(sample, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 4;
+                                        return (int)Arc1Contour.PosType.Center;
                                     }
-                                    num17 += num16;
+                                    angle += angleStep;
                                 }
                             }
                             else
@@ -828,30 +827,30 @@ namespace Emgu.CV.UI.ROI
                                 // For a negative direction, the sweep is start minus end, plus 360
                                 // when the end angle is not smaller. The step below is negative,
                                 // so the loop walks clockwise.
-                                num10 = ((!((double)num14 < (double)num13)) ? unchecked(num13 - num14 + 360f) : checked(num13 - num14));
-                                float num18 = (float)(unchecked((double)num12 - (double)num11) / (double)Conversion.Int(num10));
-                                float num19 = (float)((double)(0f - num10) / (double)Conversion.Int(num10));
-                                float num20 = num13;
-                                while ((double)num20 >= (double)num13 - (double)num10 - (double)(float)checked(arc1Contour.Circle * 360))
+                                sweep = ((!(endAngle < startAngle)) ? startAngle - endAngle + 360f : startAngle - endAngle);
+                                float radiusStep = (float)(((double)endRadius - (double)startRadius) / (double)Conversion.Int(sweep));
+                                float angleStep = (float)((double)(0f - sweep) / (double)Conversion.Int(sweep));
+                                float angle = startAngle;
+                                while ((double)angle >= (double)startAngle - (double)sweep - (double)(float)checked(arc1Contour.Circle * 360))
                                 {
-                                    PointContour p2 = new PointContour();
-                                    if ((double)num20 <= (double)num13 - (double)num10)
+                                    PointContour sample = new PointContour();
+                                    if ((double)angle <= (double)startAngle - (double)sweep)
                                     {
-                                        p2.X = arc1Contour.MidPoint.X + num12 * (float)Math.Cos((double)num20 / 57.29577951308232);
-                                        p2.Y = arc1Contour.MidPoint.Y + num12 * (float)Math.Sin((double)num20 / 57.29577951308232);
+                                        sample.X = arc1Contour.MidPoint.X + endRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                        sample.Y = arc1Contour.MidPoint.Y + endRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     }
                                     else
                                     {
                                         // Abs keeps the step count positive while the angle
                                         // decreases.
-                                        p2.X = arc1Contour.MidPoint.X + (num11 + num18 * (float)Math.Abs((num20 - num13) / num19)) * (float)Math.Cos((double)num20 / 57.29577951308232);
-                                        p2.Y = arc1Contour.MidPoint.Y + (num11 + num18 * (float)Math.Abs((num20 - num13) / num19)) * (float)Math.Sin((double)num20 / 57.29577951308232);
+                                        sample.X = arc1Contour.MidPoint.X + (startRadius + radiusStep * (float)Math.Abs((angle - startAngle) / angleStep)) * (float)Math.Cos(angle / 57.29577951308232);
+                                        sample.Y = arc1Contour.MidPoint.Y + (startRadius + radiusStep * (float)Math.Abs((angle - startAngle) / angleStep)) * (float)Math.Sin(angle / 57.29577951308232);
                                     }
-                                    if (Main.GetDistance(p2, xy) <= 10.0 / viewer.ZoomScale)
+                                    if (Main.GetDistance(sample, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 4;
+                                        return (int)Arc1Contour.PosType.Center;
                                     }
-                                    num20 += num19;
+                                    angle += angleStep;
                                 }
                             }
                         }
@@ -860,21 +859,21 @@ namespace Emgu.CV.UI.ROI
                             // For the other arc type, the body is the circle arc through the three
                             // points. It is sampled from the start angle around the fitted center
                             // by CenterAngle, plus Circle full turns, in steps close to 1°.
-                            float num21 = (float)(Main.Angle(arcPass.Center, arc1Contour.StartPoint) * 57.29577951308232);
+                            float startAngle = (float)(Main.Angle(arcPass.Center, arc1Contour.StartPoint) * 57.29577951308232);
                             float centerAngle = arcPass.CenterAngle;
                             if (arcPass.Arc_Dir == Arc_Dir.顺时针)
                             {
-                                float num22 = (float)((double)centerAngle / (double)Conversion.Int(centerAngle));
-                                for (float num23 = num21; (double)num23 <= (double)num21 + (double)centerAngle + (double)(float)checked(arc1Contour.Circle * 360); num23 += num22)
+                                float angleStep = (float)((double)centerAngle / (double)Conversion.Int(centerAngle));
+                                for (float angle = startAngle; (double)angle <= (double)startAngle + (double)centerAngle + (double)(float)checked(arc1Contour.Circle * 360); angle += angleStep)
                                 {
-                                    PointContour p3 = new PointContour
+                                    PointContour sample = new PointContour
                                     {
-                                        X = arcPass.Center.X + arcPass.R * (float)Math.Cos((double)num23 / 57.29577951308232),
-                                        Y = arcPass.Center.Y + arcPass.R * (float)Math.Sin((double)num23 / 57.29577951308232)
+                                        X = arcPass.Center.X + arcPass.R * (float)Math.Cos(angle / 57.29577951308232),
+                                        Y = arcPass.Center.Y + arcPass.R * (float)Math.Sin(angle / 57.29577951308232)
                                     };
-                                    if (Main.GetDistance(p3, xy) <= 10.0 / viewer.ZoomScale)
+                                    if (Main.GetDistance(sample, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 4;
+                                        return (int)Arc1Contour.PosType.Center;
                                     }
                                 }
                             }
@@ -882,17 +881,17 @@ namespace Emgu.CV.UI.ROI
                             {
                                 // For a negative direction, the step is negated and the loop
                                 // counts down from the start angle.
-                                float num24 = (float)((double)(0f - centerAngle) / (double)Conversion.Int(centerAngle));
-                                for (float num25 = num21; (double)num25 >= (double)num21 - (double)centerAngle - (double)(float)checked(arc1Contour.Circle * 360); num25 += num24)
+                                float angleStep = (float)((double)(0f - centerAngle) / (double)Conversion.Int(centerAngle));
+                                for (float angle = startAngle; (double)angle >= (double)startAngle - (double)centerAngle - (double)(float)checked(arc1Contour.Circle * 360); angle += angleStep)
                                 {
-                                    PointContour p4 = new PointContour
+                                    PointContour sample = new PointContour
                                     {
-                                        X = arcPass.Center.X + arcPass.R * (float)Math.Cos((double)num25 / 57.29577951308232),
-                                        Y = arcPass.Center.Y + arcPass.R * (float)Math.Sin((double)num25 / 57.29577951308232)
+                                        X = arcPass.Center.X + arcPass.R * (float)Math.Cos(angle / 57.29577951308232),
+                                        Y = arcPass.Center.Y + arcPass.R * (float)Math.Sin(angle / 57.29577951308232)
                                     };
-                                    if (Main.GetDistance(p4, xy) <= 10.0 / viewer.ZoomScale)
+                                    if (Main.GetDistance(sample, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 4;
+                                        return (int)Arc1Contour.PosType.Center;
                                     }
                                 }
                             }
@@ -907,7 +906,7 @@ namespace Emgu.CV.UI.ROI
                         PointContour pointContour4 = new PointContour(ovalContour.Center.X, ovalContour.Center.Y, PointContour.PointSymbolType.Cross);
                         if (Main.GetDistance(pointContour4, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 1;
+                            return (int)OvalContour.PosType.Center;
                         }
                         // The side handles sit half the width or height away from the center along
                         // the axes. For example, center (50,50) with width 40 puts the left handle
@@ -916,36 +915,36 @@ namespace Emgu.CV.UI.ROI
                         pointContour4.Y = ovalContour.Center.Y;
                         if (Main.GetDistance(pointContour4, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 6;
+                            return (int)OvalContour.PosType.Left;
                         }
                         pointContour4.X = ovalContour.Center.X + ovalContour.Width / 2f;
                         pointContour4.Y = ovalContour.Center.Y;
                         if (Main.GetDistance(pointContour4, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 7;
+                            return (int)OvalContour.PosType.Right;
                         }
                         pointContour4.X = ovalContour.Center.X;
                         pointContour4.Y = ovalContour.Center.Y - ovalContour.Height / 2f;
                         if (Main.GetDistance(pointContour4, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 8;
+                            return (int)OvalContour.PosType.Top;
                         }
                         pointContour4.X = ovalContour.Center.X;
                         pointContour4.Y = ovalContour.Center.Y + ovalContour.Height / 2f;
                         if (Main.GetDistance(pointContour4, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 9;
+                            return (int)OvalContour.PosType.Bottom;
                         }
                         // The outline is sampled at 360 whole-degree points through GetArcPoint.
                         // This is done only when both axes are positive.
                         if (ovalContour.Width > 0f && ovalContour.Height > 0f)
                         {
-                            for (int num26 = 0; num26 <= 359; num26 = checked(num26 + 1))
+                            for (int degree = 0; degree <= 359; degree = checked(degree + 1))
                             {
-                                pointContour4 = Main.GetArcPoint(ovalContour.Rectangle, num26);
+                                pointContour4 = Main.GetArcPoint(ovalContour.Rectangle, degree);
                                 if (Main.GetDistance(pointContour4, xy) <= 10.0 / viewer.ZoomScale)
                                 {
-                                    return 1;
+                                    return (int)OvalContour.PosType.Center;
                                 }
                             }
                         }
@@ -957,58 +956,57 @@ namespace Emgu.CV.UI.ROI
                         // are the start and end lines, 8 is the inner arc and 9 is the outer arc.
                         // The mid handle is tested first and wins over anything near it.
                         AnnulusContour annulusContour = (AnnulusContour)base.Items[shapeIndex].Shape;
-                        float num27 = 0f;
                         PointContour p5 = new PointContour();
                         // The span wraps through 360 when EndAngle is less than StartAngle. For
                         // example, start 350 and end 10 give a span of 20.
-                        num27 = ((!((double)annulusContour.EndAngle < (double)annulusContour.StartAngle)) ? unchecked(annulusContour.EndAngle - annulusContour.StartAngle) : checked(annulusContour.EndAngle - annulusContour.StartAngle + 360f));
+                        float span = ((!(annulusContour.EndAngle < annulusContour.StartAngle)) ? annulusContour.EndAngle - annulusContour.StartAngle : annulusContour.EndAngle - annulusContour.StartAngle + 360f);
                         // The mid handle sits at the middle angle and the average radius. With
                         // start 350, span 20 and radii 20 and 40, it is at angle 360 and radius 30
                         // from the center.
-                        float num28 = annulusContour.StartAngle + num27 / 2f;
-                        p5.X = annulusContour.Center.X + (annulusContour.InnerRadius + annulusContour.OuterRadius) / 2f * (float)Math.Cos((double)num28 / 57.29577951308232);
-                        p5.Y = annulusContour.Center.Y + (annulusContour.InnerRadius + annulusContour.OuterRadius) / 2f * (float)Math.Sin((double)num28 / 57.29577951308232);
+                        float midAngle = annulusContour.StartAngle + span / 2f;
+                        p5.X = annulusContour.Center.X + (annulusContour.InnerRadius + annulusContour.OuterRadius) / 2f * (float)Math.Cos(midAngle / 57.29577951308232);
+                        p5.Y = annulusContour.Center.Y + (annulusContour.InnerRadius + annulusContour.OuterRadius) / 2f * (float)Math.Sin(midAngle / 57.29577951308232);
                         if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 10;
+                            return (int)AnnulusContour.PosType.Mid;
                         }
                         p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)annulusContour.StartAngle / 57.29577951308232);
                         p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)annulusContour.StartAngle / 57.29577951308232);
                         if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 6;
+                            return (int)AnnulusContour.PosType.OuterStart;
                         }
                         p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)annulusContour.EndAngle / 57.29577951308232);
                         p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)annulusContour.EndAngle / 57.29577951308232);
                         if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 7;
+                            return (int)AnnulusContour.PosType.OuterEnd;
                         }
                         p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)annulusContour.StartAngle / 57.29577951308232);
                         p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)annulusContour.StartAngle / 57.29577951308232);
                         if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 4;
+                            return (int)AnnulusContour.PosType.InnerStart;
                         }
                         p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)annulusContour.EndAngle / 57.29577951308232);
                         p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)annulusContour.EndAngle / 57.29577951308232);
                         if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 5;
+                            return (int)AnnulusContour.PosType.InnerEnd;
                         }
                         p5.X = annulusContour.Center.X;
                         p5.Y = annulusContour.Center.Y;
                         if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                         {
-                            return 1;
+                            return (int)AnnulusContour.PosType.Center;
                         }
                         if (IsNearLine(annulusContour.StartLine, xy))
                         {
-                            return 2;
+                            return (int)AnnulusContour.PosType.StartLine;
                         }
                         if (IsNearLine(annulusContour.EndLine, xy))
                         {
-                            return 3;
+                            return (int)AnnulusContour.PosType.EndLine;
                         }
                         // The inner arc is sampled every whole degree, with three cases. A normal
                         // span goes from start to end. A wrapped span goes from start to end+360.
@@ -1017,46 +1015,46 @@ namespace Emgu.CV.UI.ROI
                         {
                             if ((double)annulusContour.EndAngle > (double)annulusContour.StartAngle)
                             {
-                                float num29 = annulusContour.StartAngle;
-                                while ((double)num29 <= (double)annulusContour.EndAngle)
+                                float angle = annulusContour.StartAngle;
+                                while (angle <= annulusContour.EndAngle)
                                 {
-                                    p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)num29 / 57.29577951308232);
-                                    p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)num29 / 57.29577951308232);
+                                    p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                    p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 8;
+                                        return (int)AnnulusContour.PosType.Inner;
                                     }
-                                    num29 += 1f;
+                                    angle += 1f;
                                 }
                             }
                             else if ((double)annulusContour.EndAngle < (double)annulusContour.StartAngle)
                             {
-                                float num30 = annulusContour.StartAngle;
+                                float angle = annulusContour.StartAngle;
                                 // start + (end - start) + 360 equals end + 360. For example, start
                                 // 350 and end 10 sample 350 through 370.
-                                while ((double)num30 <= (double)annulusContour.StartAngle + ((double)annulusContour.EndAngle - (double)annulusContour.StartAngle) + 360.0)
+                                while ((double)angle <= (double)annulusContour.StartAngle + ((double)annulusContour.EndAngle - (double)annulusContour.StartAngle) + 360.0)
                                 {
-                                    p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)num30 / 57.29577951308232);
-                                    p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)num30 / 57.29577951308232);
+                                    p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                    p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 8;
+                                        return (int)AnnulusContour.PosType.Inner;
                                     }
-                                    num30 += 1f;
+                                    angle += 1f;
                                 }
                             }
                             else
                             {
-                                float num31 = annulusContour.StartAngle;
-                                while ((double)num31 <= (double)annulusContour.StartAngle + 359.0)
+                                float angle = annulusContour.StartAngle;
+                                while (angle <= annulusContour.StartAngle + 359.0)
                                 {
-                                    p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos((double)num31 / 57.29577951308232);
-                                    p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin((double)num31 / 57.29577951308232);
+                                    p5.X = annulusContour.Center.X + annulusContour.InnerRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                    p5.Y = annulusContour.Center.Y + annulusContour.InnerRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 8;
+                                        return (int)AnnulusContour.PosType.Inner;
                                     }
-                                    num31 += 1f;
+                                    angle += 1f;
                                 }
                             }
                         }
@@ -1067,44 +1065,44 @@ namespace Emgu.CV.UI.ROI
                         {
                             if ((double)annulusContour.EndAngle > (double)annulusContour.StartAngle)
                             {
-                                float num32 = annulusContour.StartAngle;
-                                while ((double)num32 <= (double)annulusContour.EndAngle)
+                                float angle = annulusContour.StartAngle;
+                                while (angle <= annulusContour.EndAngle)
                                 {
-                                    p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)num32 / 57.29577951308232);
-                                    p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)num32 / 57.29577951308232);
+                                    p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                    p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 9;
+                                        return (int)AnnulusContour.PosType.Outer;
                                     }
-                                    num32 += 1f;
+                                    angle += 1f;
                                 }
                             }
                             else if ((double)annulusContour.EndAngle != (double)annulusContour.StartAngle)
                             {
-                                float num33 = annulusContour.StartAngle;
-                                while ((double)num33 <= (double)annulusContour.StartAngle + ((double)annulusContour.EndAngle - (double)annulusContour.StartAngle) + 360.0)
+                                float angle = annulusContour.StartAngle;
+                                while ((double)angle <= (double)annulusContour.StartAngle + ((double)annulusContour.EndAngle - (double)annulusContour.StartAngle) + 360.0)
                                 {
-                                    p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)num33 / 57.29577951308232);
-                                    p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)num33 / 57.29577951308232);
+                                    p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                    p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 9;
+                                        return (int)AnnulusContour.PosType.Outer;
                                     }
-                                    num33 += 1f;
+                                    angle += 1f;
                                 }
                             }
                             else
                             {
-                                float num34 = annulusContour.StartAngle;
-                                while ((double)num34 <= (double)annulusContour.StartAngle + 359.0)
+                                float angle = annulusContour.StartAngle;
+                                while (angle <= annulusContour.StartAngle + 359.0)
                                 {
-                                    p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos((double)num34 / 57.29577951308232);
-                                    p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin((double)num34 / 57.29577951308232);
+                                    p5.X = annulusContour.Center.X + annulusContour.OuterRadius * (float)Math.Cos(angle / 57.29577951308232);
+                                    p5.Y = annulusContour.Center.Y + annulusContour.OuterRadius * (float)Math.Sin(angle / 57.29577951308232);
                                     if (Main.GetDistance(p5, xy) <= 10.0 / viewer.ZoomScale)
                                     {
-                                        return 9;
+                                        return (int)AnnulusContour.PosType.Outer;
                                     }
-                                    num34 += 1f;
+                                    angle += 1f;
                                 }
                             }
                         }
@@ -1121,51 +1119,51 @@ namespace Emgu.CV.UI.ROI
                             PointContour pointContour5 = new PointContour(rectangleContour.Left, rectangleContour.Top, PointContour.PointSymbolType.Cross);
                             if (Main.GetDistance(pointContour5, xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 1;
+                                return (int)RectangleContour.PosType.LeftUp;
                             }
                             pointContour5.X = rectangleContour.Left + rectangleContour.Width;
                             pointContour5.Y = rectangleContour.Top;
                             if (Main.GetDistance(pointContour5, xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 2;
+                                return (int)RectangleContour.PosType.RightUp;
                             }
                             pointContour5.X = rectangleContour.Left + rectangleContour.Width;
                             pointContour5.Y = rectangleContour.Top + rectangleContour.Height;
                             if (Main.GetDistance(pointContour5, xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 3;
+                                return (int)RectangleContour.PosType.RightDown;
                             }
                             pointContour5.X = rectangleContour.Left;
                             pointContour5.Y = rectangleContour.Top + rectangleContour.Height;
                             if (Main.GetDistance(pointContour5, xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 4;
+                                return (int)RectangleContour.PosType.LeftDown;
                             }
                             pointContour5.X = rectangleContour.Center.X;
                             pointContour5.Y = rectangleContour.Center.Y;
                             if (Main.GetDistance(pointContour5, xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 5;
+                                return (int)RectangleContour.PosType.Center;
                             }
-                            LineContour lineContour2 = rectangleContour.Line(RectangleContour.PosType.TopEdge);
-                            if (IsNearLine(lineContour2, xy))
+                            LineContour edge = rectangleContour.Line(RectangleContour.PosType.TopEdge);
+                            if (IsNearLine(edge, xy))
                             {
-                                return 6;
+                                return (int)RectangleContour.PosType.TopEdge;
                             }
-                            lineContour2 = rectangleContour.Line(RectangleContour.PosType.RightEdge);
-                            if (IsNearLine(lineContour2, xy))
+                            edge = rectangleContour.Line(RectangleContour.PosType.RightEdge);
+                            if (IsNearLine(edge, xy))
                             {
-                                return 7;
+                                return (int)RectangleContour.PosType.RightEdge;
                             }
-                            lineContour2 = rectangleContour.Line(RectangleContour.PosType.BottomEdge);
-                            if (IsNearLine(lineContour2, xy))
+                            edge = rectangleContour.Line(RectangleContour.PosType.BottomEdge);
+                            if (IsNearLine(edge, xy))
                             {
-                                return 8;
+                                return (int)RectangleContour.PosType.BottomEdge;
                             }
-                            lineContour2 = rectangleContour.Line(RectangleContour.PosType.LeftEdge);
-                            if (IsNearLine(lineContour2, xy))
+                            edge = rectangleContour.Line(RectangleContour.PosType.LeftEdge);
+                            if (IsNearLine(edge, xy))
                             {
-                                return 9;
+                                return (int)RectangleContour.PosType.LeftEdge;
                             }
                             return 0;
                         }
@@ -1179,59 +1177,59 @@ namespace Emgu.CV.UI.ROI
                             // can depend on zoom.
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.LeftUp, 1f), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 1;
+                                return (int)RotatedRectangleContour.PosType.LeftUp;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.RightUp, 1f), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 2;
+                                return (int)RotatedRectangleContour.PosType.RightUp;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.RightDown, 1f), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 3;
+                                return (int)RotatedRectangleContour.PosType.RightDown;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.LeftDown, 1f), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 4;
+                                return (int)RotatedRectangleContour.PosType.LeftDown;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.WidthLeft, (float)viewer.ZoomScale), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 5;
+                                return (int)RotatedRectangleContour.PosType.WidthLeft;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.WidthRight, (float)viewer.ZoomScale), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 6;
+                                return (int)RotatedRectangleContour.PosType.WidthRight;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.HeightUp, (float)viewer.ZoomScale), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 7;
+                                return (int)RotatedRectangleContour.PosType.HeightUp;
                             }
                             if (Main.GetDistance(rotatedRectangleContour.Point(RotatedRectangleContour.PosType.HeightDown, (float)viewer.ZoomScale), xy) <= 10.0 / viewer.ZoomScale)
                             {
-                                return 8;
+                                return (int)RotatedRectangleContour.PosType.HeightDown;
                             }
                             if (IsNearLine(rotatedRectangleContour.Line(RotatedRectangleContour.PosType.TopEdge, 1f), xy))
                             {
-                                return 9;
+                                return (int)RotatedRectangleContour.PosType.TopEdge;
                             }
                             if (IsNearLine(rotatedRectangleContour.Line(RotatedRectangleContour.PosType.RightEdge, 1f), xy))
                             {
-                                return 10;
+                                return (int)RotatedRectangleContour.PosType.RightEdge;
                             }
                             if (IsNearLine(rotatedRectangleContour.Line(RotatedRectangleContour.PosType.BottomEdge, 1f), xy))
                             {
-                                return 11;
+                                return (int)RotatedRectangleContour.PosType.BottomEdge;
                             }
                             if (IsNearLine(rotatedRectangleContour.Line(RotatedRectangleContour.PosType.LeftEdge, 1f), xy))
                             {
-                                return 12;
+                                return (int)RotatedRectangleContour.PosType.LeftEdge;
                             }
                             if (IsNearLine(rotatedRectangleContour.Line(RotatedRectangleContour.PosType.WidthEdge, 1f), xy))
                             {
-                                return 13;
+                                return (int)RotatedRectangleContour.PosType.WidthEdge;
                             }
                             if (IsNearLine(rotatedRectangleContour.Line(RotatedRectangleContour.PosType.HeightEdge, 1f), xy))
                             {
-                                return 14;
+                                return (int)RotatedRectangleContour.PosType.HeightEdge;
                             }
                         }
                         else
@@ -1243,12 +1241,12 @@ namespace Emgu.CV.UI.ROI
                                 // region is moved as a whole, and no single point can be picked.
                                 if (freehandRegionContour.Points.Count > 0)
                                 {
-                                    int num35 = checked(freehandRegionContour.Points.Count - 1);
-                                    for (int num36 = 0; num36 <= num35; num36 = checked(num36 + 1))
+                                    int lastIndex = checked(freehandRegionContour.Points.Count - 1);
+                                    for (int i = 0; i <= lastIndex; i = checked(i + 1))
                                     {
-                                        if (Main.GetDistance(freehandRegionContour.Points[num36], xy) <= 10.0 / viewer.ZoomScale)
+                                        if (Main.GetDistance(freehandRegionContour.Points[i], xy) <= 10.0 / viewer.ZoomScale)
                                         {
-                                            return 1;
+                                            return (int)FreehandRegionContour.PosType.FreehandRegion;
                                         }
                                     }
                                 }
@@ -1261,36 +1259,36 @@ namespace Emgu.CV.UI.ROI
                                 FreehandLineContour freehandLineContour = (FreehandLineContour)base.Items[shapeIndex].Shape;
                                 if (freehandLineContour.Points.Count > 0)
                                 {
-                                    int num37 = checked(freehandLineContour.Points.Count - 1);
-                                    for (int num38 = 0; num38 <= num37; num38 = checked(num38 + 1))
+                                    int lastIndex = checked(freehandLineContour.Points.Count - 1);
+                                    for (int i = 0; i <= lastIndex; i = checked(i + 1))
                                     {
-                                        if (Main.GetDistance(freehandLineContour.Points[num38], xy) <= 10.0 / viewer.ZoomScale)
+                                        if (Main.GetDistance(freehandLineContour.Points[i], xy) <= 10.0 / viewer.ZoomScale)
                                         {
-                                            return checked(num38 + 2);
+                                            return checked(i + 2);
                                         }
                                     }
                                 }
                                 if (freehandLineContour.Points.Count > 1)
                                 {
-                                    int num39 = checked(freehandLineContour.Points.Count - 1);
-                                    for (int num40 = 1; num40 <= num39; num40 = checked(num40 + 1))
+                                    int lastIndex = checked(freehandLineContour.Points.Count - 1);
+                                    for (int j = 1; j <= lastIndex; j = checked(j + 1))
                                     {
-                                        LineContour line4 = new LineContour
+                                        LineContour segment = new LineContour
                                         {
                                             Start = 
                                             {
-                                                X = freehandLineContour.Points[checked(num40 - 1)].X,
-                                                Y = freehandLineContour.Points[checked(num40 - 1)].Y
+                                                X = freehandLineContour.Points[checked(j - 1)].X,
+                                                Y = freehandLineContour.Points[checked(j - 1)].Y
                                             },
                                             End = 
                                             {
-                                                X = freehandLineContour.Points[num40].X,
-                                                Y = freehandLineContour.Points[num40].Y
+                                                X = freehandLineContour.Points[j].X,
+                                                Y = freehandLineContour.Points[j].Y
                                             }
                                         };
-                                        if (IsNearLine(line4, xy))
+                                        if (IsNearLine(segment, xy))
                                         {
-                                            return 1;
+                                            return (int)FreehandLineContour.PosType.FreehandLine;
                                         }
                                     }
                                 }
@@ -1304,26 +1302,25 @@ namespace Emgu.CV.UI.ROI
         }
 
         /// <summary>
-        /// Returns true when e lies within 10 / ZoomScale of segment c. The segment is walked in
+        /// Returns true when point lies within 10 / ZoomScale of line. The segment is walked in
         /// one-image-pixel steps from Start. For example, a segment of length 5.6 is sampled at
         /// distances 0 to 4, so the last 0.6 is covered only by the tolerance radius.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal bool IsNearLine(LineContour c, PointF e)
+        internal bool IsNearLine(LineContour line, PointF point)
         {
-            PointF pointF = e;
-            float num = (float)Main.GetDistance(c.Start, c.End);
+            float length = (float)Main.GetDistance(line.Start, line.End);
             // These are the unit direction components. A zero-length segment divides by zero and
             // yields NaN samples that never test as near, so callers handle degenerate lines
             // first.
-            float num2 = (c.End.X - c.Start.X) / num;
-            float num3 = (c.End.Y - c.Start.Y) / num;
-            PointContour xy = new PointContour(c.Start.X, c.Start.Y, PointContour.PointSymbolType.Cross);
-            for (int i = 0; i <= num - 1f; i = checked(i + 1))
+            float stepX = (line.End.X - line.Start.X) / length;
+            float stepY = (line.End.Y - line.Start.Y) / length;
+            PointContour sample = new PointContour(line.Start.X, line.Start.Y, PointContour.PointSymbolType.Cross);
+            for (int i = 0; i <= length - 1f; i = checked(i + 1))
             {
-                xy.X = c.Start.X + (float)i * num2;
-                xy.Y = c.Start.Y + (float)i * num3;
-                if (Main.GetDistance(xy, pointF) <= 10.0 / viewer.ZoomScale)
+                sample.X = line.Start.X + (float)i * stepX;
+                sample.Y = line.Start.Y + (float)i * stepY;
+                if (Main.GetDistance(sample, point) <= 10.0 / viewer.ZoomScale)
                 {
                     return true;
                 }
@@ -1359,7 +1356,7 @@ namespace Emgu.CV.UI.ROI
                         PointContour pointContour3;
                         // Index 2 grabs the end point. Every other index, including a body grab,
                         // uses the start.
-                        if (base.Items[shapeIndex].EditObj.Index != 2)
+                        if (base.Items[shapeIndex].EditObj.Index != (int)LineContour.PosType.End)
                         {
                             pointContour3 = ImageToScreen(((LineContour)base.Items[shapeIndex].Shape).Start);
                         }
@@ -1374,11 +1371,11 @@ namespace Emgu.CV.UI.ROI
                     }
                     if (base.Items[shapeIndex].Shape is PolylineContour)
                     {
-                        PointContour pointContour3;
                         // Index 1, a body grab, anchors to the first point. Index n > 1 maps back
                         // to point n-2, which undoes the +2 used by HitTestContour. Index 0 leaves
+                        PointContour pointContour3;
                         // the point at (0,0).
-                        if (base.Items[shapeIndex].EditObj.Index == 1)
+                        if (base.Items[shapeIndex].EditObj.Index == (int)PolylineContour.PosType.Polyline)
                         {
                             pointContour = ImageToScreen(((PolylineContour)base.Items[shapeIndex].Shape).Points[0]);
                         }
@@ -1395,7 +1392,7 @@ namespace Emgu.CV.UI.ROI
                     if (base.Items[shapeIndex].Shape is PolygonContour)
                     {
                         PointContour pointContour3;
-                        if (base.Items[shapeIndex].EditObj.Index == 1)
+                        if (base.Items[shapeIndex].EditObj.Index == (int)PolygonContour.PosType.Polygon)
                         {
                             pointContour = ImageToScreen(((PolygonContour)base.Items[shapeIndex].Shape).Points[0]);
                         }
@@ -1412,7 +1409,7 @@ namespace Emgu.CV.UI.ROI
                     if (base.Items[shapeIndex].Shape is CurveContour)
                     {
                         PointContour pointContour3;
-                        if (base.Items[shapeIndex].EditObj.Index == 1)
+                        if (base.Items[shapeIndex].EditObj.Index == (int)CurveContour.PosType.Curve)
                         {
                             pointContour = ImageToScreen(((CurveContour)base.Items[shapeIndex].Shape).Points[0]);
                         }
@@ -1735,10 +1732,10 @@ namespace Emgu.CV.UI.ROI
                     }
                     if (base.Items[shapeIndex].Shape is FreehandRegionContour)
                     {
-                        PointContour pointContour3;
                         // Freehand shapes use the same mapping as polylines. Index 1 means the
                         // first point and index n > 1 means point n-2.
-                        if (base.Items[shapeIndex].EditObj.Index == 1)
+                        PointContour pointContour3;
+                        if (base.Items[shapeIndex].EditObj.Index == (int)FreehandRegionContour.PosType.FreehandRegion)
                         {
                             pointContour = ImageToScreen(((FreehandRegionContour)base.Items[shapeIndex].Shape).Points[0]);
                         }
@@ -1755,7 +1752,7 @@ namespace Emgu.CV.UI.ROI
                     if (base.Items[shapeIndex].Shape is FreehandLineContour)
                     {
                         PointContour pointContour3;
-                        if (base.Items[shapeIndex].EditObj.Index == 1)
+                        if (base.Items[shapeIndex].EditObj.Index == (int)FreehandLineContour.PosType.FreehandLine)
                         {
                             pointContour = ImageToScreen(((FreehandLineContour)base.Items[shapeIndex].Shape).Points[0]);
                         }
@@ -1781,12 +1778,12 @@ namespace Emgu.CV.UI.ROI
         /// (100,50) at zoom 2 gives screen (40,60).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal PointContour ImageToScreen(PointContour c)
+        internal PointContour ImageToScreen(PointContour point)
         {
             PointF imagePosition = viewer.ImagePosition;
             PointContour result = new PointContour();
-            result.X = (float)((c.X - imagePosition.X) * viewer.ZoomScale);
-            result.Y = (float)((c.Y - imagePosition.Y) * viewer.ZoomScale);
+            result.X = (float)((point.X - imagePosition.X) * viewer.ZoomScale);
+            result.Y = (float)((point.Y - imagePosition.Y) * viewer.ZoomScale);
             return result;
         }
 
@@ -1796,12 +1793,12 @@ namespace Emgu.CV.UI.ROI
         /// nonzero.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal PointContour ScreenToImage(PointF c)
+        internal PointContour ScreenToImage(PointF point)
         {
             PointF imagePosition = viewer.ImagePosition;
             PointContour result = new PointContour();
-            result.X = (float)(imagePosition.X + c.X / viewer.ZoomScale);
-            result.Y = (float)(imagePosition.Y + c.Y / viewer.ZoomScale);
+            result.X = (float)(imagePosition.X + point.X / viewer.ZoomScale);
+            result.Y = (float)(imagePosition.Y + point.Y / viewer.ZoomScale);
             return result;
         }
     }
