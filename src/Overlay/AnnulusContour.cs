@@ -270,7 +270,7 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// Starts a new annulus at the pressed image point with both radii 0. The NewDraw check
+        /// Starts a new annulus at the pressed image point with both radii 0. The Roi.isDirty check
         /// stops a second press from adding another shape while one is still being drawn.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -295,8 +295,8 @@ namespace Emgu.CV.UI.Overlay
 
         /// <summary>
         /// Records where the grabbed handle sits before a drag. Corner handles store their exact
-        /// point in DownPoint. Center and the arc handles store Center. The two edge handles store
-        /// a clone of that edge in LineDraw.
+        /// point in Roi.pointBuffer. Center and the arc handles store Center. The two edge handles store
+        /// a clone of that edge in Roi.lineBufferA.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SyncHandlePosition(ImageBox c, int index)
@@ -306,32 +306,20 @@ namespace Emgu.CV.UI.Overlay
             switch (element)
             {
                 case AnnulusContour.PosType.InnerStart:
-                    PointContour p1 = new PointContour();
-                    p1.X = annulus.Center.X + annulus.InnerRadius * (float)Math.Cos(annulus.StartAngle / DegreesPerRadian);
-                    p1.Y = annulus.Center.Y + annulus.InnerRadius * (float)Math.Sin(annulus.StartAngle / DegreesPerRadian);
-                    c.Roi.pointBuffer.X = p1.X;
-                    c.Roi.pointBuffer.Y = p1.Y;
+                    c.Roi.pointBuffer.X = annulus.Center.X + annulus.InnerRadius * (float)Math.Cos(annulus.StartAngle / DegreesPerRadian);
+                    c.Roi.pointBuffer.Y = annulus.Center.Y + annulus.InnerRadius * (float)Math.Sin(annulus.StartAngle / DegreesPerRadian);
                     break;
                 case AnnulusContour.PosType.InnerEnd:
-                    PointContour p2 = new PointContour();
-                    p2.X = annulus.Center.X + annulus.InnerRadius * (float)Math.Cos(annulus.EndAngle / DegreesPerRadian);
-                    p2.Y = annulus.Center.Y + annulus.InnerRadius * (float)Math.Sin(annulus.EndAngle / DegreesPerRadian);
-                    c.Roi.pointBuffer.X = p2.X;
-                    c.Roi.pointBuffer.Y = p2.Y;
+                    c.Roi.pointBuffer.X = annulus.Center.X + annulus.InnerRadius * (float)Math.Cos(annulus.EndAngle / DegreesPerRadian);
+                    c.Roi.pointBuffer.Y = annulus.Center.Y + annulus.InnerRadius * (float)Math.Sin(annulus.EndAngle / DegreesPerRadian);
                     break;
                 case AnnulusContour.PosType.OuterStart:
-                    PointContour p3 = new PointContour();
-                    p3.X = annulus.Center.X + annulus.OuterRadius * (float)Math.Cos(annulus.StartAngle / DegreesPerRadian);
-                    p3.Y = annulus.Center.Y + annulus.OuterRadius * (float)Math.Sin(annulus.StartAngle / DegreesPerRadian);
-                    c.Roi.pointBuffer.X = p3.X;
-                    c.Roi.pointBuffer.Y = p3.Y;
+                    c.Roi.pointBuffer.X = annulus.Center.X + annulus.OuterRadius * (float)Math.Cos(annulus.StartAngle / DegreesPerRadian);
+                    c.Roi.pointBuffer.Y = annulus.Center.Y + annulus.OuterRadius * (float)Math.Sin(annulus.StartAngle / DegreesPerRadian);
                     break;
                 case AnnulusContour.PosType.OuterEnd:
-                    PointContour p4 = new PointContour();
-                    p4.X = annulus.Center.X + annulus.OuterRadius * (float)Math.Cos(annulus.EndAngle / DegreesPerRadian);
-                    p4.Y = annulus.Center.Y + annulus.OuterRadius * (float)Math.Sin(annulus.EndAngle / DegreesPerRadian);
-                    c.Roi.pointBuffer.X = p4.X;
-                    c.Roi.pointBuffer.Y = p4.Y;
+                    c.Roi.pointBuffer.X = annulus.Center.X + annulus.OuterRadius * (float)Math.Cos(annulus.EndAngle / DegreesPerRadian);
+                    c.Roi.pointBuffer.Y = annulus.Center.Y + annulus.OuterRadius * (float)Math.Sin(annulus.EndAngle / DegreesPerRadian);
                     break;
                 case AnnulusContour.PosType.Center:
                 case AnnulusContour.PosType.Inner:
@@ -396,7 +384,7 @@ namespace Emgu.CV.UI.Overlay
 
         /// <summary>
         /// Applies the current mouse position to whichever handle UpdateHoverCursor last stored in
-        /// posType. Corner handles set one angle and one radius together. Arc handles set only a
+        /// EditObj.Index. Corner handles set one angle and one radius together. Arc handles set only a
         /// radius. Edge handles set only an angle.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -404,7 +392,7 @@ namespace Emgu.CV.UI.Overlay
         {
             AnnulusContour annulus = (AnnulusContour)c.Roi.Items[index].EditObj.obj;
             System.Drawing.PointF p = c.ImagePosition;
-            System.Drawing.PointF d = c.panStartPosition;
+            System.Drawing.PointF lastPos = c.panStartPosition;
             PointContour newPoint = new PointContour(p.X, p.Y, PointContour.PointSymbolType.Cross);
             switch ((AnnulusContour.PosType)c.Roi.Items[index].EditObj.Index)
             {
@@ -413,10 +401,10 @@ namespace Emgu.CV.UI.Overlay
                     // The move uses the offset since the last recorded mouse position, and that
                     // position is then advanced to the current point. Each event therefore moves
                     // only by its own increment. From (10,10) to (13,12), the move is (3,2).
-                    annulus.Move(p.X - d.X, p.Y - d.Y);
-                    d.X = p.X;
-                    d.Y = p.Y;
-                    c.panStartPosition = d;
+                    annulus.Move(p.X - lastPos.X, p.Y - lastPos.Y);
+                    lastPos.X = p.X;
+                    lastPos.Y = p.Y;
+                    c.panStartPosition = lastPos;
                     c.RaiseRoiChanged(c.Roi.Items[index], Contour.ContoursChangedAction.Change);
                     break;
                 case AnnulusContour.PosType.InnerStart:
@@ -487,12 +475,12 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// Hit-tests p and stores the result in posType for DragHandle to use. For None, neither
-        /// the cursor nor isCursor is touched. The return value reports only whether the item is
+        /// Hit-tests p and stores the result in EditObj.Index for DragHandle to use. For None, neither
+        /// the cursor nor isChanged is touched. The return value reports only whether the item is
         /// editable, whatever was hit.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool UpdateHoverCursor(ImageBox c, int index, PointF p, ref bool isCursor)
+        internal static bool UpdateHoverCursor(ImageBox c, int index, PointF p, ref bool isChanged)
         {
             c.Roi.Items[index].EditObj.Index = c.Roi.HitTestContour(index, p);
             switch ((AnnulusContour.PosType)c.Roi.Items[index].EditObj.Index)
@@ -502,7 +490,7 @@ namespace Emgu.CV.UI.Overlay
                     // Center and Mid move the whole shape, so they get the move cursor. Every
                     // resize or rotate handle gets the cross cursor.
                     c.Cursor = Cursors.SizeAll;
-                    isCursor = true;
+                    isChanged = true;
                     break;
                 case AnnulusContour.PosType.StartLine:
                 case AnnulusContour.PosType.EndLine:
@@ -513,7 +501,7 @@ namespace Emgu.CV.UI.Overlay
                 case AnnulusContour.PosType.Inner:
                 case AnnulusContour.PosType.Outer:
                     c.Cursor = Cursors.Cross;
-                    isCursor = true;
+                    isChanged = true;
                     break;
             }
             return c.Roi.Items[index].IsEditable();

@@ -298,27 +298,27 @@ public sealed class Arc1Contour : Shape
         
             var shape = (Arc1Contour)imageBox.Roi.Items[Index].EditObj.obj;
             var pt = imageBox.ImagePosition;
-            var drp = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
-            var diridx = (PosType)imageBox.Roi.Items[Index].EditObj.Index;
-            switch (diridx)
+            var mousePoint = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
+            var handle = (PosType)imageBox.Roi.Items[Index].EditObj.Index;
+            switch (handle)
             {
                 case PosType.Start:
-                    shape.StartPoint.X = drp.X;
-                    shape.StartPoint.Y = drp.Y;
+                    shape.StartPoint.X = mousePoint.X;
+                    shape.StartPoint.Y = mousePoint.Y;
                     imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.Mid:
-                    shape.MidPoint.X = drp.X;
-                    shape.MidPoint.Y = drp.Y;
+                    shape.MidPoint.X = mousePoint.X;
+                    shape.MidPoint.Y = mousePoint.Y;
                     imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.End:
-                    shape.EndPoint.X = drp.X;
-                    shape.EndPoint.Y = drp.Y;
+                    shape.EndPoint.X = mousePoint.X;
+                    shape.EndPoint.Y = mousePoint.Y;
                     imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.Center:
-                    imageBox.Roi.Items[Index].Shape.MoveTo(drp.X, drp.Y);
+                    imageBox.Roi.Items[Index].Shape.MoveTo(mousePoint.X, mousePoint.Y);
                     imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 default:
@@ -328,23 +328,23 @@ public sealed class Arc1Contour : Shape
     }
 
     /// <summary>
-    /// Stores the hit handle in oldir so that later calls to MoveHandle and SetRoiToHandle act on
+    /// Stores the hit handle in EditObj.Index so that later calls to MoveHandle and SetRoiToHandle act on
     /// the same handle.
     /// </summary>
-    internal static bool SetHoverCursor(ImageBox imageBox, int Index, PointF MP, ref bool OtherAdjust)
+    internal static bool SetHoverCursor(ImageBox imageBox, int Index, PointF mousePos, ref bool isChanged)
     {
-        imageBox.Roi.Items[Index].EditObj.Index = imageBox.Roi.HitTestContour(Index, MP);
+        imageBox.Roi.Items[Index].EditObj.Index = imageBox.Roi.HitTestContour(Index, mousePos);
         switch ((PosType)(imageBox.Roi.Items[Index].EditObj.Index))
         {
             case PosType.Start:
             case PosType.Mid:
             case PosType.End:
                 imageBox.Cursor = Cursors.Cross;
-                OtherAdjust = true;
+                isChanged = true;
                 break;
             case PosType.Center:
                 imageBox.Cursor = Cursors.SizeAll;
-                OtherAdjust = true;
+                isChanged = true;
                 break;
             default:
                 break;
@@ -422,11 +422,10 @@ public sealed class Arc1Contour : Shape
             rotationAngle = -rotationAngle;
         }
         // 建立垂直平面向量构建的旋转四元数
-        var rotationQuaternion = System.Numerics.Quaternion.CreateFromAxisAngle(new System.Numerics.Vector3(perpendicularVect.X, perpendicularVect.Y, perpendicularVect.Z), (float)rotationAngle);
+        var rotationQuaternion = System.Numerics.Quaternion.CreateFromAxisAngle(perpendicularVect, (float)rotationAngle);
 
-        var rotatedVect = System.Numerics.Vector3.Transform(new System.Numerics.Vector3(startVect.X, startVect.Y, startVect.Z), rotationQuaternion);
-        var rotatedVect1 = new System.Numerics.Vector3(rotatedVect.X, rotatedVect.Y, rotatedVect.Z);
-        var computedPoint = centerPoint.ToVector3 + rotatedVect1 * (float)radius;
+        var rotatedVect = System.Numerics.Vector3.Transform(startVect, rotationQuaternion);
+        var computedPoint = centerPoint.ToVector3 + rotatedVect * radius;
        
         return new PointContour(computedPoint.X, computedPoint.Y, PointContour.PointSymbolType.Cross);
     }
@@ -519,24 +518,8 @@ public sealed class Arc1Contour : Shape
             var s = x1 * x1 + y1 * y1 + z1 * z1 - x3 * x3 - y3 * y3 - z3 * z3;
  
 
-            var dx = a;
-            var dy = b;
-            var dz = c;
-            var dd = d;
-
-            var fx = f;
-            var fy = g;
-            var fz = h;
-            var od = o;
-
-            var px = p;
-            var py = q;
-            var pz = r;
-            var ps = s;
-
-
-            var x = -(dy * fz * ps - dy * pz * od - fy * dz * ps + fy * pz * dd + py * dz * od - py * fz * dd) / (dx * fy * pz - dx * py * fz - fx * dy * pz + fx * py * dz + px * dy * fz - px * fy * dz);
-            var y = (dx * fz * ps - dx * pz * od - fx * dz * ps + fx * pz * dd + px * dz * od - px * fz * dd) / (dx * fy * pz - dx * py * fz - fx * dy * pz + fx * py * dz + px * dy * fz - px * fy * dz);
+            var x = -(b * h * s - b * r * o - g * c * s + g * r * d + q * c * o - q * h * d) / (a * g * r - a * q * h - f * b * r + f * q * c + p * b * h - p * g * c);
+            var y = (a * h * s - a * r * o - f * c * s + f * r * d + p * c * o - p * h * d) / (a * g * r - a * q * h - f * b * r + f * q * c + p * b * h - p * g * c);
 
             center = new PointContour(x, y, PointContour.PointSymbolType.Cross);
             radius = (float)(A - center).ToVector3D.Length;

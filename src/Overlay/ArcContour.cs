@@ -35,7 +35,7 @@ public sealed class ArcContour : Shape
         Center.Y = 0;
     }
 
-    //Constructor with angles in Radians
+    //Constructor with angles in degrees
     public ArcContour(PointContour center, float radius, float startAngle, float sweepAngle)
     {
         Center = new PointContour();
@@ -131,24 +131,14 @@ public sealed class ArcContour : Shape
         {
             case PosType.Start:
                 {
-                    var p2 = new PointContour
-                    {
-                        X = draw.Center.X + draw.Radius * (float)Math.Cos(draw.StartAngle / (180 / Math.PI)),
-                        Y = draw.Center.Y + draw.Radius * (float)Math.Sin(draw.StartAngle / (180 / Math.PI)),
-                    };
-                    imageBox.Roi.pointBuffer.X = p2.X;
-                    imageBox.Roi.pointBuffer.Y = p2.Y;
+                    imageBox.Roi.pointBuffer.X = draw.Center.X + draw.Radius * (float)Math.Cos(draw.StartAngle / (180 / Math.PI));
+                    imageBox.Roi.pointBuffer.Y = draw.Center.Y + draw.Radius * (float)Math.Sin(draw.StartAngle / (180 / Math.PI));
                 }
                 break;
             case PosType.End:
                 {
-                    var p2 = new PointContour
-                    {
-                        X = draw.Center.X + draw.Radius * (float)Math.Cos((draw.StartAngle + draw.SweepAngle) / (180 / Math.PI)),
-                        Y = draw.Center.Y + draw.Radius * (float)Math.Sin((draw.StartAngle + draw.SweepAngle) / (180 / Math.PI)),
-                    };
-                    imageBox.Roi.pointBuffer.X = p2.X;
-                    imageBox.Roi.pointBuffer.Y = p2.Y;
+                    imageBox.Roi.pointBuffer.X = draw.Center.X + draw.Radius * (float)Math.Cos((draw.StartAngle + draw.SweepAngle) / (180 / Math.PI));
+                    imageBox.Roi.pointBuffer.Y = draw.Center.Y + draw.Radius * (float)Math.Sin((draw.StartAngle + draw.SweepAngle) / (180 / Math.PI));
                 }
                 break;
             default:
@@ -196,20 +186,20 @@ public sealed class ArcContour : Shape
         
             var shape = (ArcContour)imageBox.Roi.Items[Index].EditObj.obj;
             var pt = imageBox.ImagePosition;
-            var drp = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
-            var diridx = (PosType)imageBox.Roi.Items[Index].EditObj.Index;
-            switch (diridx)
+            var mousePoint = new PointContour(pt.X, pt.Y, PointContour.PointSymbolType.Cross);
+            var handle = (PosType)imageBox.Roi.Items[Index].EditObj.Index;
+            switch (handle)
             {
                 case PosType.Center:
-                    shape.Center.X = drp.X;
-                    shape.Center.Y = drp.Y;
+                    shape.Center.X = mousePoint.X;
+                    shape.Center.Y = mousePoint.Y;
                     imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.Start:
-                    shape.Radius = (float)Main.GetDistance(shape.Center, drp);
+                    shape.Radius = (float)Main.GetDistance(shape.Center, mousePoint);
                     // Keeps the end fixed: the start moves by Δ, and the sweep shrinks by the same
                     // Δ.
-                    var Start_angle = Main.Angle(new PointContour{X = drp.X - shape.Center.X,Y = drp.Y - shape.Center.Y}) * 180/Math.PI;
+                    var Start_angle = Main.Angle(new PointContour{X = mousePoint.X - shape.Center.X,Y = mousePoint.Y - shape.Center.Y}) * 180/Math.PI;
                     if (Math.Abs(Start_angle - shape.StartAngle) < 180)
                         shape.SweepAngle -= (float)(Start_angle - shape.StartAngle);
                     else
@@ -220,8 +210,8 @@ public sealed class ArcContour : Shape
                     imageBox.RaiseRoiChanged(imageBox.Roi.Items[Index], Contour.ContoursChangedAction.Change);
                     break;
                 case PosType.End:
-                    shape.Radius = (float)Main.GetDistance(shape.Center, drp);
-                    var End_angle = Main.Angle(new PointContour{X = drp.X - shape.Center.X, Y = drp.Y - shape.Center.Y}) * 180 / Math.PI;
+                    shape.Radius = (float)Main.GetDistance(shape.Center, mousePoint);
+                    var End_angle = Main.Angle(new PointContour{X = mousePoint.X - shape.Center.X, Y = mousePoint.Y - shape.Center.Y}) * 180 / Math.PI;
                     // Measures how far the cursor angle is from the current end angle. Values of
                     // 180 or more are wrapped by 360, so that crossing 0° does not jump the sweep
                     // by a full turn.
@@ -241,19 +231,19 @@ public sealed class ArcContour : Shape
         
     }
 
-    internal static bool SetHoverCursor(ImageBox imageBox, int Index, PointF MP, ref bool OtherAdjust)
+    internal static bool SetHoverCursor(ImageBox imageBox, int Index, PointF mousePos, ref bool isChanged)
     {
-        imageBox.Roi.Items[Index].EditObj.Index = imageBox.Roi.HitTestContour(Index, MP);
+        imageBox.Roi.Items[Index].EditObj.Index = imageBox.Roi.HitTestContour(Index, mousePos);
         switch ((PosType)(imageBox.Roi.Items[Index].EditObj.Index))
         {
             case PosType.Center:
                 imageBox.Cursor = Cursors.SizeAll;
-                OtherAdjust = true;
+                isChanged = true;
                 break;
             case PosType.Start:
             case PosType.End:
                 imageBox.Cursor = Cursors.Cross;
-                OtherAdjust = true;
+                isChanged = true;
                 break;
             default:
                 break;

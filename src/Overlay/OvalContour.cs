@@ -204,7 +204,7 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void StartDrawing(ImageBox imgBox)
         {
-            if ((object)imgBox.Image != null && !imgBox.Roi.isDirty)
+            if (imgBox.Image != null && !imgBox.Roi.isDirty)
             {
                 PointF pos = imgBox.ImagePosition;
                 imgBox.Roi.pointBuffer.X = pos.X;
@@ -267,7 +267,7 @@ namespace Emgu.CV.UI.Overlay
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void FinishDrawing(ImageBox imgBox)
         {
-            if ((object)imgBox.Image != null && imgBox.Roi.isDirty)
+            if (imgBox.Image != null && imgBox.Roi.isDirty)
             {
                 // The dirty flag is cleared before any removal, so no later update resizes this
                 // item.
@@ -348,7 +348,7 @@ namespace Emgu.CV.UI.Overlay
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool SetHandleCursor(ImageBox imgBox, int i, PointF pos, ref bool MouseEdit)
+        internal static bool SetHandleCursor(ImageBox imgBox, int i, PointF pos, ref bool isChanged)
         {
             imgBox.Roi.Items[i].EditObj.Index = imgBox.Roi.HitTestContour(i, pos);
             switch ((Emgu.CV.UI.Overlay.OvalContour.PosType)imgBox.Roi.Items[i].EditObj.Index)
@@ -356,7 +356,7 @@ namespace Emgu.CV.UI.Overlay
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Center:
                     {
                         imgBox.Cursor = Cursors.SizeAll;
-                        MouseEdit = true;
+                        isChanged = true;
                         break;
                     }
 
@@ -364,7 +364,7 @@ namespace Emgu.CV.UI.Overlay
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Right:
                     {
                         imgBox.Cursor = Cursors.Cross;
-                        MouseEdit = true;
+                        isChanged = true;
                         break;
                     }
 
@@ -372,7 +372,7 @@ namespace Emgu.CV.UI.Overlay
                 case Emgu.CV.UI.Overlay.OvalContour.PosType.Bottom:
                     {
                         imgBox.Cursor = Cursors.Cross;
-                        MouseEdit = true;
+                        isChanged = true;
                         break;
                     }
             }

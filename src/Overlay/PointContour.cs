@@ -49,12 +49,12 @@ namespace Emgu.CV.UI.Overlay
             this.symbol = symbol;
         }
 
-        public PointContour(float x, float y, float c, PointSymbolType symbol = PointSymbolType.Cross)
+        public PointContour(float x, float y, float weight, PointSymbolType symbol = PointSymbolType.Cross)
         {
             this.symbol = PointSymbolType.Cross;
             X = x;
             Y = y;
-            Weight = c;
+            Weight = weight;
             this.symbol = symbol;
         }
 
@@ -185,10 +185,10 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// Sets the hit position for item i; bl is set only when the item is editable and is never
+        /// Sets the hit position for item i; isChanged is set only when the item is editable and is never
         /// cleared here.
         /// </summary>
-        internal static bool HitTestPoint(ImageBox c, int i, PointF point, ref bool bl)
+        internal static bool HitTestPoint(ImageBox c, int i, PointF point, ref bool isChanged)
         {
             c
               .Roi.Items[i].EditObj.Index = c
@@ -197,7 +197,7 @@ namespace Emgu.CV.UI.Overlay
             if (c.Roi.Items[i].IsEditable())
             {
                 c.Cursor = Cursors.SizeAll;
-                bl = true;
+                isChanged = true;
             }
             else
             {

@@ -68,8 +68,7 @@ namespace Emgu.CV.UI.Overlay
         public override void MoveTo(float dx, float dy)
         {
             float x_beforemove, y_beforemove;
-            int n = Points.Count;
-            switch (n)
+            switch (Points.Count)
             {
                 case 0:
                     break;
@@ -164,7 +163,7 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// PosIndex 1 moves the whole shape; an index above 1 replaces vertex PosIndex - 2, so
+        /// EditObj.Index 1 moves the whole shape; an index above 1 replaces vertex EditObj.Index - 2, so
         /// index 2 is vertex 0.
         /// </summary>
         internal static void MoveEditedPolygonVertex(ImageBox c, int i)
@@ -184,22 +183,22 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// PosIndex 1 is a hit on the body and shows a move cursor, an index above 1 is a vertex
-        /// and shows a cross cursor. bl is only ever set to true here.
+        /// EditObj.Index 1 is a hit on the body and shows a move cursor, an index above 1 is a vertex
+        /// and shows a cross cursor. isChanged is only ever set to true here.
         /// </summary>
-        internal static bool HitTestPolygon(ImageBox c, int i, PointF point, ref bool bl)
+        internal static bool HitTestPolygon(ImageBox c, int i, PointF point, ref bool isChanged)
         {
             c.Roi.Items[i].EditObj.Index = c.Roi.HitTestContour(i, point);
 
             if (c.Roi.Items[i].EditObj.Index == (int)PosType.Polygon)
             {
                 c.Cursor = Cursors.SizeAll;
-                bl = true;
+                isChanged = true;
             }
             else if (c.Roi.Items[i].EditObj.Index > (int)PosType.Polygon)
             {
                 c.Cursor = Cursors.Cross;
-                bl = true;
+                isChanged = true;
             }
 
             return c.Roi.Items[i].IsEditable();

@@ -62,8 +62,7 @@ namespace Emgu.CV.UI.Overlay
         public override void MoveTo(float dx, float dy)
         {
             float x_beforemove, y_beforemove;
-            int n = Points.Count;
-            switch (n)
+            switch (Points.Count)
             {
                 case 0:
                     break;
@@ -149,7 +148,7 @@ namespace Emgu.CV.UI.Overlay
         }
 
         /// <summary>
-        /// Index 1 drags the whole line, while an index above 1 replaces point PosIndex - 2 with a
+        /// Index 1 drags the whole line, while an index above 1 replaces point EditObj.Index - 2 with a
         /// new object.
         /// </summary>
         internal static void MoveEditedPolylineVertex(ImageBox c, int i)
@@ -172,18 +171,18 @@ namespace Emgu.CV.UI.Overlay
         /// <summary>
         /// The cursor shows what a drag will do: move the whole line, or edit a single point.
         /// </summary>
-        internal static bool HitTestPolyline(ImageBox c, int i, PointF point, ref bool bl)
+        internal static bool HitTestPolyline(ImageBox c, int i, PointF point, ref bool isChanged)
         {
             c.Roi.Items[i].EditObj.Index = c.Roi.HitTestContour(i, point);
             if (c.Roi.Items[i].EditObj.Index == (int)PosType.Polyline)
             {
                 c.Cursor = Cursors.SizeAll;
-                bl = true;
+                isChanged = true;
             }
             else if (c.Roi.Items[i].EditObj.Index > (int)PosType.Polyline)
             {
                 c.Cursor = Cursors.Cross;
-                bl = true;
+                isChanged = true;
             }
 
             return c.Roi.Items[i].IsEditable();

@@ -28,16 +28,16 @@ namespace Emgu.CV.UI.Overlay
             Y = y;
             Weight = 0;
             this.Radius = Radius;
-            this.LineLength = (int)LineLength;
+            this.LineLength = LineLength;
         }
 
-        public PositioningContour(float x, float y, float c, float Radius, int LineLength)
+        public PositioningContour(float x, float y, float weight, float Radius, int LineLength)
         {
             X = x;
             Y = y;
-            Weight = c;
+            Weight = weight;
             this.Radius = Radius;
-            this.LineLength = (int)LineLength;
+            this.LineLength = LineLength;
 
         }
 
@@ -230,7 +230,7 @@ namespace Emgu.CV.UI.Overlay
         /// 根据鼠标位置 设置光标
         /// </summary>
         internal static bool UpdatePositioningCursor(ImageBox c,
-            int n, PointF p, ref Boolean Is)
+            int n, PointF p, ref bool isChanged)
         {
             PositioningContour a = (PositioningContour)c.Roi.Items[n].Shape;
             c.Roi.Items[n].EditObj.Index = c.Roi.HitTestContour(n, p);
@@ -259,7 +259,7 @@ namespace Emgu.CV.UI.Overlay
                         c.Cursor = Cursors.SizeNWSE;
                     }
 
-                    Is = true;
+                    isChanged = true;
                     break;
                 case PositioningContour.PosType.HeightUp:
 
@@ -281,13 +281,13 @@ namespace Emgu.CV.UI.Overlay
                     {
                         c.Cursor = Cursors.SizeNWSE;
                     }
-                    Is = true;
+                    isChanged = true;
                     break;
                 case PositioningContour.PosType.Center:
                 case PositioningContour.PosType.WidthEdge:
                 case PositioningContour.PosType.HeightEdge:
                     c.Cursor = Cursors.SizeAll;
-                    Is = true;
+                    isChanged = true;
                     break;
                 default:
 
