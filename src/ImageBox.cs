@@ -27,7 +27,7 @@ namespace Emgu.CV.UI
         //相机显示时参数
         public CameraBaseInfo myCamera { get; set; }
 
-        internal int extraState;
+        internal int freehandMoveCount;
 
         /// <summary>
         /// Create an ImageBox

@@ -349,7 +349,7 @@ namespace Emgu.CV.UI.Overlay
 					picMain.Roi.isDirty = true;
 					// Starts the sampling counter from zero so the first added point comes ten
 					// moves after the click.
-					picMain.extraState = 0;
+					picMain.freehandMoveCount = 0;
 				}
 			}
 		}
@@ -365,7 +365,7 @@ namespace Emgu.CV.UI.Overlay
 				picMain.Roi.Items[picMain.Roi.Count - 1].isDirty = false;
 				picMain.Roi.isDirty = false;
 				// Resets the counter so the next line does not inherit a partial count.
-				picMain.extraState = 0;
+				picMain.freehandMoveCount = 0;
 			}
 		}
 
@@ -375,9 +375,9 @@ namespace Emgu.CV.UI.Overlay
 		internal static void AddFreehandLinePoint(ImageBox picMain)
 		{
 			// For Free Hand Line,每10次滑鼠移動才繪製一點
-			picMain.extraState++;
-			if (picMain.extraState < 10) return;
-			picMain.extraState = 0;
+			picMain.freehandMoveCount++;
+			if (picMain.freehandMoveCount < 10) return;
+			picMain.freehandMoveCount = 0;
 
 			for (int i = 0; i < picMain.Roi.Count; i++)
 			{
